@@ -1,0 +1,62 @@
+using System;
+
+namespace ReminderCore.utils
+{
+    public class ReferenceHelper
+    {
+        public static string numUser = "";
+        public static string useWindowsUser = "false";
+        public static string useWindowsUserBefore = "false";
+
+        public static string DOMAIN_SEPARATOR_1 = "\\";
+        public static string DOMAIN_SEPARATOR_2 = "@";
+
+        public static string addAnonymousParamIfDomainUser(string url, bool checkForCurrentUserLogin)
+        {
+            // Если пользователь не доменный, то отмечать все ссылки как анонимные
+            if (!isDomainUser(Core.GetInstance(null).Config, checkForCurrentUserLogin))
+                url = addAnonimParametrToUrl(url);
+            return url;
+        }
+
+        public static string addAnonymousParamIfDomainUser(string url, CoreConfig coreConfig)
+        {
+            // Если пользователь не доменный, то отмечать все ссылки как анонимные
+            if (!isDomainUser(coreConfig, false))
+                url = addAnonimParametrToUrl(url);
+            return url;
+        }
+
+        public static string addAnonimParametrToUrl(string url)
+        {
+            return (url != null
+                        ? !url.Contains("anon=1") ? (url.Contains("?") ? url + "&anon=1" : url + "/?anon=1") : url
+                        : url);
+        }
+
+        public static string removeAnonimParametrFromUrl(string url)
+        {
+            return (url != null
+                        ? url.Replace("/?anon=1", "").Replace("&anon=1", "")
+                        : url);
+        }
+
+        public static bool isDomainUser(CoreConfig config, bool checkForCurrentUserLogin)
+        {
+            if (config.UserLogin == null) { return false; }
+            // Если тек. пользователь - доменный (это определяется по параметрам UseUserWindows и login-у)
+            bool isDomainUser = false;
+            if (checkForCurrentUserLogin)
+            {
+                string login = config.UserLogin;
+                if (login.Contains("\\"))
+                    login = login.Substring(login.IndexOf("\\") + 1);
+                if (login.Contains("@"))
+                    login = login.Substring(0, login.IndexOf("@"));
+                isDomainUser = Environment.UserName.ToLower().Equals(login.ToLower());
+            }
+            return ((config.UseUserWindows || isDomainUser)
+                    || (config.WebServiceConfig!=null && config.WebServiceConfig.ProxyDomain != null && !config.WebServiceConfig.ProxyDomain.Equals("")));
+        }
+    }
+}

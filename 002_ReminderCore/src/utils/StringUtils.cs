@@ -1,0 +1,20 @@
+using System;
+
+namespace ReminderCore.utils
+{
+    public class StringUtils
+    {
+        public static String TrimLastSymbols(String value, String symbols)
+        {
+            String result = value;
+            if (!String.IsNullOrEmpty(value))
+            {
+                while (result.Length > 0 && result.LastIndexOf(symbols) + 1 == result.Length)
+                {
+                    result = result.Substring(0, result.LastIndexOf(symbols));
+                }
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Xml.Serialization;
+using System.IO;
+using ReminderCore.xml;
+
+namespace ReminderCore.xml
+{
+    class ReminderConfigXmlWorker
+    {
+        /// <summary>
+        /// If deserialization throws, the stream is never closed and the file stays locked until
+        /// the stream is finalized. A missing file throws FileNotFoundException.
+        /// </summary>
+        public static config LoadXml(String path)
+        {
+            XmlSerializer serializer = new XmlSerializer(typeof(config));
+            Stream reader = new FileStream(path, FileMode.Open);
+            config configs = (config)serializer.Deserialize(reader);
+            reader.Close();
+            return configs;
+        }
+
+        /// <summary>
+        /// FileMode.Create truncates any existing file first, so a serialization failure can leave
+        /// it empty or partly written.
+        /// </summary>
+        public static void SaveXml(String path, config userConfigs)
+        {
+            XmlSerializer serializer = new XmlSerializer(typeof(config));
+            Stream writer = new FileStream(path, FileMode.Create);
+            serializer.Serialize(writer, userConfigs);
+            writer.Close();
+        }
+
+    }
+}
