@@ -13,11 +13,7 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 using ReminderCore.utils;
-using ReminderCore.smtp;
 using ReminderCore.xml;
-using ReminderCore.client;
-using ReminderCore.web;
-using ReminderCore.smb;
 using ReminderCore.thesis;
 
 namespace ReminderCore

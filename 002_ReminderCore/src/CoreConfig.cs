@@ -28,6 +28,8 @@ namespace ReminderCore
 
         private bool useUserWindows;
 
+        private bool showFinishedTasks;
+
         public WebServiceConfig WebServiceConfig
         {
             get
@@ -181,6 +183,19 @@ namespace ReminderCore
             set
             {
                 this.useUserWindows = value;
+            }
+        }
+
+        public bool ShowFinishedTasks
+        {
+            get
+            {
+                return showFinishedTasks;
+            }
+
+            set
+            {
+                this.showFinishedTasks = value;
             }
         }
     }

@@ -1071,7 +1071,7 @@ namespace ReminderCore
                 error = Login(this.config.UserLogin, this.password, this.config.Locale, this.config.WebServiceConfig.ProxyDomain);
                 if (error != null) throw new Exception(error);
                 WriteLog("Start Create task: session id:" + sessionId);
-                string url = ws.CreateEntity(sessionId, "tm$Task", parameters, files);
+                string url = ws.CreateEntityFromServlet(sessionId, "tm$Task", null, parameters, files);
                 Logout();
                 core.OpenUrl(url);
 
