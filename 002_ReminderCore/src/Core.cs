@@ -252,6 +252,11 @@ namespace ReminderCore
             ClearThesisStatus();
         }
 
+        internal static bool HasInstance
+        {
+            get { return core != null; }
+        }
+
         public static Core GetInstance(CoreConfig config)
         {
             if (core == null)

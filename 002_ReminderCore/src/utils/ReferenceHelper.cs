@@ -14,7 +14,9 @@ namespace ReminderCore.utils
         public static string addAnonymousParamIfDomainUser(string url, bool checkForCurrentUserLogin)
         {
             // Если пользователь не доменный, то отмечать все ссылки как анонимные
-            if (!isDomainUser(Core.GetInstance(null).Config, checkForCurrentUserLogin))
+            // The Word/Excel add-in runs Core, the Outlook add-in CoreIT: the config is the running core's.
+            CoreConfig config = Core.HasInstance ? Core.GetInstance(null).Config : CoreIT.GetInstance(null).Config;
+            if (!isDomainUser(config, checkForCurrentUserLogin))
                 url = addAnonimParametrToUrl(url);
             return url;
         }
