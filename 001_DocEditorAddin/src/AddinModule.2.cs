@@ -15,7 +15,6 @@ using Office = Microsoft.Office.Core;
 using System.Diagnostics;
 using ReminderCore;
 using System.Globalization;
-using ReminderCore.responseData;
 using ReminderCore.thesis;
 using ReminderCore.utils;
 
@@ -536,8 +535,8 @@ namespace DocEditorAddin
             }
             finally
             {
-                if (doc != null) Marshal.ReleaseComObject(doc);
-                if (workbook != null) Marshal.ReleaseComObject(workbook);
+                if (doc != null && Marshal.IsComObject(doc)) Marshal.ReleaseComObject(doc);
+                if (workbook != null && Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
             }
 
             this.adxCommandBarButton4.Enabled = isEnabled;
@@ -610,8 +609,8 @@ namespace DocEditorAddin
             Word.Document doc = (WordApp != null) ? getActiveDocument() : null;
             Excel.Workbook workbook = (ExcelApp != null) ? getActiveWorkbook() : null;
             string name = GetDocName(doc ?? (object)workbook);
-            if (doc != null) Marshal.ReleaseComObject(doc);
-            if (workbook != null) Marshal.ReleaseComObject(workbook);
+            if (doc != null && Marshal.IsComObject(doc)) Marshal.ReleaseComObject(doc);
+            if (workbook != null && Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
             return name;
         }
 
@@ -991,7 +990,7 @@ namespace DocEditorAddin
                         case CoreConstants.CardTypes.CONTRACT:
                             created = core.CreateContract(attachments);
                             break;
-                        case CoreConstants.CardTypes.DOCUMENT:
+                        case CoreConstants.CardTypes.SIMPLE_DOCUMENT:
                             created = core.CreateDocument(attachments);
                             break;
                     }
@@ -1166,7 +1165,7 @@ namespace DocEditorAddin
             }
             finally
             {
-                if (doc != null) Marshal.ReleaseComObject(doc);
+                if (doc != null && Marshal.IsComObject(doc)) Marshal.ReleaseComObject(doc);
             }
             Core.WriteLog("DocumentOpen finished");
         }
@@ -1237,7 +1236,7 @@ namespace DocEditorAddin
             }
             finally
             {
-                if (doc != null) Marshal.ReleaseComObject(doc);
+                if (doc != null && Marshal.IsComObject(doc)) Marshal.ReleaseComObject(doc);
             }
             Core.WriteLog("DocumentChange finished");
         }
@@ -1588,7 +1587,7 @@ namespace DocEditorAddin
                     }
                     finally
                     {
-                        if (currentDochandle != null) Marshal.ReleaseComObject(currentDochandle);
+                        if (currentDochandle != null && Marshal.IsComObject(currentDochandle)) Marshal.ReleaseComObject(currentDochandle);
                     }
                 }
                 else
@@ -1601,7 +1600,7 @@ namespace DocEditorAddin
                     }
                     finally
                     {
-                        if (currentDochandle != null) Marshal.ReleaseComObject(currentDochandle);
+                        if (currentDochandle != null && Marshal.IsComObject(currentDochandle)) Marshal.ReleaseComObject(currentDochandle);
                     }
                 }
                 setFieldsEnabled(true, (string.IsNullOrEmpty(attachId)) ? cardId : attachId);

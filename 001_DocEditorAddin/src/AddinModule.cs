@@ -15,13 +15,10 @@ using Word = Microsoft.Office.Interop.Word;
 using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;
 using System.Diagnostics;
-using DocEditorAddin.local;
 using System.Drawing;
 using System.Net;
 using ReminderCore;
-using ReminderCore.responseData;
 using ReminderCore.utils;
-using ReminderCore.wsu;
 
 namespace DocEditorAddin
 {
@@ -385,12 +382,12 @@ namespace DocEditorAddin
 
         private void adxCommandBarButton5_Click(object sender)
         {
-            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.DOCUMENT, "error_PermissionCreateDocument");
+            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
         }
 
         private void adxRibbonButton5_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.DOCUMENT, "error_PermissionCreateDocument");
+            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
         }
 
         private void adxCommandBarButton4_Click(object sender)

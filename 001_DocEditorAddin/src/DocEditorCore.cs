@@ -238,7 +238,7 @@ namespace DocEditorAddin
                             // Pre-authentication and shared authenticated connections are enabled
                             // only for NTLM. Connection sharing also requires the proxy to use
                             // NTLM.
-                            request.PreAuthenticate = Core.GetInstance(null).GetAuthType() == AuthType.NTLM;
+                            request.PreAuthenticate = Core.GetInstance(null).GetAuthType() == AuthType.AD;
                             request.UnsafeAuthenticatedConnectionSharing = request.PreAuthenticate
                                 && "NTLM".Equals(WebHelpers.proxyAuthType);
 
@@ -369,7 +369,7 @@ namespace DocEditorAddin
                     {
                         if (config.WebServiceConfig.ProxyEnabled)
                         {
-                            request.PreAuthenticate = Core.GetInstance(null).GetAuthType() == AuthType.NTLM;
+                            request.PreAuthenticate = Core.GetInstance(null).GetAuthType() == AuthType.AD;
                             request.UnsafeAuthenticatedConnectionSharing = request.PreAuthenticate
                                 && "NTLM".Equals(WebHelpers.proxyAuthType);
 
@@ -608,11 +608,11 @@ namespace DocEditorAddin
             {
                 // The doc kind is chosen by meta class. A duplicate "docKindId" key already
                 // present in parameters makes Hashtable.Add throw.
-                parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.simpleEdit));
+                parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.SIMPLE_DOCUMENT));
             }
             else if (metaName == "df$Contract")
             {
-                parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.docEditB));
+                parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.CONTRACT));
             }
 
             int count = 0;

@@ -212,13 +212,13 @@ namespace CyraVan
 
                 switch (cardType)
                 {
-                    case ReminderCore.utils.CoreConstants.CardTypes.TM:
+                    case ReminderCore.utils.CoreConstants.CardTypes.TASK:
                         createTask();
                         break;
-                    case ReminderCore.utils.CoreConstants.CardTypes.DC:
+                    case ReminderCore.utils.CoreConstants.CardTypes.CONTRACT:
                         createContract();
                         break;
-                    case ReminderCore.utils.CoreConstants.CardTypes.DF:
+                    case ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT:
                         createDocument();
                         break;
                 }
@@ -242,32 +242,32 @@ namespace CyraVan
 
         private void adxRibbonButton6_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.DC);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.CONTRACT);
         }
 
         private void adxCommandBarButton6_Click(object sender)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.DC);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.CONTRACT);
         }
 
         private void adxCommandBarButton1_Click(object sender)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.DF);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT);
         }
 
         private void adxRibbonButton2_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.DF);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT);
         }
 
         private void adxCommandBarButton4_Click(object sender)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.TM);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.TASK);
         }
 
         private void adxRibbonButton4_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.TM);
+            handleCreateCardAction(ReminderCore.utils.CoreConstants.CardTypes.TASK);
         }
 
         private void adxCommandBarButton3_Click(object sender)
@@ -378,6 +378,46 @@ namespace CyraVan
             return null;
         }
         /// <summary>
+        /// What a card is created from: the one selected mail's subject, body and sender as
+        /// parameters, its attachments as files by name, and the card type. Null when no single
+        /// mail is selected (the user has seen why).
+        /// </summary>
+        private Hashtable getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes cardType)
+        {
+            Outlook.MailItem mail = getSingleSelectedMail();
+            if (mail == null)
+                return null;
+
+            string sender = mail.SenderEmailAddress;
+            if ("EX".Equals(mail.SenderEmailType))
+            {
+                sender = GetSMTPAddressViaOutlookObjectModel(mail.Sender);
+                if (string.IsNullOrEmpty(sender))
+                    sender = GetSMTPAddress(mail.SenderEmailAddress);
+            }
+            Hashtable parameters = new Hashtable();
+            parameters.Add("subject", mail.Subject ?? "");
+            parameters.Add("comment", mail.Body ?? "");
+            parameters.Add("sender", sender ?? "");
+
+            Hashtable files = new Hashtable();
+            string tempdir = System.IO.Path.GetTempPath();
+            for (int i = 1; i <= (mail.Attachments == null ? 0 : mail.Attachments.Count); i++)
+            {
+                Outlook.Attachment attach = mail.Attachments.Item(i);
+                string tempfile = tempdir + System.IO.Path.GetFileName(attach.FileName);
+                attach.SaveAsFile(tempfile);
+                files[System.IO.Path.GetFileName(attach.FileName)] = File.ReadAllBytes(tempfile);
+                File.Delete(tempfile);
+            }
+
+            Hashtable outValue = new Hashtable();
+            outValue.Add("parameters", parameters);
+            outValue.Add("files", files);
+            outValue.Add("cardType", cardType);
+            return outValue;
+        }
+        /// <summary>
         /// Runs on a worker thread under a lock on core, so only one card is created at a time.
         /// Attachments larger than GetMaxFileSize are dropped, and the user chooses whether to go
         /// on without them or to cancel.
@@ -425,9 +465,9 @@ namespace CyraVan
                     {
                         switch ((ReminderCore.utils.CoreConstants.CardTypes)arg["cardType"])
                         {
-                            case ReminderCore.utils.CoreConstants.CardTypes.TM: core.CreateTask(parameters, files); break;
-                            case ReminderCore.utils.CoreConstants.CardTypes.DC: core.CreateContract(parameters, files); break;
-                            case ReminderCore.utils.CoreConstants.CardTypes.DF: core.CreateDocument(parameters, files); break;
+                            case ReminderCore.utils.CoreConstants.CardTypes.TASK: core.CreateTask(parameters, files); break;
+                            case ReminderCore.utils.CoreConstants.CardTypes.CONTRACT: core.CreateContract(parameters, files); break;
+                            case ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT: core.CreateDocument(parameters, files); break;
                         }
                     }
                 }
@@ -436,7 +476,7 @@ namespace CyraVan
             {
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
-            // The error text is looked up by card type, for example "error_FailedCreate_TM", so
+            // The error text is looked up by card type, for example "error_FailedCreate_TASK", so
             // every CardTypes value needs a matching resource.
             MessageBox.Show(null, resources.GetString("error_FailedCreate_" + arg["cardType"].ToString()),
                 resources.GetString("dialogWindowCaption"),
@@ -445,8 +485,8 @@ namespace CyraVan
                 MessageBoxDefaultButton.Button1);
             }
         }
-        private void createDocument() { createDocument("df$SimpleDoc", ReminderCore.utils.CoreConstants.CardTypes.DF); }
-        private void createContract() { createDocument("df$Contract", ReminderCore.utils.CoreConstants.CardTypes.DC); }
+        private void createDocument() { createDocument("df$SimpleDoc", ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT); }
+        private void createContract() { createDocument("df$Contract", ReminderCore.utils.CoreConstants.CardTypes.CONTRACT); }
         /// <summary>
         /// disableButtons also sets IsLock, which keeps a second create from starting. The finally
         /// block re-enables the buttons as soon as the worker thread has started, not when it
@@ -473,7 +513,7 @@ namespace CyraVan
                     else
                     {
                         ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
-                        string mes = cardType.Equals(ReminderCore.utils.CoreConstants.CardTypes.DF) ? Resources.error_PermissionCreateDocument : Resources.error_PermissionCreateContract;
+                        string mes = cardType.Equals(ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT) ? Resources.error_PermissionCreateDocument : Resources.error_PermissionCreateContract;
                         MessageBox.Show(null, mes,
                         resources.GetString("dialogWindowCaption"),
                         MessageBoxButtons.OK,
@@ -512,7 +552,7 @@ namespace CyraVan
                     disableButtons();
                     if (core.IsPermittedEntityCreate("tm$Task"))
                     {
-                        Hashtable outValue = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TM);
+                        Hashtable outValue = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
                         if (outValue != null)
                         {
                             Thread thread = new Thread(CreateCard);

@@ -56,7 +56,7 @@ namespace CyraVan
             {
                 timer = new System.Windows.Forms.Timer();
                 timer.Tick += new EventHandler(timer_Tick);
-                this.Period = config.PeriodicitySynch;
+                this.Period = Decimal.ToInt32(config.PeriodicitySynch);
             }
             // The binding source is attached to the initial list. Grids later change through
             // mainSource, not through this field.
@@ -493,7 +493,7 @@ namespace CyraVan
 
             if (isTimerReady(this.config))
             {
-                this.Period = this.config.PeriodicitySynch;
+                this.Period = Decimal.ToInt32(this.config.PeriodicitySynch);
 
                 timer.Start();
             }

@@ -18,7 +18,7 @@ namespace CyraVan {
         private static string COLUMN_STATE = "State";
         private static string COLUMN_CURRENT_ACTOR = "CurrentActor";
         private static string COLUMN_COMMENT = "Comment";
-        private static string COLUMN_TYPE = "type";
+        private static string COLUMN_TYPE = "Type";
 
         private DataGridView ImportantTasksGrid;
         private ContextMenuStrip popupMenu;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Net;
-using Word;
+using Microsoft.Office.Interop.Word;
 using ReminderCore;
 using DocEditorAddin.utils;
 
@@ -77,7 +77,7 @@ namespace DocEditorAddin.forms
         /// </summary>
         private void bg_DoWork(object sender, DoWorkEventArgs e)
         {
-            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance();
+            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
             MemoryStream ms = null;
             try
             {

@@ -15,7 +15,7 @@ namespace DocEditorAddin.utils
         /// <param name="isNew">Если true - то передается в качестве нового приложения, иначе как версия для основного приложения</param>
         public static bool? SendFile(string fileName, string fileId, FileStream fileStream, bool isNew)
         {
-            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance();
+            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
             DialogResult result = DialogResult.None;
             ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
 
@@ -54,7 +54,7 @@ namespace DocEditorAddin.utils
         /// <param name="name">Имя отправляемого файла</param>
         public static string SendFile(string cardId, FileStream fileStream, string name)
         {
-            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance();
+            DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
             ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
 
             return core.SendFile(cardId, fileStream, name);

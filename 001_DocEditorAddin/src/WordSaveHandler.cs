@@ -1,0 +1,509 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Text;
+using AddinExpress.MSO;
+using Word = Microsoft.Office.Interop.Word;
+using Microsoft.Office.Core;
+using System.Threading;
+using System.Windows.Forms;
+using System.IO;
+using DocEditorAddin.utils;
+using ReminderCore;
+using Core = ReminderCore.Core;
+
+namespace DocEditorAddin
+{
+    /// <summary>
+    /// Watches Word's DocumentBeforeSave event and uploads linked documents after they are saved.
+    /// The static CheckDoc methods read oWord, so an instance must be constructed before they
+    /// are called.
+    /// </summary>
+    class WordSaveHandler
+    {
+        /// <summary>
+        /// What a save is sent as: N asks (or uses the stored choice), T a new attachment, F a new
+        /// version.
+        /// </summary>
+        public enum lever { N, T, F }
+
+        /// <summary>
+        /// Handlers receive a null document and true as the last argument when the first attempt to
+        /// raise the event threw.
+        /// </summary>
+        public delegate void AfterSaveDelegate(Word.Document doc, String cardId, String attachId, Boolean isClosed);
+        public event AfterSaveDelegate AfterUiSaveEvent;
+        public event AfterSaveDelegate AfterAutoSaveEvent;
+        public event AfterSaveDelegate AfterSaveEvent;
+
+        /// <summary>
+        /// Consumed and reset by the next BeforeSave. While it is true, that save uploads
+        /// synchronously instead of from a background thread.
+        /// </summary>
+        public static bool isBeforeClose = false;
+        
+        /// <summary>
+        /// Set while the close-time upload runs, so the Save that CheckDoc issues does not start
+        /// a second upload.
+        /// </summary>
+        private bool saveLock = false;
+
+        private bool preserveBackgroundSave;
+
+
+        private static AddinModule oWord;
+
+        public WordSaveHandler(AddinModule oApp)
+        {
+            oWord = oApp;
+            oWord.adxWordEvents.DocumentBeforeSave += new ADXHostBeforeSave_EventHandler(oApp_DocumentBeforeSave);
+        }
+
+        public static bool isMissedBeforeSave = false;
+
+        private void oApp_DocumentBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
+        {
+            Word.Document doc = getActiveDocument(oWord.WordApp);
+            // A document that is already Saved has nothing pending, so no upload is started.
+            if (oWord.WordApp.Documents.Count == 0 || doc == null || doc.Saved || saveLock)
+                return;
+
+            // CheckDocByCardId sets this flag just before it re-saves the document. Skipping
+            // that one event keeps the re-save from being uploaded again.
+            if (isMissedBeforeSave)
+            {
+                isMissedBeforeSave = false;
+                return;
+            }
+
+            String cardId = DocEditorCore.GetCardId((doc));
+            String attachId = DocEditorCore.GetAttachId((doc));
+
+            // Only documents linked to a card or an attachment are handled.
+            if (String.IsNullOrEmpty(cardId) && String.IsNullOrEmpty(attachId))
+                return;
+
+            Boolean UiSave = e.SaveAsUI;
+            
+            // BeforeSave fires before the file is written, so the worker thread polls Saved until
+            // the write finishes.
+            if (!isBeforeClose)
+            {
+                ThreadStart work = delegate { Handle_WaitForAfterSave(doc, cardId, attachId, UiSave); };
+                new Thread(work).Start();
+            }
+            else
+            {
+                isBeforeClose = false;
+
+                if (oWord.WordApp == null || (oWord.WordApp != null && oWord.WordApp.Documents.Count == 0))
+                {
+                    return;
+                }
+
+                try
+                {
+                    try
+                    {
+                        try
+                        {
+                            // Must be set before CheckDoc, because CheckDoc may call
+                            // doc.Save() and raise this event again.
+                            saveLock = true;
+                            CheckDoc(doc, true, lever.N);
+                        }
+                        catch (Exception ex)
+                        {
+                            ReminderCore.Core.WriteLog("ERROR:" + ex.Message);
+                            ReminderCore.Core.WriteLog("STACK TRACE:" + ex.StackTrace);
+                        }
+                    }
+                    finally
+                    {
+                        saveLock = false;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
+                    MessageBox.Show(null, resources.GetString("error_FailedSend"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ReminderCore.Core.WriteLog("ERROR: " + ex.Message);
+                    if (Core.GetInstance(null).Config.IsLog)
+                    {
+                        ReminderCore.Core.WriteLog("TRACE: " + ex.StackTrace);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs on a worker thread, so event handlers run off the UI thread. If polling throws, the
+        /// exception is logged and no event is raised.
+        /// </summary>
+        private void Handle_WaitForAfterSave(Word.Document doc, string cardId, string attachId, bool UiSave)
+        {
+            Exception exep;
+
+            try
+            {
+                if (UiSave)
+                {
+                    while (isBusy(doc))
+                        Thread.Sleep(1);
+                }
+                // Polls every millisecond. It never returns if the document never reports Saved.
+                while (!doc.Saved)
+                    Thread.Sleep(1);
+            }
+            catch (Exception ex)
+            {
+                exep = ex;
+                Core.WriteLog("ERROR:" + exep.Message);
+                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                return;
+            }
+            try
+            {
+                if (UiSave)
+                {
+                    try
+                    {
+                        // Each event needs a subscriber. Raising one with none throws, and the
+                        // outer catch only logs it.
+                        if (doc.Saved)
+                            AfterUiSaveEvent(doc, cardId, attachId, false);
+                    }
+                    catch (Exception ex)
+                    {
+                        exep = ex;
+                        Core.WriteLog("ERROR:" + exep.Message);
+                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        AfterUiSaveEvent(null, cardId, attachId, true);
+                    }
+                }
+                else
+                {
+                    try
+                    {
+                        // Saved can turn false again if the document is edited after the wait loop
+                        // ends; that case is reported as an auto-save.
+                        if (!doc.Saved)
+                            AfterAutoSaveEvent(doc, cardId, attachId, false);
+                        else
+                            AfterSaveEvent(doc, cardId, attachId, false);
+                    }
+                    catch (Exception ex)
+                    {
+                        exep = ex;
+                        Core.WriteLog("ERROR:" + exep.Message);
+                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        AfterSaveEvent(null, cardId, attachId, true);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                exep = ex;
+                Core.WriteLog("ERROR:" + exep.Message);
+                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+            }
+            finally
+            {
+            }
+        }
+        
+        /// <summary>
+        /// Reports busy only when reading Application throws. Any successful read counts as not
+        /// busy.
+        /// </summary>
+        private bool isBusy(Word.Document oDocument)
+        {
+            try
+            {
+                Word.Application app = oDocument.Application;
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
+                return true;
+            }
+        }
+
+        private Word.Document getActiveDocument(Word._Application app)
+        {
+            try
+            {
+                return app.ActiveDocument;
+            }
+            catch (System.Runtime.InteropServices.COMException e)
+            {
+                Core.WriteLog("TRACE: " + e.Message);
+                Core.WriteLog("TRACE: " + e.StackTrace);
+            }
+            return null;
+        }
+        
+        /// <summary>
+        /// Takes the attachment id from the document's own properties.
+        /// </summary>
+        public static void CheckDoc(Word._Document doc, Boolean doNotAskVisible, lever isNewFlag)
+        {
+            if (oWord.WordApp == null || doc == null) return;
+            
+            String fieldId = DocEditorCore.GetAttachId(doc);
+
+            CheckDoc(doc, fieldId, doNotAskVisible, isNewFlag);
+        }
+
+        public static void CheckDoc(Word._Document doc, string fieldId, bool doNotAskVisible, lever isNewFlag)
+        {
+            if (oWord.WordApp == null || doc == null) return;
+
+            // Read-only is checked on the active document, not on doc.
+            if (!String.IsNullOrEmpty(fieldId) && !oWord.WordApp.ActiveDocument.ReadOnly)
+            {
+                DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
+                ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
+                
+                if (!core.IsTaskFinished(fieldId, null))
+                {
+                    Dictionary<string, bool> statuses = core.GetStatuses(fieldId);
+
+                    // Created even when not shown, because SaveAsNew is read from it below. The
+                    // statuses indexer throws if either key is missing.
+                    SendForm sendForm = new SendForm(doNotAskVisible, statuses);
+                    if (statuses != null
+                            && (statuses[Core.ADD_ATTACH_VERSION] || statuses[Core.ADD_ATTACH])
+                            && !Properties.Settings.Default.DO_NOT_ASK
+                            && doNotAskVisible)
+                    {
+                        DialogResult result = sendForm.ShowDialog();
+                        if (result == DialogResult.Cancel)
+                        {
+                            sendForm.Close();
+                            return;
+                        }
+                    }
+                    
+                    // DO_NOT_ASK set, doNotAskVisible false and flag N use the stored SAVE_AS_NEW.
+                    // Otherwise N uses the form's choice, T means true, and any other flag means
+                    // false.
+                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && lever.N.Equals(isNewFlag) ? Properties.Settings.Default.SAVE_AS_NEW
+                                          : (lever.N.Equals(isNewFlag) ? sendForm.SaveAsNew : (lever.T.Equals(isNewFlag) ? true : false));
+                    
+                    String attachName;
+                    if (isNew)
+                    {
+                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(fieldId));
+                        DialogResult result = attachmentNameForm.ShowDialog();
+                        if (result == DialogResult.Cancel)
+                        {
+                            attachmentNameForm.Close();
+                            return;
+                        }
+                        // For example, "Report" typed for "Doc1.docx" gives "Report.docx".
+                        attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(doc.Name);
+                    }
+                    else
+                    {
+                        attachName = doc.Name;
+                    }
+
+                    if (!sendForm.IsDisposed)
+                        sendForm.Close();
+
+                    string filePath = doc.FullName;
+                    
+                    // Saving first makes the copy hold the current content. isBeforeClose is
+                    // cleared so the BeforeSave raised here does not take the synchronous close
+                    // path.
+                    if (!doc.Saved)
+                    {
+                        isBeforeClose = false;
+                        doc.Save();
+                    }
+                    
+                    // These checks come after the local save, so the file is saved even when the
+                    // upload is refused. The messages appear only when doNotAskVisible is false.
+                    if (statuses != null && !statuses[Core.ADD_ATTACH_VERSION] && !isNew)
+                    {
+                        if (!doNotAskVisible)
+                        {
+                            MessageBox.Show(null, resources.GetString("warning_CantAddVersion"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        }
+                        return;
+                    }
+                    if (statuses != null && !statuses[Core.ADD_ATTACH] && isNew)
+                    {
+                        if (!doNotAskVisible)
+                        {
+                            MessageBox.Show(null, resources.GetString("creationOfNewAttachmentFromCurrentDisabled"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        }
+                        return;
+                    }
+
+                    // For example, "Doc1.docx" becomes "Doc1.docx.temp" in the temp folder. The
+                    // copy can be read while Word keeps the original open. Clearing read-only
+                    // first lets File.Copy overwrite a leftover copy.
+                    String  tempfile = System.IO.Path.GetTempPath() + doc.Name + ".temp";
+                    FileAttributeHelper.removeReadOnlyAttr(tempfile);
+                    System.IO.File.Copy(filePath, tempfile, true);
+
+                    FileStream fileToSend = null;
+                    fileToSend = System.IO.File.OpenRead(tempfile);
+
+                    Boolean isError = false;
+                    Boolean? sendResult = null;
+                    try
+                    {
+                        // A null result is counted as an error with no message here. A false
+                        // result shows the failure message.
+                        sendResult = SenderHelper.SendFile(attachName, fieldId, fileToSend, isNew);
+                        if (sendResult == null)
+                        {
+                            isError = true;
+                        }
+                        else if (!(bool)sendResult)
+                        {
+                            MessageBox.Show(null, resources.GetString("error_FailedSend"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            isError = true;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(null, resources.GetString("error_FailedSend"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        ReminderCore.Core.WriteLog("ERROR: " + ex.Message);
+                        if (core.Config.IsLog){
+                            ReminderCore.Core.WriteLog("TRACE: " + ex.StackTrace);
+                        }
+                        isError = true;
+                    }
+                    finally
+                    {
+                        // The stream must be closed before the temp file can be deleted.
+                        if (fileToSend != null)
+                            fileToSend.Close();
+                        FileAttributeHelper.removeReadOnlyAttr(tempfile);
+                        System.IO.File.Delete(tempfile);
+                    }
+                    
+                    if (!isError)
+                        MessageBox.Show(null, resources.GetString("info_SendSuccessful"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    
+                    ReminderCore.Core.ClearMemory();
+                }
+                else
+                {
+                    MessageBox.Show(null, resources.GetString("task_finished"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the card id from the document's own properties.
+        /// </summary>
+        public static void CheckDocByCardId(Word._Document doc)
+        {
+            if (oWord.WordApp == null || doc == null) return;
+
+            String cardId = DocEditorCore.GetCardId(doc);
+
+            CheckDocByCardId(doc, cardId);
+        }
+
+        public static void CheckDocByCardId(Word._Document doc, String cardId)
+        {
+            if (oWord.WordApp == null || doc == null) return;
+
+            // Only an empty string is rejected here; a null cardId passes this check.
+            if (!"".Equals(cardId) && !oWord.WordApp.ActiveDocument.ReadOnly)
+            {
+                DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
+
+                ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
+                if (!core.IsTaskFinished(null, cardId))
+                {
+                    string filePath = doc.FullName;
+                    bool isError = false;    
+                    string result;
+
+                    if (!doc.Saved)
+                    {
+                        isBeforeClose = false;
+                        doc.Save();
+                    }
+                        
+                    String tempfile = System.IO.Path.GetTempPath() + doc.Name + ".temp";
+                    FileAttributeHelper.removeReadOnlyAttr(tempfile);
+                    System.IO.File.Copy(filePath, tempfile, true);
+
+                    FileStream fileToSend = null;
+                    fileToSend = System.IO.File.OpenRead(tempfile);
+
+                    try
+                    {
+                        // On success the result is the new attachment id, which links later saves
+                        // to the attachment path.
+                        result = SenderHelper.SendFile(cardId, fileToSend, doc.Name);
+                        if (result == null)
+                        {
+                            isError = true;
+                        }
+                        else if (result.Contains("ERROR"))
+                        {
+                            MessageBox.Show(null, resources.GetString("error_FailedSend"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            isError = true;
+                        }
+                        if (!isError)
+                        {
+                            // The document is marked unsaved so the next Save writes the new
+                            // property. The skip flag makes the BeforeSave handler ignore that
+                            // Save.
+                            DocEditorCore.SetCustomProperty(doc, "prisalio_attach_id", result.ToString());
+                            doc.Saved = false;
+                            isMissedBeforeSave = true;
+                            doc.Save();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A message containing "500" gets its own server-error text.
+                        if (ex.Message.Contains("500"))
+                        {
+                            MessageBox.Show(null, resources.GetString("error_500"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        }
+                        else
+                        {
+                            MessageBox.Show(null, resources.GetString("error_FailedSend"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        }
+                        Core.WriteLog("ERROR: " + ex.Message);
+                        if (Core.GetInstance(null).Config.IsLog)
+                        {
+                            Core.WriteLog("TRACE: " + ex.StackTrace);
+                        }
+                        isError = true;
+                    }
+                    finally
+                    {
+                        if (fileToSend != null)
+                            fileToSend.Close();
+
+                        FileAttributeHelper.removeReadOnlyAttr(tempfile);
+                        System.IO.File.Delete(tempfile);
+                    }
+
+                    if (!isError)
+                        MessageBox.Show(null, resources.GetString("info_SendSuccessful"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    
+                    ReminderCore.Core.ClearMemory();
+                }
+                else
+                {
+                    MessageBox.Show(null, resources.GetString("task_finished"), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                }
+            }
+        }
+    }
+}
