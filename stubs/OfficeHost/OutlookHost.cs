@@ -1,6 +1,7 @@
-// Stand-in for Outlook with a COM add-in loaded: `OfficeHost outlook <add-in dll> [--version N] [mails.eml...]`.
+// Stand-in for Outlook with a COM add-in loaded: `OfficeHost outlook <add-in dll> [--version N] [--send file] [mails.eml...]`.
 // Creates the add-in module, hands it the application, opens an explorer window on the mails and
-// raises the module's startup and finalize events; opened mails raise NewInspector.
+// raises the module's startup and finalize events; opened mails raise NewInspector. A file after
+// --send comes in a new unsent mail, as Windows' "Send To > Mail Recipient" hands it to Outlook.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +20,16 @@ namespace OfficeHost
         {
             OutlookSession session = new OutlookSession(args);
             OutlookExplorer window = new OutlookExplorer(session);
-            window.Shown += delegate { session.Module.RaiseAddinStartupComplete(); };
+            window.Shown += delegate
+            {
+                session.Module.RaiseAddinStartupComplete();
+                foreach (string file in session.Sent)
+                {
+                    Outlook.MailItem mail = (Outlook.MailItem)session.App.CreateItem(Outlook.OlItemType.olMailItem);
+                    mail.Attachments.Add(file, Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
+                    mail.Display(false);
+                }
+            };
             window.Show();
             Application.Run(session);
             session.Module.RaiseAddinFinalize();
@@ -37,6 +47,11 @@ namespace OfficeHost
             if (at >= 0)
             {
                 version = rest[at + 1];
+                rest.RemoveRange(at, 2);
+            }
+            while ((at = rest.IndexOf("--send")) >= 0)
+            {
+                Sent.Add(Path.GetFullPath(rest[at + 1]));
                 rest.RemoveRange(at, 2);
             }
             App = new Outlook.Application(version);
@@ -64,6 +79,8 @@ namespace OfficeHost
         public Outlook.Application App { get; private set; }
         public ADXAddinModule Module { get; private set; }
         public List<Outlook.MailItem> Mails { get; private set; }
+        /// <summary>Files given after --send.</summary>
+        public List<string> Sent { get; } = new List<string>();
 
         void ExitWithLastExplorer(object sender, EventArgs e)
         {
