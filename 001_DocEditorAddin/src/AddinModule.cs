@@ -305,6 +305,7 @@ namespace DocEditorAddin
                         wf = new WaitingForm(versionsForm.SelectedAttachment, doc, documentsPath);
                         wf.setInformationMessage(resources.GetString("downloadingVersion"));
                         DialogResult waitingResult = wf.ShowDialog();
+                        documentsPath = wf.getDocumentsPath();
                         if (waitingResult == DialogResult.OK)
                         {
                             // The compare enums are looked up by name in the host's interop

@@ -287,6 +287,14 @@ namespace DocEditorAddin.forms
             return this.versionPath;
         }
 
+        /// <summary>
+        /// Папка скаченных версий (создаётся при первой загрузке)
+        /// </summary>
+        public string getDocumentsPath()
+        {
+            return this.documentsPath;
+        }
+
         #region ResourceDesigner
         /// <summary>
         /// Clean up any resources being used.

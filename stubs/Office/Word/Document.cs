@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 
@@ -113,12 +115,24 @@ namespace Microsoft.Office.Interop.Word
             this.doc = doc;
         }
 
-        /// <summary>Inserts the clipboard's picture here, as the first inline picture.</summary>
+        /// <summary>Inserts the clipboard's picture here, as the first inline picture; a read-only document takes no changes.</summary>
         public void Paste()
         {
-            Image image = Clipboard.GetImage();
+            if (doc.ReadOnly) throw new COMException("This command is not available because the document is read-only.");
+            Image image = Clipboard.GetImage() ?? KeptPicture();
             if (image == null) throw new InvalidOperationException("The clipboard holds no picture.");
             doc.InlineShapes.items.Insert(0, new InlineShape(doc, image));
+        }
+
+        /// <summary>
+        /// Mono's X11 clipboard hands no picture back through GetImage, but keeps the one last put on it
+        /// (its source data, emptied by Clear or by other data): that one is the clipboard's picture here.
+        /// </summary>
+        private static Image KeptPicture()
+        {
+            object kept = typeof(Clipboard).Assembly.GetType("System.Windows.Forms.XplatUIX11")
+                ?.GetField("Clipboard", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            return (Image)kept?.GetType().GetMethod("GetImage")?.Invoke(kept, null);
         }
     }
 
