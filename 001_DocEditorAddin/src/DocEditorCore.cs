@@ -315,6 +315,7 @@ namespace DocEditorAddin
                     // a failed GetResponse here is not caught by the catch above.
                     StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                     sr.ReadToEnd();
+                    sr.Close();
                 }
                 Disconnect();
             }
@@ -449,6 +450,7 @@ namespace DocEditorAddin
                     // before Disconnect.
                     StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                     sr.ReadToEnd();
+                    sr.Close();
                 }
                 Disconnect();
             }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ReminderCore;
 
@@ -62,6 +63,18 @@ namespace DocEditorAddin
 
         private void okButton_Click(object sender, EventArgs e)
         {
+            // The same rules as the Outlook add-in's Options page: an http(s) address, a login, and a
+            // password unless the Windows account is used. A rejected entry keeps the dialog open.
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
+            string error = !Regex.IsMatch(urlTextBox.Text.Trim().TrimEnd('/'),
+                "^(http)(s?)\\:\\/\\/[0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])*(:(0-9)*)*(\\/?)([a-zA-Z0-9\\-\\.\\?\\,\n\\'\\/\\\\\\+&%\\$#_]*)?$") ? "error_empty_url_msg"
+                : loginTextBox.Text.Trim().Length == 0 ? "error_empty_login_msg"
+                : passwordTextBox.Text.Length == 0 && !core.Config.UseUserWindows ? "error_empty_password_msg" : null;
+            if (error != null)
+            {
+                MessageBox.Show(this, resources.GetString(error), resources.GetString("dialogWindowCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             CoreConfig config = core.Config;
             config.WebServiceConfig.Url = urlTextBox.Text.Trim().TrimEnd('/');
             config.UserLogin = loginTextBox.Text.Trim();

@@ -424,8 +424,8 @@ namespace PrisalioServer
                 case "IsUserCanSelectMainAttachments":
                     Ent card = CardOf(S(q, "entityId"), null);
                     return Bool(card != null && Can(user, card.Type, "main"));
-                case "GetAttachmentName":
-                    return X("attachmentName", Resolve(Need(S(q, "attachmentId")), "name"));
+                case "GetAttachmentName": // without the extension: the client adds that of the file it sends
+                    return X("attachmentName", Path.GetFileNameWithoutExtension(Resolve(Need(S(q, "attachmentId")), "name")));
                 case "ValidationAttachAction":
                     return Statuses(user, S(q, "attachId"), S(q, "cardId"));
                 case "GetInfo":

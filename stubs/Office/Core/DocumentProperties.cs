@@ -66,7 +66,8 @@ namespace Microsoft.Office.Core
         {
             try
             {
-                using (ZipArchive zip = new ZipArchive(File.OpenRead(path), ZipArchiveMode.Read))
+                using (Stream file = File.OpenRead(path))
+                using (ZipArchive zip = new ZipArchive(file, ZipArchiveMode.Read))
                 {
                     ZipArchiveEntry entry = zip.GetEntry(Part);
                     if (entry == null) return;
@@ -89,7 +90,8 @@ namespace Microsoft.Office.Core
                 using (new ZipArchive(File.Create(path), ZipArchiveMode.Create)) { }
             try
             {
-                using (ZipArchive zip = new ZipArchive(File.Open(path, FileMode.Open, FileAccess.ReadWrite), ZipArchiveMode.Update))
+                using (Stream file = File.Open(path, FileMode.Open, FileAccess.ReadWrite))
+                using (ZipArchive zip = new ZipArchive(file, ZipArchiveMode.Update))
                 {
                     XElement properties = new XElement(Cp + "Properties", new XAttribute(XNamespace.Xmlns + "vt", Vt),
                         items.Select((p, i) => new XElement(Cp + "property",
