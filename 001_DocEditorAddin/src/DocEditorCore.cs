@@ -566,6 +566,7 @@ namespace DocEditorAddin
                 HttpWebResponse response = WebHelpers.MultipartFormDataPost(config.WebServiceConfig, url, "Reminder", filesToSend);
                 StreamReader sr = new StreamReader(response.GetResponseStream());
                 string emailData = sr.ReadToEnd();
+                sr.Close();
 
 
                 string urlToOpen = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "/open" +

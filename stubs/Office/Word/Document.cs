@@ -228,7 +228,8 @@ namespace Microsoft.Office.Interop.Word
             Dictionary<string, byte[]> parts = new Dictionary<string, byte[]>();
             try
             {
-                using (var zip = new System.IO.Compression.ZipArchive(File.OpenRead(path)))
+                using (Stream file = File.OpenRead(path))
+                using (var zip = new System.IO.Compression.ZipArchive(file))
                     foreach (var entry in zip.Entries)
                         using (Stream s = entry.Open())
                         using (MemoryStream m = new MemoryStream())
