@@ -1,6 +1,7 @@
 // Stand-in for the Add-in Express Outlook form (AddinExpress.OL.ADXOlForm): a form the host docks in
 // an explorer window. Docked, it is a child control: the region it is in shows and hides with it, and
-// Activated and Deactivate follow the focus entering and leaving it, as they do for a pane in Outlook.
+// Activated and Deactivate follow the focus entering and leaving it, as they do for a pane in Outlook;
+// a mouse press in it gives it the focus, as Outlook activates a pane that is clicked.
 using System;
 using System.Windows.Forms;
 
@@ -16,7 +17,7 @@ namespace AddinExpress.OL
         rsSliding
     }
 
-    public class ADXOlForm : Form
+    public class ADXOlForm : Form, IMessageFilter
     {
         private bool shown;
         private bool active;
@@ -35,18 +36,31 @@ namespace AddinExpress.OL
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            if (!TopLevel) Application.Idle += FollowFocus;
+            if (!TopLevel)
+            {
+                Application.Idle += FollowFocus;
+                Application.AddMessageFilter(this);
+            }
         }
 
         protected override void OnHandleDestroyed(EventArgs e)
         {
             Application.Idle -= FollowFocus;
+            Application.RemoveMessageFilter(this);
             if (active)
             {
                 active = false;
                 OnDeactivate(e);
             }
             base.OnHandleDestroyed(e);
+        }
+
+        /// <summary>A left or right button press on the form or a control in it gives the form the focus.</summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            Control target = (m.Msg == 0x201 || m.Msg == 0x204) && !ContainsFocus ? FromHandle(m.HWnd) : null;
+            if (target != null && (target == this || Contains(target))) Focus();
+            return false;
         }
 
         private void FollowFocus(object sender, EventArgs e)
