@@ -1,30 +1,13 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using Microsoft.Win32;
-using ReminderCore;
 using ReminderCore.notification;
-using Xunit;
 
 namespace Assistant.Tests
 {
     /// <summary>C1 notifications file, C5 configuration round trip (registry and userConfList.xml).</summary>
     [Collection("registry")]
-    public class CoreConfigTests : IDisposable
+    public class CoreConfigTests : TestEnvironment
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-tests-" + Guid.NewGuid().ToString("N"));
-
-        public CoreConfigTests()
-        {
-            Directory.CreateDirectory(dir);
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-        }
-
-        public void Dispose()
-        {
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
-        }
+        public CoreConfigTests() : base("assistant-tests-", Setup.ClearConfig) { }
 
         [Fact]
         public void NotificationsAreSavedAndLoadedBack()

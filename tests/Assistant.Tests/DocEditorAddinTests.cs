@@ -1,19 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using DocEditorAddin;
-using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -25,99 +10,15 @@ namespace Assistant.Tests
     /// rules they rest on.
     /// </summary>
     [Collection("registry")]
-    public class DocEditorAddinTests : IDisposable
+    public class DocEditorAddinTests : TestEnvironment
     {
         const string Attach1 = "76000000-0000-4000-8000-000000000001";         // card Doc1: three versions, barcode
         const string ContractAttach = "76000000-0000-4000-8000-000000000004";  // card Contract1: one version
         const string Contract1 = "73000000-0000-4000-8000-000000000001";
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-addin-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string opened;
-        readonly int port;
-        readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-        Server server;
+        public DocEditorAddinTests() : base("assistant-addin-tests-", Setup.Browser | Setup.Core | Setup.Culture) { }
 
-        public DocEditorAddinTests()
-        {
-            Directory.CreateDirectory(dir);
-            opened = Path.Combine(dir, "opened.txt");
-            string browser = Path.Combine(dir, "browser.exe");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
-            Process.Start("chmod", "+x " + browser).WaitForExit();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
-            Core.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            Core.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", Url);
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", Core.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-                key.SetValue("BROWSER", browser);
-            }
-        }
-
-        public void Dispose()
-        {
-            server?.Stop();
-            Singletons.Reset();
-            Thread.CurrentThread.CurrentCulture = culture;
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
-        }
-
-        string Url => "http://127.0.0.1:" + port + "/app";
-
-        void StartServer(bool contractAllowed = true)
-        {
-            string data = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
-            if (!contractAllowed)
-                data = data.Replace("\"name\": \"df$Contract\", \"allowCreate\": true", "\"name\": \"df$Contract\", \"allowCreate\": false");
-            string path = Path.Combine(dir, "data.json");
-            File.WriteAllText(path, data);
-            server = new Server(path) { Salt = "SALT_PLACEHOLDER" };
-            server.Start(port);
-        }
-
-        /// <summary>What OfficeHost does: create the module, hand it the host application, raise startup.</summary>
-        static AddinModule Start(object app)
-        {
-            var module = new AddinModule();
-            module.HostApplication = app;
-            module.RaiseAddinStartupComplete();
-            return module;
-        }
-
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static ADXCommandBarButton Bar(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXCommandBarButton>().Single(b => b.Caption == caption);
-
-        /// <summary>Runs the UI thread's messages (SendMessage) until done.</summary>
-        static void Until(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
-        string NewFile(string name)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, "content");
-            return path;
-        }
-
-        static Dictionary<string, string> Props(string name, string value) => new Dictionary<string, string> { { name, value } };
+        protected override Server NewServer(string path) => new Server(path) { Salt = "SALT_PLACEHOLDER" };
 
         static void AssertStatusButtons(ADXAddinModule m, bool version, bool attachment, bool compare, bool barcode)
         {
@@ -133,7 +34,7 @@ namespace Assistant.Tests
         [Fact]
         public void StartupShowsTheAllowedCreateButtonsAndCompareAndBarcodeOnlyInWord()
         {
-            StartServer(contractAllowed: false);
+            StartServer(data => data.Replace("\"name\": \"df$Contract\", \"allowCreate\": true", "\"name\": \"df$Contract\", \"allowCreate\": false"));
             AddinModule word = Start(new Word.Application { Visible = true });
             Until(() => !Ribbon(word, "Create contract").Visible);
             Assert.False(Bar(word, "Create contract").Visible);

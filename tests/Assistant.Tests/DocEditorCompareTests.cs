@@ -1,25 +1,10 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using DocEditorAddin;
 using DocEditorAddin.forms;
-using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace Assistant.Tests
@@ -30,49 +15,26 @@ namespace Assistant.Tests
     /// and their refusals. The add-in's dialogs and message boxes are answered while their loops run.
     /// </summary>
     [Collection("registry")]
-    public class DocEditorCompareTests : IDisposable
+    public class DocEditorCompareTests : TestEnvironment
     {
         const string Attach3 = "76000000-0000-4000-8000-000000000003";         // card Doc1, version 3 of three
         const string Attach1 = "76000000-0000-4000-8000-000000000001";         // its version 1
         const string ContractAttach = "76000000-0000-4000-8000-000000000004";  // one version only
         const string File2 = "77000000-0000-4000-8000-000000000002";           // the file of version 2
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-compare-tests-" + Guid.NewGuid().ToString("N"));
-        readonly int port;
-        readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-        readonly List<string> messages = new List<string>();
         readonly HeldLog log = new HeldLog();
-        Server server;
 
-        public DocEditorCompareTests()
+        public DocEditorCompareTests() : base("assistant-compare-tests-", Setup.Core | Setup.Culture)
         {
-            Directory.CreateDirectory(dir);
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
-            Core.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            Core.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", "http://127.0.0.1:" + port + "/app");
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", Core.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-            }
-            server = new Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")) { Salt = "SALT_PLACEHOLDER", Log = log };
-            server.Start(port);
+            StartServer();
         }
 
-        public void Dispose()
+        protected override Server NewServer(string path) => new Server(path) { Salt = "SALT_PLACEHOLDER", Log = log };
+
+        public override void Dispose()
         {
             log.Open.Set();
-            server.Stop();
-            Singletons.Reset();
-            Thread.CurrentThread.CurrentCulture = culture;
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
+            base.Dispose();
         }
 
         /// <summary>The server's request log; a request for a file waits in it while Open is reset.</summary>
@@ -93,28 +55,6 @@ namespace Assistant.Tests
             }
 
             public bool Saw(string text) { lock (Lines) return Lines.Any(l => l.Contains(text)); }
-        }
-
-        static AddinModule Start(Word.Application app)
-        {
-            var module = new AddinModule();
-            module.HostApplication = app;
-            module.RaiseAddinStartupComplete();
-            return module;
-        }
-
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static void Until(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
         }
 
         string NewFile(string name)

@@ -1,20 +1,5 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using DocEditorAddin;
-using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -25,93 +10,13 @@ namespace Assistant.Tests
     /// loopback port: what the server stored, which URL was opened, and the messages that refuse a create.
     /// </summary>
     [Collection("registry")]
-    public class DocEditorCreateTests : IDisposable
+    public class DocEditorCreateTests : TestEnvironment
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-create-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string opened;
-        readonly int port;
         readonly StringWriter log = new StringWriter();
-        readonly List<string> messages = new List<string>();
-        Server server;
 
-        public DocEditorCreateTests()
-        {
-            Directory.CreateDirectory(dir);
-            opened = Path.Combine(dir, "opened.txt");
-            string browser = Path.Combine(dir, "browser.exe");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
-            Process.Start("chmod", "+x " + browser).WaitForExit();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
-            Core.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            Core.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", Url);
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", Core.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-                key.SetValue("BROWSER", browser);
-            }
-        }
+        public DocEditorCreateTests() : base("assistant-create-tests-", Setup.Browser | Setup.Core) { }
 
-        public void Dispose()
-        {
-            server?.Stop();
-            Singletons.Reset();
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
-        }
-
-        string Url => "http://127.0.0.1:" + port + "/app";
-
-        /// <summary>The server with the sample data, changed by edit (e.g. a permission taken away).</summary>
-        void StartServer(Func<string, string> edit = null)
-        {
-            string data = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
-            string path = Path.Combine(dir, "data.json");
-            File.WriteAllText(path, edit == null ? data : edit(data));
-            server = new Server(path) { Salt = "SALT_PLACEHOLDER", Log = TextWriter.Synchronized(log) };
-            server.Start(port);
-        }
-
-        /// <summary>What OfficeHost does: create the module, hand it the host application, raise startup.</summary>
-        static AddinModule Start(object app)
-        {
-            var module = new AddinModule();
-            module.HostApplication = app;
-            module.RaiseAddinStartupComplete();
-            return module;
-        }
-
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static ADXCommandBarButton Bar(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXCommandBarButton>().Single(b => b.Caption == caption);
-
-        /// <summary>Runs click as a person would: each message box it shows is noted and closed with OK.</summary>
-        void Click(Action click)
-        {
-            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
-                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType() == text.DeclaringType && f.Visible).ToList())
-                    {
-                        messages.Add((string)text.GetValue(box));
-                        box.Close();
-                    }
-                };
-                timer.Start();
-                click();
-            }
-        }
+        protected override Server NewServer(string path) => new Server(path) { Salt = "SALT_PLACEHOLDER", Log = TextWriter.Synchronized(log) };
 
         string OpenedUrl()
         {
@@ -122,13 +27,6 @@ namespace Assistant.Tests
                 Thread.Sleep(20);
             }
             return File.ReadAllText(opened).Trim();
-        }
-
-        string NewFile(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
         }
 
         /// <summary>The server's file by id, with the name it keeps for it.</summary>
@@ -151,7 +49,7 @@ namespace Assistant.Tests
             Word.Document doc = app.Documents.Open(NewFile("report.docx", "quarterly figures"), false, true, null);
             doc.Saved = false;
 
-            Click(() => Ribbon(m, "Create task").PerformClick());
+            Answering(() => Ribbon(m, "Create task").PerformClick());
 
             Assert.Empty(messages);
             Assert.True(doc.Saved);
@@ -203,7 +101,7 @@ namespace Assistant.Tests
             AddinModule m = Start(app);
             app.Workbooks.Open(NewFile("prices.xlsx", "price list"), false, null);
 
-            Click(() => Bar(m, "Create document").PerformClick());
+            Answering(() => Bar(m, "Create document").PerformClick());
 
             Assert.Empty(messages);
             Assert.Equal(Tuple.Create("entityName:df$SimpleDoc", "*prices.xlsx", "price list"), Upload(OpenedUrl()));
@@ -217,7 +115,7 @@ namespace Assistant.Tests
             AddinModule m = Start(app);
             app.Documents.Open(NewFile("lease.docx", "lease terms"), false, true, null);
 
-            Click(() => Ribbon(m, "Create contract").PerformClick());
+            Answering(() => Ribbon(m, "Create contract").PerformClick());
 
             Assert.Empty(messages);
             Assert.Equal(Tuple.Create("entityName:df$Contract", "*lease.docx", "lease terms"), Upload(OpenedUrl()));
@@ -231,7 +129,7 @@ namespace Assistant.Tests
             AddinModule m = Start(app);
             app.Documents.Open(NewFile("report.docx", "quarterly figures"), false, true, null);
 
-            Click(() => Bar(m, "Create task").PerformClick());
+            Answering(() => Bar(m, "Create task").PerformClick());
 
             Assert.Equal(new[] { "You may not create tasks." }, messages);
             Assert.DoesNotContain("wscc", log.ToString());
@@ -246,7 +144,7 @@ namespace Assistant.Tests
             AddinModule m = Start(app);
             app.Documents.Open(NewFile("report.docx", "quarterly figures"), false, true, null);
 
-            Click(() => Ribbon(m, "Create document").PerformClick());
+            Answering(() => Ribbon(m, "Create document").PerformClick());
 
             Assert.Equal(new[] { "The document is larger than the server accepts." }, messages);
             Assert.DoesNotContain("wseuc", log.ToString());

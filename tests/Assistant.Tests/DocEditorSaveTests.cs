@@ -1,22 +1,10 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using DocEditorAddin;
 using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -28,7 +16,7 @@ namespace Assistant.Tests
     /// and the rules they rest on. The add-in's modal dialogs are answered as they open.
     /// </summary>
     [Collection("registry")]
-    public class DocEditorSaveTests : IDisposable
+    public class DocEditorSaveTests : TestEnvironment
     {
         const string Doc1 = "72000000-0000-4000-8000-000000000001", Contract1 = "73000000-0000-4000-8000-000000000001";
         const string Attach1 = "76000000-0000-4000-8000-000000000001";         // Doc1's attachment, three versions; the user may choose the main one
@@ -38,33 +26,14 @@ namespace Assistant.Tests
         static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(AddinModule).Assembly
             .GetType("DocEditorAddin.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-save-tests-" + Guid.NewGuid().ToString("N"));
-        readonly int port;
-        readonly List<string> messages = new List<string>();
         readonly HashSet<Form> seen = new HashSet<Form>();
         readonly System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 20 };
         /// <summary>Answers a dialog the add-in shows: the form and, for a message box, its text.</summary>
         Action<Form, string> answer;
-        Server server;
 
-        public DocEditorSaveTests()
+        public DocEditorSaveTests() : base("assistant-save-tests-", Setup.Core)
         {
-            Directory.CreateDirectory(dir);
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
             Settings.Reset();
-            Core.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            Core.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", Url);
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", Core.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-            }
             dialogs.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -83,28 +52,16 @@ namespace Assistant.Tests
             dialogs.Start();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             dialogs.Dispose();
-            server?.Stop();
-            Singletons.Reset();
+            base.Dispose();
             Settings.Reset();
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
         }
 
-        string Url => "http://127.0.0.1:" + port + "/app";
+        protected override Server NewServer(string path) => new Server(path) { Salt = "SALT_PLACEHOLDER" };
 
         static string Text(string key) => Resources.GetString(key);
-
-        void StartServer(Func<string, string> edit = null)
-        {
-            string path = Path.Combine(dir, "data.json");
-            string data = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
-            File.WriteAllText(path, edit == null ? data : edit(data));
-            server = new Server(path) { Salt = "SALT_PLACEHOLDER" };
-            server.Start(port);
-        }
 
         /// <summary>The user's answer: in the send dialog version or new attachment and "do not ask again", in the name dialog the name; OK.</summary>
         void Answer(Form form, bool asNew = false, bool doNotAsk = false, string name = null)
@@ -149,42 +106,6 @@ namespace Assistant.Tests
                 core.Disconnect();
             }
         }
-
-        /// <summary>What OfficeHost does: create the module, hand it the host application, raise startup.</summary>
-        static AddinModule Start(object app)
-        {
-            var module = new AddinModule();
-            module.HostApplication = app;
-            module.RaiseAddinStartupComplete();
-            return module;
-        }
-
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static ADXCommandBarButton Bar(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXCommandBarButton>().Single(b => b.Caption == caption);
-
-        /// <summary>Runs the UI thread's messages (SendMessage, the dialogs' timer) until done.</summary>
-        static void Until(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
-        string NewFile(string name, string text = "content")
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        static Dictionary<string, string> Props(string name, string value) => new Dictionary<string, string> { { name, value } };
 
         /// <summary>The card's attachments as the server keeps them, read through the add-in's core.</summary>
         static List<Entity> Attachments(string card)

@@ -1,25 +1,11 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using CyraVan;
-using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Assistant.Tests
@@ -30,63 +16,16 @@ namespace Assistant.Tests
     /// against the server stand-in on a free loopback port; message boxes are answered by clicking their buttons.
     /// </summary>
     [Collection("registry")]
-    public class OutlookCreateTests : IDisposable
+    public class OutlookCreateTests : TestEnvironment
     {
         const int ButtonsVisibleEvent = 1600;
         static readonly Type BoxType = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
         static readonly ResourceManager Texts = new ResourceManager("CyraVan.Properties.Resources", typeof(AddinModule).Assembly);
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-outlook-create-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string opened, usersConf = CoreIT.USERS_CONF_PATH, reminderConf = CoreIT.REMINDER_CONF_PATH;
-        readonly int port;
-        Server server;
         Outlook.Application app;
         Outlook.Explorer explorer;
 
-        public OutlookCreateTests()
-        {
-            Directory.CreateDirectory(dir);
-            opened = Path.Combine(dir, "opened.txt");
-            string browser = Path.Combine(dir, "browser.exe");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
-            Process.Start("chmod", "+x " + browser).WaitForExit();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
-            CoreIT.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            CoreIT.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", Url);
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", CoreIT.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-                key.SetValue("BROWSER", browser);
-            }
-        }
-
-        public void Dispose()
-        {
-            server?.Stop();
-            Singletons.Reset();
-            CoreIT.USERS_CONF_PATH = usersConf;
-            CoreIT.REMINDER_CONF_PATH = reminderConf;
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
-        }
-
-        string Url => "http://127.0.0.1:" + port + "/app";
-
-        void StartServer(string from = null, string to = null)
-        {
-            string data = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
-            string path = Path.Combine(dir, "data.json");
-            File.WriteAllText(path, from == null ? data : data.Replace(from, to));
-            server = new Server(path);
-            server.Start(port);
-        }
+        public OutlookCreateTests() : base("assistant-outlook-create-tests-", Setup.Browser | Setup.CoreIT) { }
 
         /// <summary>What OfficeHost does: module, application, explorer, startup; returns once the add-in is idle.</summary>
         AddinModule Start()
@@ -125,20 +64,6 @@ namespace Assistant.Tests
             return mail;
         }
 
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static void Until(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
         string OpenedUrl()
         {
             Until(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
@@ -166,7 +91,7 @@ namespace Assistant.Tests
             return null;
         });
 
-        static string Text(Task<string> box)
+        string Text(Task<string> box)
         {
             Until(() => box.IsCompleted);
             return box.GetAwaiter().GetResult();
@@ -265,7 +190,7 @@ namespace Assistant.Tests
         [InlineData("No")]
         public void AttachmentsOverTheServerLimitAreDroppedAfterAsking(string answer)
         {
-            StartServer("\"maxFileSize\": 10", "\"maxFileSize\": 1");
+            StartServer(data => data.Replace("\"maxFileSize\": 10", "\"maxFileSize\": 1"));
             AddinModule m = Start();
             Select("Big scan", ("scan.bin", new byte[1024 * 1024 + 1]), Bytes("note.txt", "small note"));
 
@@ -309,7 +234,7 @@ namespace Assistant.Tests
         [InlineData("Создать договор", "\"df$Contract\": \"create,update\"", "error_PermissionCreateContract")]
         public void RefusedPermissionGivesItsMessage(string button, string permission, string message)
         {
-            StartServer(permission, permission.Replace("create,", ""));
+            StartServer(data => data.Replace(permission, permission.Replace("create,", "")));
             AddinModule m = Start();
             Select("Supplier offer");
 

@@ -1,13 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using CyraVan;
-using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Assistant.Tests
@@ -18,7 +9,7 @@ namespace Assistant.Tests
     /// add-in: the module gets the application, and every opened inspector raises NewInspector.
     /// </summary>
     [Collection("registry")]
-    public class OutlookMarkedMailTests : IDisposable
+    public class OutlookMarkedMailTests : TestEnvironment
     {
         const string Marker = "<input type=\"hidden\" id=\"prisalio\" name=\"prisalio\" value=\"THESIS\"/>";
 
@@ -58,19 +49,9 @@ namespace Assistant.Tests
             "--b1--",
             "");
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-marked-mail-tests-" + Guid.NewGuid().ToString("N"));
-        readonly List<int> messages = new List<int>();
+        readonly List<int> sent = new List<int>();
 
-        public OutlookMarkedMailTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Singletons.Reset();
-            Directory.Delete(dir, true);
-        }
+        public OutlookMarkedMailTests() : base("assistant-marked-mail-tests-", Setup.Reset) { }
 
         /// <summary>What OfficeHost does: the module gets the application; an opened inspector raises NewInspector.</summary>
         Outlook.Application Start(string version)
@@ -78,17 +59,10 @@ namespace Assistant.Tests
             var app = new Outlook.Application(version);
             var module = new AddinModule();
             module.HostApplication = app;
-            module.OnSendMessage += (sender, e) => messages.Add(e.Message);
+            module.OnSendMessage += (sender, e) => sent.Add(e.Message);
             ADXOutlookAppEvents events = module.GetContainer().Components.OfType<ADXOutlookAppEvents>().Single();
             app.Inspectors.NewInspector += inspector => events.RaiseNewInspector(inspector, "Inbox");
             return app;
-        }
-
-        string Write(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
         }
 
         /// <summary>Runs the UI thread's messages until the add-in has handled the ones queued so far.</summary>
@@ -96,13 +70,13 @@ namespace Assistant.Tests
         {
             AddinModule.CurrentInstance.SendMessage(0, IntPtr.Zero, IntPtr.Zero);
             var watch = Stopwatch.StartNew();
-            while (!messages.Contains(0))
+            while (!sent.Contains(0))
             {
                 Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            messages.Remove(0);
+            sent.Remove(0);
         }
 
         static Outlook.MailItem Shown(Outlook.Application app)
@@ -139,7 +113,7 @@ namespace Assistant.Tests
         public void SavedMarkedMailIsReplacedByACleanUnsentCopy()
         {
             Outlook.Application app = Start("16.0.0.0");
-            Outlook.MailItem mail = Outlook.MailItem.Load(app, Write("marked.eml", Eml));
+            Outlook.MailItem mail = Outlook.MailItem.Load(app, NewFile("marked.eml", Eml));
             mail.Display(false);
             Settle();
 
@@ -154,7 +128,7 @@ namespace Assistant.Tests
         {
             Outlook.Application app = Start("9.0.0.3821");
             var mail = (Outlook.MailItem)app.CreateItem(Outlook.OlItemType.olMailItem);
-            mail.Attachments.Add(Write("marked.eml", Eml.Replace("To: Anna <anna@example.org>, bob@example.org\r\n", "")), Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
+            mail.Attachments.Add(NewFile("marked.eml", Eml.Replace("To: Anna <anna@example.org>, bob@example.org\r\n", "")), Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
             mail.Display(false);
             Settle();
 
@@ -171,7 +145,7 @@ namespace Assistant.Tests
         public void UnmarkedOrUnsavedMailsAreLeftAlone()
         {
             Outlook.Application app = Start("9.0.0.3821");
-            string unmarked = Write("unmarked.eml", Eml.Replace("THESIS", "OTHER"));
+            string unmarked = NewFile("unmarked.eml", Eml.Replace("THESIS", "OTHER"));
             Outlook.MailItem plain = Outlook.MailItem.Load(app, unmarked);
             var draft = (Outlook.MailItem)app.CreateItem(Outlook.OlItemType.olMailItem);
             draft.HTMLBody = "<p>draft</p>" + Marker;

@@ -1,25 +1,11 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Resources;
-using System.Threading;
-using System.Windows.Forms;
-using AddinExpress.MSO;
 using AddinExpress.OL;
 using CyraVan;
 using Microsoft.Win32;
-using PrisalioServer;
-using ReminderCore;
 using ReminderCore.utils;
-using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Assistant.Tests
@@ -30,7 +16,7 @@ namespace Assistant.Tests
     /// a free loopback port; then the rules under them.
     /// </summary>
     [Collection("registry")]
-    public class OutlookPaneTests : IDisposable
+    public class OutlookPaneTests : TestEnvironment
     {
         const string Task1 = "71000000-0000-4000-8000-000000000001";
         const string Task4Info = "75000000-0000-4000-8000-000000000004";
@@ -42,69 +28,28 @@ namespace Assistant.Tests
         static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(AddinModule).Assembly
             .GetType("CyraVan.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-outlook-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string opened;
-        readonly int port;
-        readonly string usersConf = CoreIT.USERS_CONF_PATH, reminderConf = CoreIT.REMINDER_CONF_PATH, logsPath = CoreIT.USER_LOGS_PATH;
+        readonly string logsPath = CoreIT.USER_LOGS_PATH;
         readonly List<Form> windows = new List<Form>();
-        readonly List<string> messages = new List<string>();
-        Server server;
 
-        public OutlookPaneTests()
+        public OutlookPaneTests() : base("assistant-outlook-tests-", Setup.Browser | Setup.CoreIT)
         {
-            Directory.CreateDirectory(dir);
-            opened = Path.Combine(dir, "opened.txt");
-            string browser = Path.Combine(dir, "browser.exe");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
-            Process.Start("chmod", "+x " + browser).WaitForExit();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Singletons.Reset();
             Settings.Reset();
             Settings["VISIBLE_PANE"] = true;
             Settings.Save();
-            CoreIT.USERS_CONF_PATH = Path.Combine(dir, "userConfList.xml");
-            CoreIT.REMINDER_CONF_PATH = Path.Combine(dir, "assistantConf.xml");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
-            {
-                key.SetValue("APP_URL", Url);
-                key.SetValue("APP_LOGIN", "admin");
-                key.SetValue("APP_PASSWORD", CoreIT.Encrypt("admin"));
-                key.SetValue("DOMAIN", "");
-                key.SetValue("BROWSER", browser);
-            }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (Form window in windows) window.Dispose();
             RunningCore?.Timer?.Stop();
-            server?.Stop();
-            Singletons.Reset();
+            base.Dispose();
             Settings.Reset();
-            CoreIT.USERS_CONF_PATH = usersConf;
-            CoreIT.REMINDER_CONF_PATH = reminderConf;
             CoreIT.USER_LOGS_PATH = logsPath;
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvobex\\Config", false);
-            Directory.Delete(dir, true);
         }
-
-        string Url => "http://127.0.0.1:" + port + "/app";
 
         /// <summary>The running core, if one has been created.</summary>
         static ImportantCardCore RunningCore =>
             (ImportantCardCore)typeof(CoreIT).GetField("core", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        void StartServer(Func<string, string> edit = null)
-        {
-            string data = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
-            string path = Path.Combine(dir, "data.json");
-            File.WriteAllText(path, edit == null ? data : edit(data));
-            server = new Server(path);
-            server.Start(port);
-        }
 
         /// <summary>What OfficeHost does: the module gets the application, the explorers dock the pane, then startup.</summary>
         AddinModule Start(int explorers, out List<ImportantCardsPane> panes)
@@ -164,12 +109,6 @@ namespace Assistant.Tests
             return core;
         }
 
-        static ADXRibbonButton Ribbon(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXRibbonButton>().Single(b => b.Caption == caption);
-
-        static ADXCommandBarButton Bar(ADXAddinModule m, string caption) =>
-            m.GetContainer().Components.OfType<ADXCommandBarButton>().Single(b => b.Caption == caption);
-
         static T Part<T>(object owner, string field) =>
             (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
@@ -187,41 +126,12 @@ namespace Assistant.Tests
 
         static int Row(ImportantCardsPane pane, string name) => Names(pane).IndexOf(name);
 
-        /// <summary>Runs the UI thread's messages (BeginInvoke, SendMessage, timers, idle) until done.</summary>
-        void Until(Func<bool> done)
+        /// <summary>Until also closes the message boxes and raises idle (BeginInvoke, SendMessage, timers, idle).</summary>
+        protected override void Pump()
         {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out; messages: " + string.Join(" | ", messages));
-                CloseMessageBoxes();
-                Application.DoEvents();
-                Application.RaiseIdle(EventArgs.Empty);
-                Thread.Sleep(10);
-            }
-        }
-
-        /// <summary>Notes the text of each open message box and closes it, as a person clicking OK.</summary>
-        void CloseMessageBoxes()
-        {
-            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
-                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType() == text.DeclaringType && f.Visible).ToList())
-            {
-                messages.Add((string)text.GetValue(box));
-                box.Close();
-            }
-        }
-
-        /// <summary>Runs action while the message boxes it shows are answered.</summary>
-        void Answering(Action action)
-        {
-            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) => CloseMessageBoxes();
-                timer.Start();
-                action();
-            }
+            CloseMessageBoxes();
+            Application.DoEvents();
+            Application.RaiseIdle(EventArgs.Empty);
         }
 
         string[] Opened(int count)

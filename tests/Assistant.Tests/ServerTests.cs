@@ -1,22 +1,11 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
-using PrisalioServer;
-using ReminderCore;
-using Xunit;
 
 namespace Assistant.Tests
 {
     /// <summary>The core library's calls against the server stand-in started on a free loopback port with its sample data.</summary>
     [Collection("registry")]
-    public class ServerTests : IDisposable
+    public class ServerTests : TestEnvironment
     {
         const string User = "60000000-0000-4000-8000-000000000001";
         const string Task1 = "71000000-0000-4000-8000-000000000001", Task2 = "71000000-0000-4000-8000-000000000002", Task3 = "71000000-0000-4000-8000-000000000003";
@@ -24,32 +13,7 @@ namespace Assistant.Tests
         const string Attach1 = "76000000-0000-4000-8000-000000000001", Attach1v2 = "76000000-0000-4000-8000-000000000002", Attach1v3 = "76000000-0000-4000-8000-000000000003";
         const string DeletedCardAttach = "76000000-0000-4000-8000-000000000005";
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "assistant-server-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string browser, opened;
-        readonly int port;
-        Server server;
-
-        public ServerTests()
-        {
-            Directory.CreateDirectory(dir);
-            browser = Path.Combine(dir, "browser.exe");
-            opened = Path.Combine(dir, "opened.txt");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
-            Process.Start("chmod", "+x " + browser).WaitForExit();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-        }
-
-        public void Dispose()
-        {
-            server?.Stop();
-            Singletons.Reset();
-            Directory.Delete(dir, true);
-        }
-
-        string Url => "http://127.0.0.1:" + port + "/app";
+        public ServerTests() : base("assistant-server-tests-", Setup.Browser | Setup.Reset) { }
 
         Core Start(string auth = "STD", string crypt = "MD5", int maxSessions = 10, string password = "admin", string domain = null)
         {
