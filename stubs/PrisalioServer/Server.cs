@@ -15,14 +15,14 @@ using System.Xml.Linq;
 
 namespace PrisalioServer
 {
-    /// <summary>The server: start it on a port with a data file; Auth (STD/AD), Crypt (MD5/SHA), Salt and MaxSessions are its settings.</summary>
+    /// <summary>The server: start it on a port with a data file; Auth (STD/AD), Crypt (MD5/SHA), Salt and MaxUsers are its settings.</summary>
     public class Server
     {
         static readonly XNamespace Ns = "urn:assistant", Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly string[] FinishedStates = { "Finished", "Completed", "Canceled" };
 
         public string Auth = "STD", Crypt = "MD5", Salt = "";
-        public int MaxSessions = 10;
+        public int MaxUsers = 10;
         public TextWriter Log;
 
         class Val { public string T, V; }
@@ -472,7 +472,8 @@ namespace PrisalioServer
             else
                 user = entities.FirstOrDefault(e => e.Type == "sec$User" && Resolve(e, "login") == login && Hash(passwords[e.Id]) == password);
             if (user == null) throw new Fault("wrong login or password");
-            if (sessions.Count >= MaxSessions) throw new Fault("active user count exceeded");
+            // The limit counts the users that hold a session: a user who has one always gets another.
+            if (!sessions.ContainsValue(user) && sessions.Values.Distinct().Count() >= MaxUsers) throw new Fault("active user count exceeded");
             string id = Guid.NewGuid().ToString();
             sessions[id] = user;
             return id;

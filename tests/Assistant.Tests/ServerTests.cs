@@ -15,11 +15,11 @@ namespace Assistant.Tests
 
         public ServerTests() : base("assistant-server-tests-", Setup.Browser | Setup.Reset) { }
 
-        Core Start(string auth = "STD", string crypt = "MD5", int maxSessions = 10, string password = "admin", string domain = null)
+        Core Start(string auth = "STD", string crypt = "MD5", int maxUsers = 10, string password = "admin", string domain = null)
         {
             server = new Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"))
             {
-                Auth = auth, Crypt = crypt, Salt = "SALT_PLACEHOLDER", MaxSessions = maxSessions,
+                Auth = auth, Crypt = crypt, Salt = "SALT_PLACEHOLDER", MaxUsers = maxUsers,
             };
             server.Start(port);
             Core core = Core.GetInstance(new CoreConfig { WebServiceConfig = new WebServiceConfig() });
@@ -72,14 +72,16 @@ namespace Assistant.Tests
         }
 
         [Fact]
-        public void WrongPasswordAndSessionLimitGiveTheAddinsMessages()
+        public void WrongPasswordAndUserLimitGiveTheAddinsMessages()
         {
-            Core core = Start(maxSessions: 1, password: "wrong");
+            Core core = Start(maxUsers: 1, password: "wrong");
             Assert.Equal("Login error", Assert.Throws<Exception>(() => core.Connect()).Message);
 
+            // The limit counts users: the one logged-in user gets more sessions, a second user is refused.
             var other = new WebServiceClient(core.Config.WebServiceConfig, core.Config);
             Assert.False(other.GetAuthType());
-            Assert.NotNull(other.Login("admin", Core.GetMd5Hash("admin"), "en"));
+            Assert.NotNull(other.Login("clerk", Core.GetMd5Hash("clerk"), "en"));
+            Assert.NotNull(other.Login("clerk", Core.GetMd5Hash("clerk"), "en"));
             core.Config.UserPassword = Core.Encrypt("admin");
             Assert.Equal("Active user count exceeded", Assert.Throws<Exception>(() => core.Connect()).Message);
         }
