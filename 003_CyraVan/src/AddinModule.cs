@@ -309,14 +309,9 @@ namespace CyraVan
         private void OpenFile(string sFile) {
             
             byte[] file = File.ReadAllBytes(sFile);
-            // With no backslash in the path, the whole string is used as the file name.
-            int i = sFile.LastIndexOf('\\');
+            // The name is the file name of the path.
             int m = sFile.LastIndexOf('.');
-            string name;
-            if (i > 0)
-                name = sFile.Substring(i + 1);
-            else
-                name = sFile.Substring(0);
+            string name = Path.GetFileName(sFile);
 
             ((ImportantCardCore)core).addFileInDocument(name, file);
 

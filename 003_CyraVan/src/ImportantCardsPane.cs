@@ -453,21 +453,11 @@ namespace CyraVan {
         {
             Byte[] bytes = System.IO.File.ReadAllBytes(sFile);
 
-            // The name is the text after the last backslash. For example, "C:\docs\a.txt" gives
-            // "a.txt". A path with no backslash is used whole. The dot position xo is computed but
-            // not used.
-            int x = sFile.LastIndexOf('\\');
+            // The name is the file name of the path. For example, "C:\docs\a.txt" gives
+            // "a.txt". The dot position xo is computed but not used.
             int xo = sFile.LastIndexOf('.');
 
-            String FileName;
-            if (x > 0)
-            {
-                FileName = sFile.Substring(x + 1);
-            }
-            else
-            {
-                FileName = sFile.Substring(0);
-            }
+            String FileName = System.IO.Path.GetFileName(sFile);
 
             ((ImportantCardCore)core).addFileInDocument(FileName, bytes);
 

@@ -172,8 +172,8 @@ namespace Assistant.Tests
             string file = Path.Combine(dir, "report.txt");
             File.WriteAllText(file, "quarterly report");
             DataGridView grid = Descendants(pane).OfType<DataGridView>().Single();
-            // As Windows hands the dropped file over: its full path with backslashes.
-            var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file.Replace('/', '\\') }), 0, 10, 10, DragDropEffects.Copy, DragDropEffects.None);
+            // As a file window hands the dropped file over: its full path; the stored name is the file name alone.
+            var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 10, 10, DragDropEffects.Copy, DragDropEffects.None);
             foreach (string raise in new[] { "OnDragEnter", "OnDragDrop" })
                 typeof(Control).GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { drop });
 
