@@ -269,11 +269,18 @@ namespace PrisalioServer
                 if (Log != null) Log.WriteLine("{0} {1} -> {2} {3}", c.Request.HttpMethod, c.Request.Url.PathAndQuery, status, call);
             }
             answer = text != null ? Encoding.UTF8.GetBytes(text) : answer;
-            c.Response.StatusCode = status;
-            c.Response.ContentType = type;
-            c.Response.ContentLength64 = answer.Length;
-            c.Response.OutputStream.Write(answer, 0, answer.Length);
-            c.Response.Close();
+            try
+            {
+                c.Response.StatusCode = status;
+                c.Response.ContentType = type;
+                c.Response.ContentLength64 = answer.Length;
+                c.Response.OutputStream.Write(answer, 0, answer.Length);
+                c.Response.Close();
+            }
+            catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException || e is IOException)
+            {
+                // The server was stopped, or the client went away, before the answer was sent.
+            }
         }
 
         static byte[] ReadAll(Stream s)

@@ -93,8 +93,9 @@ namespace Assistant.Tests
         }
 
         /// <summary>Changes a card's state on the server (as another user of the web client would).</summary>
-        static void SetState(string meta, string card, string state)
+        void SetState(string meta, string card, string state)
         {
+            Idle();
             Core core = Core.GetInstance(null);
             core.Connect();
             try
@@ -108,8 +109,9 @@ namespace Assistant.Tests
         }
 
         /// <summary>The card's attachments as the server keeps them, read through the add-in's core.</summary>
-        static List<Entity> Attachments(string card)
+        List<Entity> Attachments(string card)
         {
+            Idle();
             Core core = Core.GetInstance(null);
             core.Connect();
             try

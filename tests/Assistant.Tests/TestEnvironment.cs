@@ -127,12 +127,18 @@ namespace Assistant.Tests
             server.Start(port);
         }
 
-        /// <summary>What OfficeHost does for Word/Excel: create the module, hand it the host application, raise startup.</summary>
-        protected static DocEditorAddin.AddinModule Start(object app)
+        /// <summary>
+        /// What OfficeHost does for Word/Excel: create the module, hand it the host application, raise startup; then wait,
+        /// as a person would, until the startup's own login has ended and its buttons message (1500) has arrived.
+        /// </summary>
+        protected DocEditorAddin.AddinModule Start(object app)
         {
             var module = new DocEditorAddin.AddinModule();
+            bool started = false;
+            module.OnSendMessage += (s, e) => started |= e.Message == 1500;
             module.HostApplication = app;
             module.RaiseAddinStartupComplete();
+            Until(() => started);
             return module;
         }
 
@@ -152,6 +158,22 @@ namespace Assistant.Tests
                 Pump();
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// Waits until the add-in's core has held no login for a moment, so that a test's own use of the shared core
+        /// does not overlap the add-in's background status reloads.
+        /// </summary>
+        protected void Idle()
+        {
+            FieldInfo logins = typeof(Core).GetField("loginCounter", BindingFlags.NonPublic | BindingFlags.Instance);
+            Core core = Core.GetInstance(null);
+            var quiet = Stopwatch.StartNew();
+            Until(() =>
+            {
+                if ((int)logins.GetValue(core) > 0) quiet.Restart();
+                return quiet.ElapsedMilliseconds > 300;
+            });
         }
 
         /// <summary>One round of Until.</summary>
