@@ -40,12 +40,7 @@ namespace Assistant.Tests
             Until(() => ready);
             // The pane's refresh holds the core's lock for a while after startup.
             var core = (ImportantCardCore)ImportantCardCore.GetInstance();
-            var quiet = Stopwatch.StartNew();
-            Until(() =>
-            {
-                if (core.IsLock) quiet.Restart();
-                return quiet.ElapsedMilliseconds > 300;
-            });
+            Quiet(() => core.IsLock);
             return module;
         }
 

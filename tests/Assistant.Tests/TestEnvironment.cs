@@ -168,10 +168,16 @@ namespace Assistant.Tests
         {
             FieldInfo logins = typeof(Core).GetField("loginCounter", BindingFlags.NonPublic | BindingFlags.Instance);
             Core core = Core.GetInstance(null);
+            Quiet(() => (int)logins.GetValue(core) > 0);
+        }
+
+        /// <summary>Runs Until busy has been false for 300 ms on end.</summary>
+        protected void Quiet(Func<bool> busy)
+        {
             var quiet = Stopwatch.StartNew();
             Until(() =>
             {
-                if ((int)logins.GetValue(core) > 0) quiet.Restart();
+                if (busy()) quiet.Restart();
                 return quiet.ElapsedMilliseconds > 300;
             });
         }
