@@ -359,8 +359,15 @@ namespace ReminderCore
                         {
                             string temp = ws.WebServiceUrl;
                             ws.WebServiceUrl = ws.WebServiceUrl.Replace("-portal", "");
-                            ws.GetAuthType(); //Require to cause inner exception
-                            ws.WebServiceUrl = temp;
+                            try
+                            {
+                                ws.GetAuthType(); //Require to cause inner exception
+                            }
+                            finally
+                            {
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(temp);
+                                ws.setWebServiceTimeout(5000);
+                            }
                             throw new Exception("error_WebServiceClient_OldVersion");
                         }
                         else
@@ -526,9 +533,10 @@ namespace ReminderCore
 
                     if (loginCounter == 1)
                     {
-                        DecrementLoginCounter();
-                        ws.Logout(sessionId);
+                        String closing = sessionId;
                         sessionId = null;
+                        DecrementLoginCounter();
+                        ws.Logout(closing);
                     }
                     else
                     {
@@ -775,17 +783,23 @@ namespace ReminderCore
                 try
                 {
                     ReferenceHelper.useWindowsUser = config.UseUserWindows.ToString();
-                    this.Login(config.UserLogin, getPassword(), config.Locale, config.WebServiceConfig.ProxyDomain);
+                    String mes = this.Login(config.UserLogin, getPassword(), config.Locale, config.WebServiceConfig.ProxyDomain);
+                    if (mes != null)
+                        throw new Exception(mes);
                     string combinedStatus = ws.IsAddAttachEnable(sessionId, attachId, cardId);
-                    if (fileFromPrisalioStatuses.ContainsKey(key))
+                    lock (fileFromPrisalioStatuses)
                     {
-                        fileFromPrisalioStatuses.Remove(key);
+                        if (fileFromPrisalioStatuses.ContainsKey(key))
+                        {
+                            fileFromPrisalioStatuses.Remove(key);
+                        }
+                        fileFromPrisalioStatuses.Add(key, combinedStatus);
                     }
-                    fileFromPrisalioStatuses.Add(key, combinedStatus);
                 }
                 catch (Exception ex)
                 {
-                    fileFromPrisalioStatuses.Remove(key);
+                    lock (fileFromPrisalioStatuses)
+                        fileFromPrisalioStatuses.Remove(key);
                     if (isLog)
                         WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
@@ -808,16 +822,19 @@ namespace ReminderCore
             Dictionary<String, bool> statuses = null;
 
             String combinedStatus;
-            if (key != null && fileFromPrisalioStatuses.ContainsKey(key) &&
-            fileFromPrisalioStatuses.TryGetValue(key, out combinedStatus))
+            lock (fileFromPrisalioStatuses)
             {
-                statuses = new Dictionary<String, bool>();
-                String[] splittedStatuses = combinedStatus.Split(';');
-                foreach (String submenuStatus in splittedStatuses)
+                if (key != null && fileFromPrisalioStatuses.ContainsKey(key) &&
+                fileFromPrisalioStatuses.TryGetValue(key, out combinedStatus))
                 {
-                    String[] actionStatuses = submenuStatus.Split('=');
+                    statuses = new Dictionary<String, bool>();
+                    String[] splittedStatuses = combinedStatus.Split(';');
+                    foreach (String submenuStatus in splittedStatuses)
+                    {
+                        String[] actionStatuses = submenuStatus.Split('=');
 
-                    statuses.Add(actionStatuses[0], bool.Parse(actionStatuses[1]));
+                        statuses.Add(actionStatuses[0], bool.Parse(actionStatuses[1]));
+                    }
                 }
             }
 
@@ -838,7 +855,8 @@ namespace ReminderCore
 
         public void ClearThesisStatus()
         {
-            fileFromPrisalioStatuses.Clear();
+            lock (fileFromPrisalioStatuses)
+                fileFromPrisalioStatuses.Clear();
         }
 
         public Hashtable CreateEntity(String entityName, Hashtable fields)
@@ -1416,7 +1434,7 @@ namespace ReminderCore
                 if (autorun)
                     reg.SetValue(name, ExePath);
                 else
-                    reg.DeleteValue(name);
+                    reg.DeleteValue(name, false);
                 reg.Close();
             }
             catch (Exception ex)
@@ -1437,9 +1455,9 @@ namespace ReminderCore
             try
             {
                 if (hidePass)
-                    reg.SetValue(name, ExePath);
+                    reg.SetValue(name, 1, RegistryValueKind.DWord);
                 else
-                    reg.DeleteValue(name);
+                    reg.DeleteValue(name, false);
                 reg.Close();
             }
             catch (Exception ex)
@@ -1495,7 +1513,7 @@ namespace ReminderCore
                     Directory.CreateDirectory(USER_PATH);
                 if (!Directory.Exists(USER_LOGS_PATH))
                     Directory.CreateDirectory(USER_LOGS_PATH);
-                FileStream fs = new FileStream(USER_LOGS_PATH + LogName, FileMode.Create);
+                FileStream fs = new FileStream(USER_LOGS_PATH + LogName, FileMode.OpenOrCreate);
                 fs.Close();
             }
             catch (Exception e)

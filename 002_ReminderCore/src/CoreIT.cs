@@ -217,8 +217,15 @@ namespace ReminderCore
                         {
                             String backup = ws.WebServiceUrl;
                             ws.WebServiceUrl = ws.WebServiceUrl.Replace("-portal", "");
-                            ws.GetAuthType();
-                            ws.WebServiceUrl = backup;
+                            try
+                            {
+                                ws.GetAuthType();
+                            }
+                            finally
+                            {
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(backup);
+                                ws.setWebServiceTimeout(5000);
+                            }
                             throw new Exception("error_WebServiceClient_OldVersion");
                         }
                         else
@@ -993,7 +1000,7 @@ namespace ReminderCore
                 if (autorun)
                     reg.SetValue(name, ExePath);
                 else
-                    reg.DeleteValue(name);
+                    reg.DeleteValue(name, false);
 
                 reg.Close();
             }
@@ -1019,9 +1026,9 @@ namespace ReminderCore
             try
             {
                 if (hidePass)
-                    reg.SetValue(name, ExePath);
+                    reg.SetValue(name, 1, RegistryValueKind.DWord);
                 else
-                    reg.DeleteValue(name);
+                    reg.DeleteValue(name, false);
 
                 reg.Close();
             }
@@ -1072,7 +1079,6 @@ namespace ReminderCore
                 if (error != null) throw new Exception(error);
                 WriteLog("Start Create task: session id:" + sessionId);
                 string url = ws.CreateEntityFromServlet(sessionId, "tm$Task", null, parameters, files);
-                Logout();
                 core.OpenUrl(url);
 
                 WriteLog("End Create  task: session id:" + sessionId);
@@ -1163,7 +1169,6 @@ namespace ReminderCore
                 webResponse.Close();
 
                 String url = this.config.WebServiceConfig.Url + "/open?screen=createCardFromEmail&params=" + result + ",entityName:" + metaClassName + ",actionId:create";
-                Logout();
                 this.OpenUrlSimple(url);
             }
             finally
@@ -1188,7 +1193,7 @@ namespace ReminderCore
                 if (!Directory.Exists(USER_LOGS_PATH))
                     Directory.CreateDirectory(USER_LOGS_PATH);
                 FileStream fileStream = null;
-                fileStream = new FileStream(USER_LOGS_PATH + LogName, FileMode.Create);
+                fileStream = new FileStream(USER_LOGS_PATH + LogName, FileMode.OpenOrCreate);
                 fileStream.Close();
             }
             catch (Exception e) { }

@@ -97,7 +97,7 @@ namespace ReminderCore
         public void UpdateSettings()
         {
             webService.Url = string.IsNullOrEmpty(config.Url) ? 
-                "http://localhost:8080/app-portal" : 
+                "http://localhost:8080/app-portal/ws/assistant" : 
                 StringUtils.TrimLastSymbols( config.Url, "/") + "-portal/ws/assistant";
             
             //SSL: принимаем только действительные сертификаты
@@ -304,10 +304,10 @@ namespace ReminderCore
                     else
                     {
                         // A null key covers both an unreachable key service and an undecodable
-                        // key. In either case the plain password is sent.
+                        // key. In either case the login fails rather than send the plain password.
                         byte[] nodeKey = this.GetPublicKey();
                         if (nodeKey == null)
-                            req.password = password;
+                            throw new WebServiceException("No public key for the password");
                         else
                         {
                             try
@@ -364,7 +364,7 @@ namespace ReminderCore
                 req.sessionId = sessionId;
                 webService.Logout(req);
             }
-            catch (InvalidOperationException e)
+            catch (Exception e)
             {
                 Core.WriteLog("ERROR:" + e.Message);
                 Core.WriteLog("STACK TRACE:" + e.StackTrace);
@@ -763,7 +763,7 @@ namespace ReminderCore
             else if (value is string)
             {
                 return ((value != null) && (((string)value).Length > 0)) ?
-                    HttpUtility.UrlEncode((string)value, System.Text.Encoding.UTF8).Replace(@"\+", "%20") : "";
+                    HttpUtility.UrlEncode((string)value, System.Text.Encoding.UTF8).Replace("+", "%20") : "";
             }
             else
             {
@@ -814,10 +814,10 @@ namespace ReminderCore
             try
             {
                 Dictionary<string, object> values = new Dictionary<string, object>();
-                // Only for this meta name is the document kind added. This throws if parameters is
-                // null, and also throws if the key is already present.
+                // Only for this meta name is the document kind added, to the values sent and not to
+                // the caller's table. A parameter of the same name then throws.
                 if (metaName == "df$SimpleDoc")
-                    parameters.Add("docKindId", docKindUUID);
+                    values.Add("docKindId", docKindUUID);
 
                 int i = 0;
                 if (parameters != null)
@@ -861,11 +861,13 @@ namespace ReminderCore
                 // The URL is joined directly onto config.Url, so the configured URL must end with
                 // "/". The session and meta name are not URL-encoded.
                 string url = config.Url + "cc?" + "s=" + sessionId + "&m=" + metaName;
-                System.Net.HttpWebResponse response = WebHelpers.MultipartFormDataPost(config, url, "Reminder", values);
-                System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream());
-                string result = reader.ReadToEnd();
-                response.Close();
-                return result;
+                using (System.Net.HttpWebResponse response = WebHelpers.MultipartFormDataPost(config, url, "Reminder", values))
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    string result = reader.ReadToEnd();
+                    response.Close();
+                    return result;
+                }
             }
             catch (Exception e)
             {
@@ -957,7 +959,8 @@ namespace ReminderCore
                     {
                         // A decode failure is logged and null is returned, just as when the server
                         // sends no image.
-                        image = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(stream);
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                            image = new System.Drawing.Bitmap(decoded);
                     }
                     catch (Exception e)
                     {

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Text;
 
 namespace Assistant.Tests
@@ -193,6 +194,26 @@ namespace Assistant.Tests
             {
                 core.Disconnect();
             }
+        }
+
+        [Fact]
+        public void CreateTaskAndDocumentLeaveASessionHeldElsewhereOpen()
+        {
+            Start();
+            CoreIT coreIT = CoreIT.GetInstance(new CoreConfig { WebServiceConfig = new WebServiceConfig() });
+            Configure(coreIT.Config, CoreIT.Encrypt("admin"));
+            coreIT.UpdateSettings();
+            Assert.Null(coreIT.Login("admin", "admin", "en", null));
+            string held = (string)typeof(CoreIT).GetField("sessionId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coreIT);
+
+            coreIT.CreateTask(new Hashtable { { "taskName", "Call the supplier" } }, null);
+            coreIT.CreateDocument(new Hashtable(), new Hashtable { { "offer.pdf", Encoding.UTF8.GetBytes("offer") } });
+
+            Assert.Equal(2, Opened(2).Length);
+            var ws = new WebServiceClient(coreIT.Config.WebServiceConfig, coreIT.Config);
+            Assert.Equal("admin", ws.GetInfo(held).login);
+            coreIT.Logout();
+            Assert.Throws<WebServiceException>(() => ws.GetInfo(held));
         }
 
         [Fact]

@@ -63,6 +63,8 @@ namespace ReminderCore.notification
                 this.cardId = value.card.id;
                 this.cardDescription = value.card.description;
                 this.cardUrl = value.card.url;
+                if (value.user != null)
+                    this.user = (value.user.name != null ? value.user.name : "") + " [" + (value.user.login != null ? value.user.login : "") + "]";
             }
         }
 

@@ -31,49 +31,50 @@ namespace ReminderCore.notification
         {
             List<Notification> notifications = null;
             Notification notification = null;
-            XmlReader reader = XmlReader.Create(path);
-
-            while (reader.Read())
+            using (XmlReader reader = XmlReader.Create(path))
             {
-                if (reader.NodeType == XmlNodeType.Element)
+                while (reader.Read())
                 {
-                    if (reader.Name.Equals(NOTIFICATIONS))
+                    if (reader.NodeType == XmlNodeType.Element)
                     {
-                        notifications = new List<Notification>();
-                    }
-                    else if (reader.Name.Equals(NOTIFICATION))
-                    {
-                        if (notification != null)
-                            notifications.Add(notification);
-                        notification = new Notification();
-                        string state = reader.GetAttribute(STATE);
-                        if (state != null && state.Equals(Notification.States.New.ToString()))
-                            notification.State = Notification.States.New;
-                        else if (state != null && state.Equals(Notification.States.Postpane.ToString()))
-                            notification.State = Notification.States.Postpane;
-                        else
-                            notification.State = Notification.States.Old;
-                        notification.Time = System.DateTime.Parse(reader.GetAttribute(TIME));
-                        notification.User = reader.GetAttribute(USER);
-                    }
-                    else if (reader.Name.Equals(NOTICE))
-                    {
-                        notification.Id = reader.GetAttribute(ID);
-                        notification.Date = System.DateTime.Parse(reader.GetAttribute(DATE));
-                        notification.Description = reader.GetAttribute(DESCRIPTION);
-                    }
-                    else if (reader.Name.Equals(CARD))
-                    {
-                        notification.CardId = reader.GetAttribute(ID);
-                        notification.CardUrl = reader.GetAttribute(URL);
-                        notification.CardDescription = reader.GetAttribute(DESCRIPTION);
+                        if (reader.Name.Equals(NOTIFICATIONS))
+                        {
+                            notifications = new List<Notification>();
+                        }
+                        else if (reader.Name.Equals(NOTIFICATION))
+                        {
+                            if (notification != null)
+                                notifications.Add(notification);
+                            notification = new Notification();
+                            string state = reader.GetAttribute(STATE);
+                            if (state != null && state.Equals(Notification.States.New.ToString()))
+                                notification.State = Notification.States.New;
+                            else if (state != null && state.Equals(Notification.States.Postpane.ToString()))
+                                notification.State = Notification.States.Postpane;
+                            else
+                                notification.State = Notification.States.Old;
+                            notification.Time = System.DateTime.Parse(reader.GetAttribute(TIME));
+                            notification.User = reader.GetAttribute(USER);
+                        }
+                        else if (reader.Name.Equals(NOTICE))
+                        {
+                            notification.Id = reader.GetAttribute(ID);
+                            notification.Date = System.DateTime.Parse(reader.GetAttribute(DATE));
+                            notification.Description = reader.GetAttribute(DESCRIPTION);
+                        }
+                        else if (reader.Name.Equals(CARD))
+                        {
+                            notification.CardId = reader.GetAttribute(ID);
+                            notification.CardUrl = reader.GetAttribute(URL);
+                            notification.CardDescription = reader.GetAttribute(DESCRIPTION);
+                        }
                     }
                 }
+                if (notifications != null && notification != null)
+                    notifications.Add(notification);
+                reader.Close();
+                return notifications;
             }
-            if (notifications != null && notification != null)
-                notifications.Add(notification);
-            reader.Close();
-            return notifications;
         }
 
         public static void SaveXml(string path, List<Notification> notifications)

@@ -9,7 +9,7 @@ namespace ReminderCore.utils
             String result = value;
             if (!String.IsNullOrEmpty(value))
             {
-                while (result.Length > 0 && result.LastIndexOf(symbols) + 1 == result.Length)
+                while (result.Length > 0 && result.LastIndexOf(symbols) >= 0 && result.LastIndexOf(symbols) + symbols.Length == result.Length)
                 {
                     result = result.Substring(0, result.LastIndexOf(symbols));
                 }

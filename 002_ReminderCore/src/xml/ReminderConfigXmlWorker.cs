@@ -8,16 +8,18 @@ namespace ReminderCore.xml
     class ReminderConfigXmlWorker
     {
         /// <summary>
-        /// If deserialization throws, the stream is never closed and the file stays locked until
-        /// the stream is finalized. A missing file throws FileNotFoundException.
+        /// The stream is closed also when deserialization throws. A missing file throws
+        /// FileNotFoundException.
         /// </summary>
         public static config LoadXml(String path)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(config));
-            Stream reader = new FileStream(path, FileMode.Open);
-            config configs = (config)serializer.Deserialize(reader);
-            reader.Close();
-            return configs;
+            using (Stream reader = new FileStream(path, FileMode.Open))
+            {
+                config configs = (config)serializer.Deserialize(reader);
+                reader.Close();
+                return configs;
+            }
         }
 
         /// <summary>

@@ -9,10 +9,12 @@ namespace ReminderCore.xml
         public static configs LoadXml(String path)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(configs));
-            Stream reader = new FileStream(path, FileMode.Open);
-            configs userConfigs = (configs)serializer.Deserialize(reader);
-            reader.Close();
-            return userConfigs;
+            using (Stream reader = new FileStream(path, FileMode.Open))
+            {
+                configs userConfigs = (configs)serializer.Deserialize(reader);
+                reader.Close();
+                return userConfigs;
+            }
         }
 
         public static void SaveXml(String path, configs userConfigs)
