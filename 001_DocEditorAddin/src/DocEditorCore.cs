@@ -311,15 +311,24 @@ namespace DocEditorAddin
                 if (request != null)
                 {
                     // The response is read to the end because, without it, a connection stays open
-                    // and interferes with Windows Search. This runs even when the upload threw, so
-                    // a failed GetResponse here is not caught by the catch above.
-                    StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-                    sr.ReadToEnd();
-                    sr.Close();
+                    // and interferes with Windows Search. This runs even when the upload threw; a
+                    // failed GetResponse here is logged and makes the method return false.
+                    try
+                    {
+                        StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
+                        sr.ReadToEnd();
+                        sr.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog("ERROR: " + ex.Message);
+                        if (config.IsLog) WriteLog("TRACE: " + ex.StackTrace);
+                        result = false;
+                    }
                 }
                 Disconnect();
             }
-            return true;
+            return result;
         }
 
         /// <summary>
@@ -349,9 +358,9 @@ namespace DocEditorAddin
                     var sb = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "-portal/fileCreate" +
                                     "?c_id=" + cardId +
                                     "&s=" + sessionId;
-                    // name is appended without URL encoding, so spaces, '&' or non-ASCII
-                    // characters in it change the query string.
-                    if (name != null) sb = sb + "&name=" + name;
+                    // name is URL-encoded, so spaces, '&' or non-ASCII characters in it reach the
+                    // server unchanged.
+                    if (name != null) sb = sb + "&name=" + Uri.EscapeDataString(name);
 
 
                     sb = ReferenceHelper.addAnonimParametrToUrl(sb);
@@ -447,10 +456,18 @@ namespace DocEditorAddin
                 {
                     // This runs even after the body above has already read the response and
                     // returned its text. That makes a second GetResponse call on the same request
-                    // before Disconnect.
-                    StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-                    sr.ReadToEnd();
-                    sr.Close();
+                    // before Disconnect; after a failed upload it throws again and is only logged.
+                    try
+                    {
+                        StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
+                        sr.ReadToEnd();
+                        sr.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog("ERROR: " + ex.Message);
+                        if (config.IsLog) WriteLog("TRACE: " + ex.StackTrace);
+                    }
                 }
                 Disconnect();
             }

@@ -192,6 +192,41 @@ namespace Assistant.Tests
         }
 
         [Fact]
+        public void ANewAttachmentOfACardKeepsTheWholeFileName()
+        {
+            StartServer();
+            var app = new Word.Application { Visible = true };
+            AddinModule m = Start(app);
+            app.Documents.Open(NewFile("plan & notes ü.docx", ""), false, true, Props("prisalio_card_id", Contract1));
+            Until(() => Ribbon(m, "Save as new attachment").Enabled);
+
+            Bar(m, "Save as new attachment").PerformClick();
+
+            Assert.Equal(new[] { Text("info_SendSuccessful") }, messages);
+            Assert.Equal("plan & notes ü.docx", Attachments(Contract1).Single(a => a.Id != ContractAttach).Fields["name"]);
+        }
+
+        [Fact]
+        public void UploadsThatCannotReachTheServerFailAndLogOut()
+        {
+            StartServer();
+            Start(new Word.Application { Visible = true });
+            Idle();
+            var core = (DocEditorCore)DocEditorCore.GetInstance(null);
+            var dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            core.Config.WebServiceConfig.Url = "http://127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port + "/app";
+            dead.Stop();
+
+            using (FileStream file = File.OpenRead(NewFile("a.docx")))
+            {
+                Assert.False(core.SendFile("a.docx", Attach1, file, false, false));
+                Assert.Equal("ERROR", core.SendFile(Doc1, file, "a.docx"));
+            }
+            Idle();
+        }
+
+        [Fact]
         public void WordSaveAsksAndRemembersANewAttachment()
         {
             StartServer();
