@@ -306,7 +306,9 @@ namespace DocEditorAddin
                         wf.setInformationMessage(resources.GetString("downloadingVersion"));
                         DialogResult waitingResult = wf.ShowDialog();
                         documentsPath = wf.getDocumentsPath();
-                        if (waitingResult == DialogResult.OK)
+                        // A failed download or save closes the form with OK too, but leaves no
+                        // version path.
+                        if (waitingResult == DialogResult.OK && wf.getVersionPath() != null)
                         {
                             // The compare enums are looked up by name in the host's interop
                             // assembly, and CompareDocuments is called through late binding. This
@@ -320,15 +322,22 @@ namespace DocEditorAddin
                             Word.Document origDoc = WordApp.Documents.Open(ref pathToOriginalFile, ref missing,
                                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                                 ref missing, ref readOnly);
-                            WordApp.GetType().InvokeMember(
-                                "CompareDocuments",
-                                System.Reflection.BindingFlags.InvokeMethod,
-                                null,
-                                WordApp,
-                                new Object[] { doc, origDoc, Enum.ToObject(WdCompareDestination, 0), Enum.ToObject(WdGranularity, 1),
-                                        true, true, true, true, true, true, true, true, true, true, "", true });
-                            ((Word._Document)origDoc).Close(ref missing, ref missing, ref missing);
+                            try
+                            {
+                                WordApp.GetType().InvokeMember(
+                                    "CompareDocuments",
+                                    System.Reflection.BindingFlags.InvokeMethod,
+                                    null,
+                                    WordApp,
+                                    new Object[] { doc, origDoc, Enum.ToObject(WdCompareDestination, 0), Enum.ToObject(WdGranularity, 1),
+                                            true, true, true, true, true, true, true, true, true, true, "", true });
+                            }
+                            finally
+                            {
+                                ((Word._Document)origDoc).Close(ref missing, ref missing, ref missing);
+                            }
                         }
+                        wf.Dispose();
                     }
                     else if (result == DialogResult.Abort)
                     {
@@ -336,6 +345,7 @@ namespace DocEditorAddin
                         resources.GetString("dialogWindowCaption"),
                         MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                     }
+                    versionsForm.Dispose();
                 }
             }
             Core.ClearMemory();

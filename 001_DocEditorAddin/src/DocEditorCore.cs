@@ -909,8 +909,10 @@ namespace DocEditorAddin
                     WriteLog("ERROR: " + ex.Message);
                     if (config.IsLog)
                     {
-                        Core.WriteLog("TRACE: " + ex.Message);
+                        Core.WriteLog("TRACE: " + ex.StackTrace);
                     }
+                    // A download broken off midway gives no file rather than a truncated one.
+                    mem = null;
                 }
                 finally
                 {

@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -133,6 +135,43 @@ namespace Assistant.Tests
             // The version was opened hidden for the comparison and closed again: the comparison is shown.
             Assert.Equal(new[] { Attach3 + ".docx", "Compare Result 1" }, app.Documents.Cast<Word.Document>().Select(d => d.Name));
             Assert.Equal("changed: (file)", app.ActiveDocument.Content);
+            Assert.Empty(messages);
+        }
+
+        /// <summary>A server on a free port that answers one request with the start of a chunked body, then hangs up.</summary>
+        static string BrokenOff()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.BeginAcceptTcpClient(r =>
+            {
+                using (TcpClient client = listener.EndAcceptTcpClient(r))
+                {
+                    client.GetStream().Read(new byte[4096], 0, 4096);
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n100\r\npartial");
+                    client.GetStream().Write(answer, 0, answer.Length);
+                }
+                listener.Stop();
+            }, null);
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/app";
+        }
+
+        [Fact]
+        public void ADownloadBrokenOffMidwayIsNeitherKeptNorCompared()
+        {
+            var app = new Word.Application { Visible = true };
+            AddinModule m = Start(app);
+            var core = (DocEditorCore)DocEditorCore.GetInstance(null);
+            core.Config.WebServiceConfig.Url = BrokenOff();
+            Assert.Null(core.GetVersionFile(File2));
+
+            app.Documents.Open(NewFile(Attach3 + ".docx"), false, true, null);
+            Until(() => Ribbon(m, "Compare").Enabled);
+            core.Config.WebServiceConfig.Url = BrokenOff();
+            Click(Ribbon(m, "Compare"), Choose("2"));
+
+            Assert.Equal(1, app.Documents.Count);
+            Assert.False(File.Exists(Path.Combine(dir, File2, "Version_2.docx")));
             Assert.Empty(messages);
         }
 

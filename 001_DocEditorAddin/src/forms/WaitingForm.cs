@@ -111,8 +111,8 @@ namespace DocEditorAddin.forms
                         ms.Write(buffer, 0, n);
                         n = stream.Read(buffer, 0, buffer.Length);
                         // Integer math, e.g. 512 of 2048 bytes gives 25. If both sizes are zero
-                        // this divides by zero; that exception ends up in the outer catch and ms
-                        // is still passed on below.
+                        // this divides by zero; that exception ends up in the catch below and
+                        // nothing is saved.
                         Int64 percent = percentRead * 100 / fileSize;
                         // Clamped because the local fallback size can differ from the server file,
                         // which would push the ratio outside 0..100.
@@ -128,8 +128,10 @@ namespace DocEditorAddin.forms
                     ReminderCore.Core.WriteLog("ERROR: " + ex.Message);
                     if (core.Config.IsLog)
                     {
-                        ReminderCore.Core.WriteLog("TRACE: " + ex.Message);
+                        ReminderCore.Core.WriteLog("TRACE: " + ex.StackTrace);
                     }
+                    // A download broken off midway is not saved as the version.
+                    ms = null;
                 }
                 finally
                 {
@@ -152,9 +154,12 @@ namespace DocEditorAddin.forms
             saveAndCheckVersion(ms, core);
            
             // The form closes with OK even when the download or save failed; callers tell these
-            // apart by getVersionPath returning null.
-            this.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.Close();
+            // apart by getVersionPath returning null. It is closed on its own (UI) thread.
+            this.Invoke((MethodInvoker)delegate
+            {
+                this.DialogResult = System.Windows.Forms.DialogResult.OK;
+                this.Close();
+            });
         }
 
         /// <summary>
@@ -172,9 +177,9 @@ namespace DocEditorAddin.forms
                 string path = this.doc.Path;
                 string filename = this.doc.Name;
                 int point = filename.LastIndexOf(".");
-                // Extension including the dot, e.g. "report.docx" gives ".docx". A name without a
-                // dot makes point -1 and Substring throws here, outside any try.
-                string format = filename.Substring(point, filename.Length - point);
+                // Extension including the dot, e.g. "report.docx" gives ".docx"; a name without a
+                // dot gives none.
+                string format = point < 0 ? "" : filename.Substring(point, filename.Length - point);
                 //если каталог не существует,
                 //то он создастся,
                 //если существует,
