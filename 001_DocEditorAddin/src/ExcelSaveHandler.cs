@@ -110,6 +110,7 @@ namespace DocEditorAddin
                         {
                             ReminderCore.Core.WriteLog("ERROR:" + ex.Message);
                             ReminderCore.Core.WriteLog("STACK TRACE:" + ex.StackTrace);
+                            throw;
                         }
                     }
                     finally
@@ -145,8 +146,10 @@ namespace DocEditorAddin
                     while (isBusy(workbook))
                         Thread.Sleep(1);
                 }
-                // Polls every millisecond. It never returns if the workbook never reports Saved.
-                while (!workbook.Saved)
+                // Polls every millisecond until the workbook reports Saved. A save that was cancelled
+                // or failed never does, so the wait gives up after five seconds.
+                DateTime end = DateTime.UtcNow.AddSeconds(5);
+                while (!workbook.Saved && DateTime.UtcNow < end)
                     Thread.Sleep(1);
             }
             catch (Exception ex)
@@ -180,7 +183,8 @@ namespace DocEditorAddin
                     try
                     {
                         // Saved can turn false again if the workbook is edited after the wait loop
-                        // ends; that case is reported as an auto-save.
+                        // ends; that case, like a save that never completed, is reported as an
+                        // auto-save.
                         if (!workbook.Saved)
                             AfterAutoSaveEvent(workbook, cardId, attachId, false);
                         else
@@ -276,7 +280,7 @@ namespace DocEditorAddin
                         DialogResult result = sendForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
-                            sendForm.Close();
+                            sendForm.Dispose();
                             return;
                         }
                     }
@@ -294,11 +298,13 @@ namespace DocEditorAddin
                         DialogResult result = attachmentNameForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
-                            attachmentNameForm.Close();
+                            attachmentNameForm.Dispose();
+                            sendForm.Dispose();
                             return;
                         }
                         // For example, "Report" typed for "Book1.xlsx" gives "Report.xlsx".
                         attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(excel.Name);
+                        attachmentNameForm.Dispose();
                     }
                     else
                     {
@@ -306,7 +312,7 @@ namespace DocEditorAddin
                     }
 
                     if (!sendForm.IsDisposed)
-                        sendForm.Close();
+                        sendForm.Dispose();
 
                     string filePath = excel.FullName;
                     

@@ -116,6 +116,7 @@ namespace DocEditorAddin
                         {
                             ReminderCore.Core.WriteLog("ERROR:" + ex.Message);
                             ReminderCore.Core.WriteLog("STACK TRACE:" + ex.StackTrace);
+                            throw;
                         }
                     }
                     finally
@@ -151,8 +152,10 @@ namespace DocEditorAddin
                     while (isBusy(doc))
                         Thread.Sleep(1);
                 }
-                // Polls every millisecond. It never returns if the document never reports Saved.
-                while (!doc.Saved)
+                // Polls every millisecond until the document reports Saved. A save that was cancelled
+                // or failed never does, so the wait gives up after five seconds.
+                DateTime end = DateTime.UtcNow.AddSeconds(5);
+                while (!doc.Saved && DateTime.UtcNow < end)
                     Thread.Sleep(1);
             }
             catch (Exception ex)
@@ -186,7 +189,8 @@ namespace DocEditorAddin
                     try
                     {
                         // Saved can turn false again if the document is edited after the wait loop
-                        // ends; that case is reported as an auto-save.
+                        // ends; that case, like a save that never completed, is reported as an
+                        // auto-save.
                         if (!doc.Saved)
                             AfterAutoSaveEvent(doc, cardId, attachId, false);
                         else
@@ -282,7 +286,7 @@ namespace DocEditorAddin
                         DialogResult result = sendForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
-                            sendForm.Close();
+                            sendForm.Dispose();
                             return;
                         }
                     }
@@ -300,11 +304,13 @@ namespace DocEditorAddin
                         DialogResult result = attachmentNameForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
-                            attachmentNameForm.Close();
+                            attachmentNameForm.Dispose();
+                            sendForm.Dispose();
                             return;
                         }
                         // For example, "Report" typed for "Doc1.docx" gives "Report.docx".
                         attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(doc.Name);
+                        attachmentNameForm.Dispose();
                     }
                     else
                     {
@@ -312,7 +318,7 @@ namespace DocEditorAddin
                     }
 
                     if (!sendForm.IsDisposed)
-                        sendForm.Close();
+                        sendForm.Dispose();
 
                     string filePath = doc.FullName;
                     

@@ -278,6 +278,27 @@ namespace Assistant.Tests
         }
 
         [Fact]
+        public void AFailedSaveAsLeavesNoWaitForTheWorkbookBehind()
+        {
+            StartServer();
+            var app = new Excel.Application { Visible = true };
+            AddinModule m = Start(app);
+            Excel.Workbook workbook = app.Workbooks.Open(NewFile(ContractAttach + ".xlsx", "prices"), false, null);
+            Until(() => Ribbon(m, "Save as version").Enabled);
+
+            workbook.Saved = false;
+            Assert.ThrowsAny<IOException>(() => workbook.SaveAs(Path.Combine(dir, "gone", "prices.xlsx")));
+            Thread.Sleep(6000);
+            // A wait still running would take this for the end of that Save As and send the workbook.
+            workbook.Saved = true;
+            var watch = Stopwatch.StartNew();
+            Until(() => messages.Count > 0 || watch.ElapsedMilliseconds > 2000);
+
+            Assert.Empty(messages);
+            Assert.Single(Attachments(Contract1));
+        }
+
+        [Fact]
         public void StoredChoiceDecidesOnlyTheUsersOwnSave()
         {
             Settings["DO_NOT_ASK"] = true;
