@@ -433,24 +433,30 @@ namespace DocEditorAddin
 
             resources.ApplyResources(this.adxRibbonTab, "adxRibbonTab");
             resources.ApplyResources(this.adxRibbonGroup1, "adxRibbonGroup1");
+            resources.ApplyResources(this.adxRibbonButton8, "adxRibbonButton8");
             resources.ApplyResources(this.adxRibbonButton4, "adxRibbonButton4");
             resources.ApplyResources(this.adxRibbonButton5, "adxRibbonButton5");
+            resources.ApplyResources(this.adxRibbonButton9, "adxRibbonButton9");
             resources.ApplyResources(this.adxRibbonButton1, "adxRibbonButton1");
             resources.ApplyResources(this.adxRibbonButton3, "adxRibbonButton3");
             resources.ApplyResources(this.adxRibbonButton6, "adxRibbonButton6");
             resources.ApplyResources(this.adxRibbonButton2, "adxRibbonButton2");
+            resources.ApplyResources(this.adxRibbonButton7, "adxRibbonButton7");
             resources.ApplyResources(this.adxCommandBar, "adxCommandBar");
+            resources.ApplyResources(this.adxCommandBarButton7, "adxCommandBarButton7");
             resources.ApplyResources(this.adxCommandBarButton4, "adxCommandBarButton4");
             resources.ApplyResources(this.adxCommandBarButton5, "adxCommandBarButton5");
+            resources.ApplyResources(this.adxCommandBarButton8, "adxCommandBarButton8");
             resources.ApplyResources(this.adxCommandBarButton1, "adxCommandBarButton1");
             resources.ApplyResources(this.adxCommandBarButton2, "adxCommandBarButton2");
             resources.ApplyResources(this.adxCommandBarButton3, "adxCommandBarButton3");
+            resources.ApplyResources(this.adxCommandBarButton6, "adxCommandBarButton6");
             resources.ApplyResources(this, "$this");
         }
 
         /// <summary>
         /// Creates the core singleton from the stored settings and hands it the button-refresh
-        /// command. In Excel, the thread culture is switched to the Office UI language before the
+        /// command. In Excel, the thread's cultures are switched to the Office UI language before the
         /// resources are reapplied. A failure is only logged, which leaves core null.
         /// </summary>
         private void InitializeConfig()
@@ -463,7 +469,7 @@ namespace DocEditorAddin
                 core = (DocEditorCore)DocEditorCore.GetInstance(coreConfig);
                 core.CommandValue = new ButtonsCommand(this);
                 if (ExcelApp != null)
-                    Thread.CurrentThread.CurrentCulture = new CultureInfo(ExcelApp.LanguageSettings.get_LanguageID(Office.MsoAppLanguageID.msoLanguageIDUI));
+                    Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture = new CultureInfo(ExcelApp.LanguageSettings.get_LanguageID(Office.MsoAppLanguageID.msoLanguageIDUI));
                 UpdateCulture();
                 Core.WriteLog("InitializeConfig finished");
             }
