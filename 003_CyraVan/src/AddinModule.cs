@@ -1074,6 +1074,7 @@ namespace CyraVan
                     cultureName = "en-US";
 
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(cultureName);
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo(cultureName);
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 resources.ApplyResources(this, "$this");
 
@@ -1529,7 +1530,7 @@ namespace CyraVan
                                         {
 
                                             if (pval != IntPtr.Zero)
-                                                Marshal.Release(pval);
+                                                MAPI.MAPIFreeBuffer(pval);
                                             if (pMailUser != IntPtr.Zero)
                                                 Marshal.Release(pMailUser);
                                         }

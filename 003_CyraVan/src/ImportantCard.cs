@@ -161,9 +161,12 @@ namespace CyraVan
             return false;
         }
 
+        /// <summary>
+        /// From the id alone, one of the fields Equals compares, so equal cards hash alike.
+        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return id == null ? 0 : id.GetHashCode();
         }
 
     }

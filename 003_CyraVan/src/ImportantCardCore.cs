@@ -36,7 +36,7 @@ namespace CyraVan
 
         private Hashtable map = new Hashtable();
 
-        private bool lockCore = false;
+        private volatile bool lockCore = false;
         private bool block = false;
 
         // сохраненные в ядре карточки
@@ -47,7 +47,7 @@ namespace CyraVan
         private BindingSource mainSource = new BindingSource();
         /// <summary>
         /// Private; instances come only from GetInstance. The timer is created only when the sync
-        /// period is positive, otherwise Timer stays null.
+        /// period is positive, otherwise Timer stays null until SaveConfig saves a positive period.
         /// </summary>
         private ImportantCardCore(CoreConfig config)
             : base(config)
@@ -195,8 +195,9 @@ namespace CyraVan
         public SortableSearchableList<ImportantCard> GetImportantTasks()
         {
             // Empties the stored list, then builds and returns a new one. The caller stores the
-            // result.
-            this.savedInCoreImportantCards.Clear();
+            // result. The list is replaced rather than cleared, because the old one may still be
+            // posted to the grids.
+            this.savedInCoreImportantCards = new SortableSearchableList<ImportantCard>();
             SortableSearchableList<ImportantCard> cards = new SortableSearchableList<ImportantCard>();
 
             try
@@ -420,12 +421,15 @@ namespace CyraVan
 
         /// <summary>
         /// Clears the important mark on the server. Exceptions are not caught here and reach the
-        /// caller, but Disconnect still runs.
+        /// caller, but Disconnect still runs and IsLock is released.
         /// </summary>
         public void RemoveImportantTask(ImportantCard card, String cardUserInfoId)
         {
             try
             {
+                while (IsLock) Thread.Sleep(10);
+                this.IsLock = true;
+
                 this.Connect();
 
                 Hashtable properties = new Hashtable();
@@ -466,6 +470,7 @@ namespace CyraVan
             finally
             {
                 this.Disconnect();
+                this.IsLock = false;
             }
         }
 
@@ -493,6 +498,11 @@ namespace CyraVan
 
             if (isTimerReady(this.config))
             {
+                if (timer == null)
+                {
+                    timer = new System.Windows.Forms.Timer();
+                    timer.Tick += new EventHandler(timer_Tick);
+                }
                 this.Period = Decimal.ToInt32(this.config.PeriodicitySynch);
 
                 timer.Start();
@@ -506,8 +516,11 @@ namespace CyraVan
         {
             try
             {
-                // The early return still runs finally, so Logout happens even when the connection
-                // fails.
+                while (IsLock) Thread.Sleep(10);
+                this.IsLock = true;
+
+                // The early return still runs finally, so Logout happens and IsLock is released
+                // even when the connection fails.
                 if (!Connect())
                 {
                     WriteLog("Don't connectet to server");
@@ -520,8 +533,9 @@ namespace CyraVan
                 // The server responds with the new file descriptor id as plain text. That id is
                 // then passed to the web client screen that attaches the file to a new document.
                 HttpWebResponse webResponse = WebHelpers.MultipartFormDataPost(config.WebServiceConfig, dispatchURL, "Reminder", files);
-                StreamReader r = new StreamReader(webResponse.GetResponseStream());
-                String fileDescriptorId = r.ReadToEnd();
+                String fileDescriptorId;
+                using (StreamReader r = new StreamReader(webResponse.GetResponseStream()))
+                    fileDescriptorId = r.ReadToEnd();
                 webResponse.Close();
                 String url = config.WebServiceConfig.Url + "/open?screen=addFileInDocument&params=fileDescriptor:core$FileDescriptor-" + fileDescriptorId;
                 OpenUrlSimple(url);
@@ -535,6 +549,7 @@ namespace CyraVan
                 // Ends the session with Logout rather than Disconnect, because sessionId was
                 // handed to the upload URL.
                 this.Logout();
+                this.IsLock = false;
             }
             ClearMemory();
         }

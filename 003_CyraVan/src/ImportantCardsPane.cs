@@ -422,9 +422,8 @@ namespace CyraVan {
 
         private void ImportantCardsPane_Load(object sender, EventArgs e)
         {
-            // Indexes here follow grid order: 0 is the type column, not CreateDate. Yet the menu
-            // check marks below map COLUMN_V0 to the create-date item, so a check mark and the
-            // column it toggles can differ from the restored state.
+            // Indexes here follow grid order: 0 is the type column, not CreateDate. The menu check
+            // marks below are taken from the restored columns they toggle.
             ImportantTasksGrid.Columns[0].Width = Settings.Default.COLUMN_W0;
             ImportantTasksGrid.Columns[1].Width = Settings.Default.COLUMN_W1;
             ImportantTasksGrid.Columns[2].Width = Settings.Default.COLUMN_W2;
@@ -437,11 +436,11 @@ namespace CyraVan {
             ImportantTasksGrid.Columns[3].Visible = Settings.Default.COLUMN_V3;
             ImportantTasksGrid.Columns[4].Visible = Settings.Default.COLUMN_V4;
 
-            createDateItem.Checked = Settings.Default.COLUMN_V0;
-            taskNameItem.Checked = Settings.Default.COLUMN_V1;
-            stateItem.Checked = Settings.Default.COLUMN_V2;
-            currentActorItem.Checked = Settings.Default.COLUMN_V3;
-            finishDateItem.Checked = Settings.Default.COLUMN_V4;
+            createDateItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_CREATE_DATE].Visible;
+            taskNameItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_NAME].Visible;
+            stateItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_STATE].Visible;
+            currentActorItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_CURRENT_ACTOR].Visible;
+            finishDateItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_COMMENT].Visible;
 
         }
 
@@ -451,16 +450,23 @@ namespace CyraVan {
 
         private void OpenFile(string sFile)
         {
-            Byte[] bytes = System.IO.File.ReadAllBytes(sFile);
+            try
+            {
+                Byte[] bytes = System.IO.File.ReadAllBytes(sFile);
 
-            // The name is the file name of the path. For example, "C:\docs\a.txt" gives
-            // "a.txt". The dot position xo is computed but not used.
-            int xo = sFile.LastIndexOf('.');
+                // The name is the file name of the path. For example, "C:\docs\a.txt" gives
+                // "a.txt". The dot position xo is computed but not used.
+                int xo = sFile.LastIndexOf('.');
 
-            String FileName = System.IO.Path.GetFileName(sFile);
+                String FileName = System.IO.Path.GetFileName(sFile);
 
-            ((ImportantCardCore)core).addFileInDocument(FileName, bytes);
-
+                ((ImportantCardCore)core).addFileInDocument(FileName, bytes);
+            }
+            catch (Exception ex)
+            {
+                CoreIT.WriteLog("ERROR:" + ex.Message);
+                CoreIT.WriteLog("STACK TRACE:" + ex.StackTrace);
+            }
         }
 
         private void ImportantTasksGrid_DragDrop(object sender, DragEventArgs e)
@@ -478,8 +484,8 @@ namespace CyraVan {
                     if (delegateOpenFile == null)
                         delegateOpenFile = new DelegateOpenFile(this.OpenFile);
                     // Reading and uploading is posted to run after the drop handler returns, so
-                    // the drag source is not held while the file is read. An exception from
-                    // OpenFile is then not caught by this handler.
+                    // the drag source is not held while the file is read. An exception there is
+                    // not caught by this handler, so OpenFile catches and logs it itself.
                     BeginInvoke(delegateOpenFile, new object[] { sFile });
                     Activate();
                 }

@@ -178,6 +178,46 @@ namespace Assistant.Tests
             Assert.Equal(("report.txt", "quarterly report"), Download(Look().session, screen.Groups[1].Value));
         }
 
+        [Fact]
+        public void AFileDroppedDuringARefreshGoesWhenTheRefreshEnds()
+        {
+            StartServer();
+            Start();
+            var core = (ImportantCardCore)ImportantCardCore.GetInstance();
+            var pane = new ImportantCardsPane();
+            pane.Show();
+            string file = NewFile("report.txt", "quarterly report");
+            DataGridView grid = Descendants(pane).OfType<DataGridView>().Single();
+            var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 10, 10, DragDropEffects.Copy, DragDropEffects.None);
+
+            // A refresh on its own thread holds the core's lock for a while.
+            core.IsLock = true;
+            bool sentDuringRefresh = false;
+            Task refresh = Task.Run(() =>
+            {
+                Thread.Sleep(2000);
+                sentDuringRefresh = File.Exists(opened);
+                core.IsLock = false;
+            });
+            foreach (string raise in new[] { "OnDragEnter", "OnDragDrop" })
+                typeof(Control).GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { drop });
+
+            Assert.StartsWith(Url + "/open?screen=addFileInDocument&params=fileDescriptor:core$FileDescriptor-", OpenedUrl());
+            Until(() => refresh.IsCompleted);
+            Assert.False(sentDuringRefresh);
+        }
+
+        [Fact]
+        public void AFolderDroppedOnThePaneIsLeftWithoutAnError()
+        {
+            StartServer();
+            Start();
+            var pane = new ImportantCardsPane();
+            // What the drop posts to the pane for a dropped folder.
+            typeof(ImportantCardsPane).GetMethod("OpenFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, new object[] { dir });
+            Assert.False(File.Exists(opened));
+        }
+
         static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
 
         [Theory]

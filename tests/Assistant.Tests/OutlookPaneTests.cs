@@ -96,7 +96,7 @@ namespace Assistant.Tests
         {
             NoServer();
             var core = (ImportantCardCore)ImportantCardCore.GetInstance();
-            Until(() => core.GetSavedInCoreImportantCards() != core.MainSource.DataSource);
+            Until(() => core.GetSavedInCoreImportantCards() != core.MainSource.DataSource && !core.IsLock);
             return core;
         }
 
@@ -223,6 +223,9 @@ namespace Assistant.Tests
             Assert.DoesNotContain("Book the meeting room", Names(panes[0]));
             RunningCore.Timer.Interval = 100;
             Until(() => panes.All(p => Names(p).Contains("Book the meeting room")));
+            // The fast refresh stops, and the fetches it has started end before the server does.
+            RunningCore.Timer.Stop();
+            Quiet(() => RunningCore.IsLock);
             Assert.Equal(7, Grid(panes[1]).Rows.Count);
             Assert.Empty(messages);
         }
@@ -256,6 +259,30 @@ namespace Assistant.Tests
             Part<ToolStripMenuItem>(panes[1], "removeItem").PerformClick();
             Until(() => panes.All(p => !Names(p).Contains("Prepare the quarterly report")));
             Assert.All(panes, p => Assert.Equal(5, Grid(p).Rows.Count));
+            Assert.DoesNotContain(Task1, ImportantOnServer());
+            Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void RemoveDuringARefreshWaitsUntilTheRefreshEnds()
+        {
+            StartServer();
+            Start(1, out List<ImportantCardsPane> panes);
+            ImportantCardsPane pane = panes[0];
+            Until(() => Grid(pane).Rows.Count == 6);
+            Quiet(() => RunningCore.IsLock);
+
+            // What a running refresh holds.
+            RunningCore.IsLock = true;
+            Mouse(Grid(pane), "OnCellMouseClick", 0, Row(pane, "Prepare the quarterly report"), MouseButtons.Right);
+            Part<ToolStripMenuItem>(pane, "removeItem").PerformClick();
+            var watch = Stopwatch.StartNew();
+            Until(() => watch.ElapsedMilliseconds > 1500);
+            Assert.Contains(Task1, ImportantOnServer());
+
+            RunningCore.IsLock = false;
+            Until(() => !Names(pane).Contains("Prepare the quarterly report"));
+            Quiet(() => RunningCore.IsLock);
             Assert.DoesNotContain(Task1, ImportantOnServer());
             Assert.Empty(messages);
         }
@@ -388,6 +415,24 @@ namespace Assistant.Tests
         }
 
         [Fact]
+        public void SavingAPeriodAfterAStartWithoutOneStartsTheRefresh()
+        {
+            StartServer();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Welvobex\\Config\\"))
+                key.SetValue("PERIODICITY_SYNCH", "0");
+            AddinModule m = Start(0, out _);
+            Assert.Null(RunningCore.Timer);
+
+            PropertyPage page = Options(m);
+            Part<NumericUpDown>(page, "periodNumericUpDown").Value = 5;
+            Assert.Null(Apply(page));
+            Assert.True(RunningCore.Timer.Enabled);
+            Assert.Equal(5, RunningCore.Period);
+            // The refresh and the rights reload that the save started have ended.
+            Quiet(() => RunningCore.IsLock);
+        }
+
+        [Fact]
         public void LogButtonStartsTodaysLogWhenThereIsOne()
         {
             NoServer();
@@ -469,6 +514,22 @@ namespace Assistant.Tests
             last.PerformClick();
             Assert.True(grid.Columns["CurrentActor"].Visible);
             Assert.True(last.Checked);
+        }
+
+        [Fact]
+        public void TheColumnMenuMarksFollowTheRestoredColumns()
+        {
+            NoServer();
+            // A saved layout without the create-date and comment columns.
+            Settings["COLUMN_V1"] = false;
+            Settings["COLUMN_V3"] = false;
+            ImportantCardsPane pane = Explorer(new AddinModule());
+            DataGridView grid = Grid(pane);
+            Assert.False(grid.Columns["CreateDate"].Visible);
+            var items = new Dictionary<string, string> { { "createDateItem", "CreateDate" }, { "taskNameItem", "TaskName" },
+                { "finishDateItem", "Comment" }, { "stateItem", "State" }, { "currentActorItem", "CurrentActor" } };
+            foreach (var item in items)
+                Assert.True(grid.Columns[item.Value].Visible == Part<ToolStripMenuItem>(pane, item.Key).Checked, item.Key);
         }
 
         [Fact]
