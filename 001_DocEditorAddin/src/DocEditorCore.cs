@@ -313,18 +313,8 @@ namespace DocEditorAddin
                     // The response is read to the end because, without it, a connection stays open
                     // and interferes with Windows Search. This runs even when the upload threw; a
                     // failed GetResponse here is logged and makes the method return false.
-                    try
-                    {
-                        StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-                        sr.ReadToEnd();
-                        sr.Close();
-                    }
-                    catch (Exception ex)
-                    {
-                        WriteLog("ERROR: " + ex.Message);
-                        if (config.IsLog) WriteLog("TRACE: " + ex.StackTrace);
+                    if (!ReadResponseToEnd(request))
                         result = false;
-                    }
                 }
                 Disconnect();
             }
@@ -457,21 +447,32 @@ namespace DocEditorAddin
                     // This runs even after the body above has already read the response and
                     // returned its text. That makes a second GetResponse call on the same request
                     // before Disconnect; after a failed upload it throws again and is only logged.
-                    try
-                    {
-                        StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-                        sr.ReadToEnd();
-                        sr.Close();
-                    }
-                    catch (Exception ex)
-                    {
-                        WriteLog("ERROR: " + ex.Message);
-                        if (config.IsLog) WriteLog("TRACE: " + ex.StackTrace);
-                    }
+                    ReadResponseToEnd(request);
                 }
                 Disconnect();
             }
             return "SUCSESS";
+        }
+
+        /// <summary>
+        /// Reads the request's response to the end, which releases the connection. A failure is
+        /// logged and gives false.
+        /// </summary>
+        private bool ReadResponseToEnd(HttpWebRequest request)
+        {
+            try
+            {
+                StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
+                sr.ReadToEnd();
+                sr.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                WriteLog("ERROR: " + ex.Message);
+                if (config.IsLog) WriteLog("TRACE: " + ex.StackTrace);
+                return false;
+            }
         }
 
 
