@@ -3,7 +3,7 @@ using ReminderCore.notification;
 
 namespace Assistant.Tests
 {
-    /// <summary>C1 notifications file, C5 configuration round trip (registry and userConfList.xml).</summary>
+    /// <summary>Notifications file and configuration round trip (registry and userConfList.xml).</summary>
     [Collection("registry")]
     public class CoreConfigTests : TestEnvironment
     {
