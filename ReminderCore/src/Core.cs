@@ -53,14 +53,14 @@ namespace ReminderCore
         protected static Dictionary<String, String> fileFromPrisalioStatuses = new Dictionary<String, String>();
         protected static Dictionary<String, bool> fileGlobalEditable = new Dictionary<String, bool>();
 
-        protected MyList<String> reloadedFiles = new MyList<String>();
+        protected SynchronizedList<String> reloadedFiles = new SynchronizedList<String>();
 
-        protected class MyList<String>
+        protected class SynchronizedList<T>
         {
-            private System.Collections.Generic.List<String> _list = new System.Collections.Generic.List<String>();
+            private System.Collections.Generic.List<T> _list = new System.Collections.Generic.List<T>();
             private object _sync = new object();
 
-            public void Add(String value)
+            public void Add(T value)
             {
                 lock (_sync)
                 {
@@ -68,35 +68,35 @@ namespace ReminderCore
                 }
             }
 
-            public bool Contains(String predicate)
+            public bool Contains(T item)
             {
                 lock (_sync)
                 {
-                    return _list.Contains(predicate);
+                    return _list.Contains(item);
                 }
             }
 
-            public bool ContainsAndAdd(String predicate)
+            public bool AddIfAbsent(T item)
             {
                 lock (_sync)
                 {
-                    if (_list.Contains(predicate))
+                    if (_list.Contains(item))
                     {
                         return false;
                     }
                     else
                     {
-                        _list.Add(predicate);
+                        _list.Add(item);
                         return true;
                     }
                 }
             }
 
-            public bool Remove(String predicate)
+            public bool Remove(T item)
             {
                 lock (_sync)
                 {
-                    return _list.Remove(predicate);
+                    return _list.Remove(item);
                 }
             }
         }
@@ -775,7 +775,7 @@ namespace ReminderCore
                     ? cardId
                     : attachId;
 
-                if (!reloadedFiles.ContainsAndAdd(key))
+                if (!reloadedFiles.AddIfAbsent(key))
                 {
                     return;
                 }
