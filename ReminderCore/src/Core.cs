@@ -308,11 +308,11 @@ namespace ReminderCore
                         WriteLog("GetAuthType: " + result);
                     }
                 }
-                catch (Exception Ex)
+                catch (Exception e)
                 {
-                    WriteLog("ERROR:" + Ex.Message);
-                    WriteLog("STACK TRACE:" + Ex.StackTrace);
-                    if (Ex.Message.Contains("Premature end of file"))
+                    WriteLog("ERROR:" + e.Message);
+                    WriteLog("STACK TRACE:" + e.StackTrace);
+                    if (e.Message.Contains("Premature end of file"))
                     {
                         try
                         {
@@ -335,7 +335,7 @@ namespace ReminderCore
                                 WriteLog(ex.Message);
                         }
                     }
-                    if (Ex.Message.Contains("Not Found [404]"))
+                    if (e.Message.Contains("Not Found [404]"))
                     {
                         try
                         {
@@ -355,7 +355,7 @@ namespace ReminderCore
                     }
                     else
                     {
-                        if (Ex.InnerException != null && Ex.InnerException.Message.Contains("404"))
+                        if (e.InnerException != null && e.InnerException.Message.Contains("404"))
                         {
                             string temp = ws.WebServiceUrl;
                             ws.WebServiceUrl = ws.WebServiceUrl.Replace("-portal", "");
@@ -373,9 +373,9 @@ namespace ReminderCore
                         else
                         {
                             if (isLog)
-                                WriteLog(Ex.Message + " Trace:" + Ex.StackTrace);
+                                WriteLog(e.Message + " Trace:" + e.StackTrace);
                             else
-                                WriteLog(Ex.Message);
+                                WriteLog(e.Message);
                         }
                     }
                 }
@@ -491,31 +491,31 @@ namespace ReminderCore
                 }
                 return null;
             }
-            catch (WebServiceException we)
+            catch (WebServiceException ex)
             {
                 DecrementLoginCounter();
                 if (isLog)
-                    WriteLog(we.Message + " Trace:" + we.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(we.Message);
+                    WriteLog(ex.Message);
 
-                if (we.InnerException != null && we.InnerException.Message.Contains("active user count exceeded"))
+                if (ex.InnerException != null && ex.InnerException.Message.Contains("active user count exceeded"))
                     return "Active user count exceeded";
 
-                return we.Message;
+                return ex.Message;
             }
-            catch (Exception we)
+            catch (Exception ex)
             {
                 DecrementLoginCounter();
                 if (isLog)
-                    WriteLog(we.Message + " Trace:" + we.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(we.Message);
+                    WriteLog(ex.Message);
 
-                if (we.Message.Contains("active user count exceeded"))
+                if (ex.Message.Contains("active user count exceeded"))
                     return "Active user count exceeded";
 
-                return we.Message;
+                return ex.Message;
             }
         }
 
@@ -551,12 +551,12 @@ namespace ReminderCore
                     }
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
                 sessionId = null;
             }
         }
@@ -593,12 +593,12 @@ namespace ReminderCore
                         WriteLog("End IsMainAttachment: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -640,12 +640,12 @@ namespace ReminderCore
                         WriteLog("End IsCurrentUserCanSelectMainAttachments: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -687,12 +687,12 @@ namespace ReminderCore
                         WriteLog("End IsCurrentUserCanSelectMainAttachments: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -738,12 +738,12 @@ namespace ReminderCore
                         WriteLog("End IsPermittedDocumentCreate: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -876,12 +876,12 @@ namespace ReminderCore
                     WriteLog("End CreateEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -904,12 +904,12 @@ namespace ReminderCore
                     WriteLog("End LoadEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -936,12 +936,12 @@ namespace ReminderCore
                     WriteLog("End LoadListEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -964,12 +964,12 @@ namespace ReminderCore
                     WriteLog("End SaveEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
