@@ -1135,8 +1135,8 @@ namespace ReminderCore
 
         public void ChengeLocale()
         {
-            foreach (IListenerCulture a in listenersCulture)
-                a.ChangedCulture();
+            foreach (IListenerCulture listener in listenersCulture)
+                listener.ChangedCulture();
         }
 
         public static void ClearMemory()
@@ -1159,8 +1159,8 @@ namespace ReminderCore
         public static String GetSHA1Hash(String input)
         {
             String salt = "SALT_PLACEHOLDER"; //salt
-            int lenght = 20000; //количество итераций
-            Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), lenght);
+            int iterations = 20000; //количество итераций
+            Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), iterations);
             StringBuilder sBuilder = new StringBuilder();
 
             byte[] byteval = bytes.GetBytes(20); //Длина ключа 20
@@ -1259,21 +1259,21 @@ namespace ReminderCore
                     configs userConfig = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
                     foreach (var configList in userConfig.Items)
                     {
-                        foreach (var configx in configList.config)
+                        foreach (var entry in configList.config)
                         {
 
-                            if ("1".Equals(configx.numberConfig))
+                            if ("1".Equals(entry.numberConfig))
                             {
-                                config.WebServiceConfig.Url = configx.url;
-                                config.UserLogin = configx.login;
-                                config.UserPassword = configx.password;
-                                config.WebServiceConfig.ProxyDomain = configx.domain;
-                                config.WebServiceConfig.ProxyEnabled = Boolean.Parse(configx.proxyEnabled);
-                                config.WebServiceConfig.ProxyHost = configx.proxyHost;
-                                config.WebServiceConfig.ProxyLogin = configx.proxyLogin;
-                                config.WebServiceConfig.ProxyPort = int.Parse(configx.proxyPort);
-                                config.WebServiceConfig.ProxyPassword = Decrypt(configx.proxyPassword);
-                                config.UseUserWindows = bool.Parse(configx.useWindowsLogin);
+                                config.WebServiceConfig.Url = entry.url;
+                                config.UserLogin = entry.login;
+                                config.UserPassword = entry.password;
+                                config.WebServiceConfig.ProxyDomain = entry.domain;
+                                config.WebServiceConfig.ProxyEnabled = Boolean.Parse(entry.proxyEnabled);
+                                config.WebServiceConfig.ProxyHost = entry.proxyHost;
+                                config.WebServiceConfig.ProxyLogin = entry.proxyLogin;
+                                config.WebServiceConfig.ProxyPort = int.Parse(entry.proxyPort);
+                                config.WebServiceConfig.ProxyPassword = Decrypt(entry.proxyPassword);
+                                config.UseUserWindows = bool.Parse(entry.useWindowsLogin);
                                 break;
                             }
                         }
@@ -1392,20 +1392,20 @@ namespace ReminderCore
                 userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
                 foreach(var configList in userConfigs.Items)
                 {
-                    foreach (var configx in configList.config)
+                    foreach (var entry in configList.config)
                     {
-                        if ("1".Equals(configx.numberConfig))
+                        if ("1".Equals(entry.numberConfig))
                         {
-                            configx.url = config.WebServiceConfig.Url != null ? config.WebServiceConfig.Url : "";
-                            configx.login = config.UserLogin != null ? config.UserLogin : "";
-                            configx.password = config.UserPassword != null ? config.UserPassword : "";
-                            configx.domain = config.WebServiceConfig.ProxyDomain != null ? config.WebServiceConfig.ProxyDomain : "";
-                            configx.proxyEnabled = config.WebServiceConfig.ProxyEnabled.ToString();
-                            configx.proxyHost = config.WebServiceConfig.ProxyHost != null ? config.WebServiceConfig.ProxyHost : "";
-                            configx.proxyLogin = config.WebServiceConfig.ProxyLogin != null ? config.WebServiceConfig.ProxyLogin : "";
-                            configx.proxyPort = config.WebServiceConfig.ProxyPort.ToString();
-                            configx.proxyPassword = String.IsNullOrEmpty(config.WebServiceConfig.ProxyPassword) ? "" : Encrypt(config.WebServiceConfig.ProxyPassword);
-                            configx.useWindowsLogin = config.UseUserWindows.ToString();
+                            entry.url = config.WebServiceConfig.Url != null ? config.WebServiceConfig.Url : "";
+                            entry.login = config.UserLogin != null ? config.UserLogin : "";
+                            entry.password = config.UserPassword != null ? config.UserPassword : "";
+                            entry.domain = config.WebServiceConfig.ProxyDomain != null ? config.WebServiceConfig.ProxyDomain : "";
+                            entry.proxyEnabled = config.WebServiceConfig.ProxyEnabled.ToString();
+                            entry.proxyHost = config.WebServiceConfig.ProxyHost != null ? config.WebServiceConfig.ProxyHost : "";
+                            entry.proxyLogin = config.WebServiceConfig.ProxyLogin != null ? config.WebServiceConfig.ProxyLogin : "";
+                            entry.proxyPort = config.WebServiceConfig.ProxyPort.ToString();
+                            entry.proxyPassword = String.IsNullOrEmpty(config.WebServiceConfig.ProxyPassword) ? "" : Encrypt(config.WebServiceConfig.ProxyPassword);
+                            entry.useWindowsLogin = config.UseUserWindows.ToString();
                             break;
                         }
 
@@ -1448,7 +1448,6 @@ namespace ReminderCore
 
         public static bool SetPasswordValue(bool hidePass)
         {
-            string ExePath = Application.ExecutablePath;
             RegistryKey reg;
             String name = "HideSharePwds";
             reg = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Network");
@@ -1531,8 +1530,8 @@ namespace ReminderCore
                     String[] logs = Directory.GetFiles(path, LOG_NAME + "*.log");
                     foreach (String log in logs)
                     {
-                        DateTime crt = File.GetCreationTime(log);
-                        if(((long)(DateTime.Now - crt).TotalMilliseconds) / 24d / 60d / 60d / 1000d > 31d)
+                        DateTime created = File.GetCreationTime(log);
+                        if(((long)(DateTime.Now - created).TotalMilliseconds) / 24d / 60d / 60d / 1000d > 31d)
                             File.Delete(log);
                     }
                 }
