@@ -111,7 +111,7 @@ namespace ReminderCore
         {
             get
             {
-                return string.Format("\\WordExcel-{0}.log", DateTime.Now.ToString("yyyy-MM-dd"));
+                return string.Format("\\{0}-{1}.log", LOG_NAME, DateTime.Now.ToString("yyyy-MM-dd"));
             }
         }
 

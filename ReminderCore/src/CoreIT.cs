@@ -65,7 +65,7 @@ namespace ReminderCore
         {
             get
             {
-                return "\\Outlook-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                return "\\" + LOG_NAME + "-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
             }
         }
 
