@@ -602,20 +602,20 @@ namespace ReminderCore
 
         public string GetUrl(string url)
         {
-            int a = 0, i = 0, c = 0;
-            while (i < url.Length && c != 4)
+            int lastSlashIndex = 0, i = 0, slashCount = 0;
+            while (i < url.Length && slashCount != 4)
             {
                 if (url[i] == '/')
                 {
-                    c++;
-                    a = i;
+                    slashCount++;
+                    lastSlashIndex = i;
                 }
                 i++;
             }
 
-            if (c == 4)
+            if (slashCount == 4)
             {
-                return url = config.WebServiceConfig.Url + url.Substring(a);
+                return config.WebServiceConfig.Url + url.Substring(lastSlashIndex);
             }
             else
             {
@@ -739,7 +739,7 @@ namespace ReminderCore
 
             // Loop through each byte of the hashed data 
             // and format each one as a hexadecimal string.
-            byte[] data = deriveBytes.GetBytes(iterations - (iterations - 20));
+            byte[] data = deriveBytes.GetBytes(20);
             for (int i = 0; i < data.Length; i++)
             {
                 sBuilder.Append(data[i].ToString("x2"));
@@ -1016,7 +1016,6 @@ namespace ReminderCore
 
         public static bool SetPasswordValue(bool hidePass)
         {
-            string ExePath = Application.ExecutablePath;
             RegistryKey reg;
 
             String name = "HideSharePwds";
@@ -1113,49 +1112,42 @@ namespace ReminderCore
 
                 String dropEmailURL = StringUtils.TrimLastSymbols(this.config.WebServiceConfig.Url, "/") + "-portal/wseuc?s=" + sessionId;
 
-                List<String> limitedFileExtensions = new List<String>();
-
                 /* посылаем мультипарт-запрос на сервер */
 
                 Dictionary<String, Object> multipartValues = new Dictionary<String, Object>();
 
-                int i = 0;
                 if (parameters != null)
                 {
                     foreach (Object keyObj in parameters.Keys)
                     {
                         String key = (String)keyObj;
-                        Object par = parameters[key];
-                        if (par is int)
+                        Object value = parameters[key];
+                        if (value is int)
                         {
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
-                        else if (par is Double)
+                        else if (value is Double)
                         {
 
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
-                        else if (par is DateTime)
+                        else if (value is DateTime)
                         {
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
                         else
                         {
-                            multipartValues.Add(key.Equals("comment") ? "body" : key, par.ToString());
+                            multipartValues.Add(key.Equals("comment") ? "body" : key, value.ToString());
                         }
-
-                        i++;
                     }
                 }
 
                 if (files != null)
                 {
-                    i = 0;
                     foreach (Object keyObj in files.Keys)
                     {
                         String key = (String)keyObj;
                         multipartValues.Add(key, (byte[])files[key]);
-                        i++;
                     }
                 }
 
@@ -1219,7 +1211,7 @@ namespace ReminderCore
         private String removeLastSlashes(String url)
         {
             if (url == null) return url;
-            while (url.EndsWith("/") || url.EndsWith("/"))
+            while (url.EndsWith("/"))
                 url = url.Substring(0, url.Length - 1);
             return url;
         }
