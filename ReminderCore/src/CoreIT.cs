@@ -325,11 +325,11 @@ namespace ReminderCore
             ws.WebServiceUrl = ws.WebServiceUrl;
             CoreIT.AuthType authType = GetAuthType();
             if (authType == CoreIT.AuthType.NULL) return "Error authorization";
-            String correctPass; // ssha1 or md5
+            String correctPass; // PBKDF2 or MD5
             if (authType == CoreIT.AuthType.STD)
             {
                 if (GetCryptType())
-                //ssha1
+                //PBKDF2
                 correctPass = GetSHA1Hash(password);
                 else
                     correctPass = GetMd5Hash(password);
@@ -704,13 +704,13 @@ namespace ReminderCore
         public static string GetMd5Hash(string input)
         {
 
-            // Create a new instance of the MD5CryptoServiceProvider object.
+            // Create a new MD5 instance with MD5.Create().
             MD5 md5Hasher = MD5.Create();
 
             // Convert the input string to a byte array and compute the hash.
             byte[] data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            // Create a new Stringbuilder to collect the bytes
+            // Create a new StringBuilder to collect the bytes
             // and create a string.
             StringBuilder sBuilder = new StringBuilder();
 
@@ -733,7 +733,7 @@ namespace ReminderCore
             var deriveBytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), iterations);
 
 
-            // Create a new Stringbuilder to collect the bytes
+            // Create a new StringBuilder to collect the bytes
             // and create a string.
             StringBuilder sBuilder = new StringBuilder();
 

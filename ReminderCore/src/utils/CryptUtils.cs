@@ -48,7 +48,7 @@ namespace ReminderCore.utils
             // Convert the input string to a byte array and compute the hash.
             byte[] data = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            // Create a new Stringbuilder to collect the bytes
+            // Create a new StringBuilder to collect the bytes
             // and create a string.
             StringBuilder sBuilder = new StringBuilder();
 
