@@ -1077,7 +1077,7 @@ namespace ReminderCore
                 error = Login(this.config.UserLogin, this.password, this.config.Locale, this.config.WebServiceConfig.ProxyDomain);
                 if (error != null) throw new Exception(error);
                 WriteLog("Start Create task: session id:" + sessionId);
-                string url = ws.CreateEntityFromServlet(sessionId, "tm$Task", null, parameters, files);
+                string url = ws.CreateEntityFromServlet(sessionId, CoreConstants.TASK_METACLASS_NAME, null, parameters, files);
                 core.OpenUrl(url);
 
                 WriteLog("End Create  task: session id:" + sessionId);
@@ -1091,11 +1091,11 @@ namespace ReminderCore
 
         public void CreateDocument(Hashtable parameters, Hashtable files)
         {
-            CreateDocument(parameters, files, "df$SimpleDoc");
+            CreateDocument(parameters, files, CoreConstants.SIMPLE_DOC_METACLASS_NAME);
         }
         public void CreateContract(Hashtable parameters, Hashtable files)
         {
-            CreateDocument(parameters, files, "df$Contract");
+            CreateDocument(parameters, files, CoreConstants.CONTRACT_METACLASS_NAME);
         }
 
         protected void CreateDocument(Hashtable parameters, Hashtable files, String metaClassName)

@@ -816,7 +816,7 @@ namespace ReminderCore
                 Dictionary<string, object> values = new Dictionary<string, object>();
                 // Only for this meta name is the document kind added, to the values sent and not to
                 // the caller's table. A parameter of the same name then throws.
-                if (metaName == "df$SimpleDoc")
+                if (metaName == CoreConstants.SIMPLE_DOC_METACLASS_NAME)
                     values.Add("docKindId", docKindUUID);
 
                 int i = 0;
