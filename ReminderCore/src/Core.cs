@@ -786,7 +786,7 @@ namespace ReminderCore
                     String mes = this.Login(config.UserLogin, getPassword(), config.Locale, config.WebServiceConfig.ProxyDomain);
                     if (mes != null)
                         throw new Exception(mes);
-                    string combinedStatus = ws.IsAddAttachEnable(sessionId, attachId, cardId);
+                    string combinedStatus = ws.GetAttachActionStatuses(sessionId, attachId, cardId);
                     lock (fileFromPrisalioStatuses)
                     {
                         if (fileFromPrisalioStatuses.ContainsKey(key))

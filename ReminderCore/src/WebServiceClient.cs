@@ -20,11 +20,6 @@ namespace ReminderCore
     /// </summary>
     public class WebServiceClient
     {
-        public enum ValueType
-        {
-            STRING,
-        }
-
         /// <summary>
         /// Compared against the configured server URL in Login to decide which local address to
         /// report.
@@ -446,7 +441,7 @@ namespace ReminderCore
         }
 
         /// <summary>Проверка текущего действия по вложению, переданному приложению, есть ли в настройках контроль по версиям</summary>
-        public String IsAddAttachEnable(String sessionId, String attachId, String cardId)
+        public String GetAttachActionStatuses(String sessionId, String attachId, String cardId)
         {
             try
             {
@@ -496,7 +491,7 @@ namespace ReminderCore
                 req.fields[i].name = key;
                 // The type tag is computed from the value's runtime type so that the server can
                 // rebuild it; see CreateValue for the reverse step.
-                req.fields[i].type = GetType(fields[key]);
+                req.fields[i].type = GetTypeTag(fields[key]);
                 req.fields[i].value = GetValue(fields[key]);
                 ++i;
             }
@@ -627,7 +622,7 @@ namespace ReminderCore
                         req.@params[i] = new thesis.fieldType();
                         req.@params[i].name = key;
                         req.@params[i].value = GetValue(param);
-                        req.@params[i].type = GetType(param);
+                        req.@params[i].type = GetTypeTag(param);
                         ++i;
                     }
                 }
@@ -636,7 +631,7 @@ namespace ReminderCore
                     req.@params[i] = new thesis.fieldType();
                     req.@params[i].name = key;
                     req.@params[i].value = GetValue(value);
-                    req.@params[i].type = GetType(value);
+                    req.@params[i].type = GetTypeTag(value);
                     ++i;
                 }
             }
@@ -689,7 +684,7 @@ namespace ReminderCore
             {
                 req.fields[i] = new ReminderCore.thesis.fieldType();
                 req.fields[i].name = key;
-                req.fields[i].type = GetType(fields[key]);
+                req.fields[i].type = GetTypeTag(fields[key]);
                 req.fields[i].value = GetValue(fields[key]);
                 ++i;
             }
@@ -714,7 +709,7 @@ namespace ReminderCore
         }
 
         /// <summary>
-        /// Reverse of GetValue/GetType. Null or empty values become null, and a missing or blank
+        /// Reverse of GetValue/GetTypeTag. Null or empty values become null, and a missing or blank
         /// type returns the raw string. Parse errors propagate to the caller.
         /// </summary>
         public static object CreateValue(String type, String value)
@@ -775,7 +770,7 @@ namespace ReminderCore
         /// Types not listed return the CLR type name, which CreateValue does not recognise, so
         /// those values round-trip as plain strings.
         /// </summary>
-        public static String GetType(object value)
+        public static String GetTypeTag(object value)
         {
             if (value == null)
             {
