@@ -132,8 +132,8 @@ namespace ReminderCore
                     webService.Proxy = WebHelpers.getWebProxy(config);
                     // This makes a network round trip through the newly set proxy, and it rewrites
                     // and then restores webService.Url.
-                    Core.AuthType AType = GetAuthTypeMod(coreConfig);
-                    webService.PreAuthenticate = AType.Equals(Core.AuthType.AD) || AType.Equals(Core.AuthType.NULL);
+                    Core.AuthType authType = GetAuthTypeMod(coreConfig);
+                    webService.PreAuthenticate = authType.Equals(Core.AuthType.AD) || authType.Equals(Core.AuthType.NULL);
                     // Connection sharing is enabled only when pre-authentication is on and the
                     // proxy uses NTLM.
                     webService.UnsafeAuthenticatedConnectionSharing = webService.PreAuthenticate && "NTLM".Equals(WebHelpers.proxyAuthType);
@@ -185,10 +185,10 @@ namespace ReminderCore
             {
                 // The server replies with the scheme it uses; only an AD reply counts as domain
                 // mode, and any other value is treated as standard.
-                thesis.GetAuthTypeResponse authtype = thesis.GetAuthTypeResponse.STD;
+                thesis.GetAuthTypeResponse authType = thesis.GetAuthTypeResponse.STD;
                 bool isAD = false;
-                authtype = webService.GetAuthType(thesis.GetAuthTypeResponse.AD);
-                if (authtype == thesis.GetAuthTypeResponse.AD)
+                authType = webService.GetAuthType(thesis.GetAuthTypeResponse.AD);
+                if (authType == thesis.GetAuthTypeResponse.AD)
                     isAD = true;
                 // Cached for Login, which uses it to choose how to form the login and whether to
                 // encrypt the password.
@@ -208,13 +208,13 @@ namespace ReminderCore
         public Core.AuthType GetAuthTypeMod(CoreConfig coreConfig)
         {
             webService.Url = ReferenceHelper.addAnonymousParamIfDomainUser(webService.Url, coreConfig);
-            Core.AuthType at = Core.AuthType.NULL;
+            Core.AuthType authType = Core.AuthType.NULL;
             int i = 0;
-            while (at == Core.AuthType.NULL && i < 2)
+            while (authType == Core.AuthType.NULL && i < Core.ATTEMPTS_COUNT)
             {
                 try
                 {
-                    at = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
+                    authType = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
                 }
                 catch (Exception e)
                 {
@@ -227,7 +227,7 @@ namespace ReminderCore
                         {
                             ReferenceHelper.useWindowsUser = "true";
                             ReferenceHelper.useWindowsUserBefore = "true";
-                            at = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
+                            authType = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
                         }
                         catch (Exception er)
                         {
@@ -241,7 +241,7 @@ namespace ReminderCore
             }
             // Runs on both success and failure, so the URL never keeps the temporary parameter.
             webService.Url = ReferenceHelper.removeAnonimParametrFromUrl(webService.Url);
-            return at;
+            return authType;
         }
 
         /// <summary>Проверка режима шифрования</summary>
@@ -249,13 +249,13 @@ namespace ReminderCore
         {
             try
             {
-                thesis.GetCryptTypeResponse crtype = thesis.GetCryptTypeResponse.SHA;
-                bool isCRType = false;
+                thesis.GetCryptTypeResponse cryptType = thesis.GetCryptTypeResponse.SHA;
+                bool isSha = false;
                 // Returns true only when the server replies SHA.
-                crtype = webService.GetCryptType(thesis.GetCryptTypeResponse.SHA);
-                if (crtype == thesis.GetCryptTypeResponse.SHA)
-                    isCRType = true;
-                return isCRType;
+                cryptType = webService.GetCryptType(thesis.GetCryptTypeResponse.SHA);
+                if (cryptType == thesis.GetCryptTypeResponse.SHA)
+                    isSha = true;
+                return isSha;
             }
             catch (Exception e)
             {
@@ -567,7 +567,7 @@ namespace ReminderCore
         }
 
         /// <summary>Получение списка сущностей</summary>
-        public List<Entity> LoadListEntity(string sessionId, string entityName, Hashtable _params, List<String> fields)
+        public List<Entity> LoadListEntity(string sessionId, string entityName, Hashtable parameters, List<String> fields)
         {
             thesis.LoadListEntitiesRequest req = new ReminderCore.thesis.LoadListEntitiesRequest();
             req.sessionId = sessionId;
@@ -583,10 +583,10 @@ namespace ReminderCore
 
             // подсчёт параметров
             i = 0;
-            foreach (object p in _params.Keys)
+            foreach (object p in parameters.Keys)
             {
                 string key = (string)p;
-                object value = _params[key];
+                object value = parameters[key];
                 if ((value is System.Collections.ICollection))
                 {
                     foreach (object v in (System.Collections.ICollection)value)
@@ -608,10 +608,10 @@ namespace ReminderCore
 
             // запись параметров
             i = 0;
-            foreach (object p in _params.Keys)
+            foreach (object p in parameters.Keys)
             {
                 string key = (string)p;
-                object value = _params[key];
+                object value = parameters[key];
                 if ((value is System.Collections.ICollection))
                 {
                     // Each element becomes its own parameter under the repeated key, e.g.
@@ -716,8 +716,8 @@ namespace ReminderCore
         {
             if ((value == null) || ("".Equals(value)))
                 return null;
-            String tmpType = (type != null) ? type.Trim() : type;
-            if ((tmpType == null) || ((tmpType != null) && (tmpType.Length == 0)))
+            String trimmedType = (type != null) ? type.Trim() : type;
+            if ((trimmedType == null) || ((trimmedType != null) && (trimmedType.Length == 0)))
                 return value;
             
             Object result = null;
@@ -933,11 +933,11 @@ namespace ReminderCore
             req.entityId = (entityId == null) ? "" : entityId;
             req.cardId = (cardId == null) ? "" : cardId;
 
-            byte[] bytesBar = null;
+            byte[] barcodeBytes = null;
             try
             {
                 thesis.GetBarcodeResponse result = webService.GetBarcode(req);
-                bytesBar = (result != null) ? result.barcode : null;
+                barcodeBytes = (result != null) ? result.barcode : null;
             }
             catch (Exception e)
             {
@@ -946,9 +946,9 @@ namespace ReminderCore
                 throw new WebServiceException("GetBarcode error", e);
             }
             System.Drawing.Bitmap image = null;
-            if (bytesBar != null)
+            if (barcodeBytes != null)
             {
-                using (MemoryStream stream = new MemoryStream(bytesBar))
+                using (MemoryStream stream = new MemoryStream(barcodeBytes))
                 {
                     try
                     {
