@@ -544,7 +544,6 @@ namespace ReminderCore
 
             List<Entity> resList = new List<Entity>();
             Entity resEntity;
-            EntityField resEntityField;
             foreach (thesis.entityType entitySoap in result)
             {
                 resEntity = new Entity();
@@ -555,7 +554,6 @@ namespace ReminderCore
                 {
                     foreach (thesis.fieldType fieldSoap in entitySoap.fields)
                     {
-                        resEntityField = new EntityField();
                         // Hashtable.Add throws if the server repeats a field name within one
                         // entity.
                         resEntity.Fields.Add(fieldSoap.name, CreateValue(fieldSoap.type, fieldSoap.value));
@@ -591,7 +589,6 @@ namespace ReminderCore
                 {
                     foreach (object v in (System.Collections.ICollection)value)
                     {
-                        object param = v;
                         ++i;
                     }
 
@@ -618,11 +615,10 @@ namespace ReminderCore
                     // {"state": ["a","b"]} yields two "state" entries.
                     foreach (object v in (System.Collections.ICollection)value)
                     {
-                        object param = v;
                         req.@params[i] = new thesis.fieldType();
                         req.@params[i].name = key;
-                        req.@params[i].value = GetValue(param);
-                        req.@params[i].type = GetTypeTag(param);
+                        req.@params[i].value = GetValue(v);
+                        req.@params[i].type = GetTypeTag(v);
                         ++i;
                     }
                 }
@@ -651,7 +647,6 @@ namespace ReminderCore
 
             List<Entity> resList = new List<Entity>();
             Entity resEntity;
-            EntityField resEntityField;
             foreach (thesis.entityType entitySoap in result)
             {
                 resEntity = new Entity();
@@ -662,7 +657,6 @@ namespace ReminderCore
                 {
                     foreach (thesis.fieldType fieldSoap in entitySoap.fields)
                     {
-                        resEntityField = new EntityField();
                         resEntity.Fields.Add(fieldSoap.name, CreateValue(fieldSoap.type, fieldSoap.value));
                     }
                 }
@@ -814,7 +808,6 @@ namespace ReminderCore
                 if (metaName == CoreConstants.SIMPLE_DOC_METACLASS_NAME)
                     values.Add("docKindId", docKindUUID);
 
-                int i = 0;
                 if (parameters != null)
                 {
                     foreach (object p in parameters.Keys)
@@ -823,34 +816,31 @@ namespace ReminderCore
                         Object value = parameters[key];
                         if (value is Int32)
                         {
-                            values.Add(key, ((Int32)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else if (value is Double)
                         {
-                            values.Add(key, ((Double)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else if (value is DateTime)
                         {
-                            values.Add(key, ((DateTime)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else
                         {
                             // Throws on a null value.
-                            values.Add(key, (string)value.ToString());
+                            values.Add(key, value.ToString());
                         }
-                        ++i;
                     }
                 }
                 if (files != null)
                 {
-                    i = 0;
                     foreach (object p in files.Keys)
                     {
                         string key = (string)p;
                         // Every file value must be a byte array; any other type makes the cast
                         // throw.
                         values.Add(key, (byte[])files[key]);
-                        ++i;
                     }
                 }
                 // The URL is joined directly onto config.Url, so the configured URL must end with
@@ -978,7 +968,7 @@ namespace ReminderCore
             {
                 thesis.IsTaskFinishedResponse result = webService.IsTaskFinished(req);
                 // A null response is reported as not finished.
-                return ((result != null) ? (bool)result.isFinished : false);
+                return ((result != null) ? result.isFinished : false);
             }
             catch (Exception e)
             {
@@ -995,8 +985,7 @@ namespace ReminderCore
             {
                 // A non-numeric reply makes Parse throw, which is wrapped as a
                 // WebServiceException.
-                long result = long.Parse(webService.GetMaxFileSize(""));
-                return result;
+                return long.Parse(webService.GetMaxFileSize(""));
             }
             catch (Exception e)
             {
