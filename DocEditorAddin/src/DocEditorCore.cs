@@ -212,7 +212,7 @@ namespace DocEditorAddin
                     }
                     if (isNew) sb += "&c=true";
 
-                    sb = ReferenceHelper.addAnonimParametrToUrl(sb);
+                    sb = ReferenceHelper.addAnonymousParamToUrl(sb);
 
                     request = WebRequest.Create(sb) as HttpWebRequest;
                     if (!String.IsNullOrEmpty(fileName))
@@ -353,7 +353,7 @@ namespace DocEditorAddin
                     if (name != null) sb = sb + "&name=" + Uri.EscapeDataString(name);
 
 
-                    sb = ReferenceHelper.addAnonimParametrToUrl(sb);
+                    sb = ReferenceHelper.addAnonymousParamToUrl(sb);
 
                     request = WebRequest.Create(sb) as HttpWebRequest;
 

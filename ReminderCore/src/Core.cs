@@ -284,7 +284,7 @@ namespace ReminderCore
 
         public AuthType GetAuthType()
         {
-            ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+            ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
             ws.setWebServiceTimeout(1000);
 
             AuthType result = AuthType.NULL;
@@ -365,7 +365,7 @@ namespace ReminderCore
                             }
                             finally
                             {
-                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(temp);
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(temp);
                                 ws.setWebServiceTimeout(5000);
                             }
                             throw new Exception("error_WebServiceClient_OldVersion");
@@ -381,7 +381,7 @@ namespace ReminderCore
                 }
                 count++;
             }
-                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(ws.WebServiceUrl);
+                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(ws.WebServiceUrl);
                 ws.setWebServiceTimeout(5000);
             return result;
         }
@@ -1056,7 +1056,7 @@ namespace ReminderCore
             {
                 url = removeLastSlashes(url);
                 url = addUserInUrl(url);
-                url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+                url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
 
                 String path = config.BrowserPath;
                 if (path != null && path.EndsWith(".exe") && File.Exists(path))
@@ -1087,7 +1087,7 @@ namespace ReminderCore
         public void OpenUrl(String url)
         {
             url = addUserInUrl(url);
-            url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+            url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
             try
             {
                 String path = config.BrowserPath;

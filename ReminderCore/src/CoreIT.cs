@@ -167,7 +167,7 @@ namespace ReminderCore
 
         public CoreIT.AuthType GetAuthType()
         {
-            this.ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+            this.ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
             ws.setWebServiceTimeout(1000);
             CoreIT.AuthType authType = CoreIT.AuthType.NULL;
             int i = 0;
@@ -190,7 +190,7 @@ namespace ReminderCore
                 }
                 catch (Exception e)
                 {
-                    ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+                    ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
                     if (e.Message.Contains("Premature end of file"))
                     {
                         try
@@ -223,7 +223,7 @@ namespace ReminderCore
                             }
                             finally
                             {
-                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(backup);
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(backup);
                                 ws.setWebServiceTimeout(5000);
                             }
                             throw new Exception("error_WebServiceClient_OldVersion");
@@ -238,7 +238,7 @@ namespace ReminderCore
                 }
                 i = i + 1;
             }
-            ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(ws.WebServiceUrl);
+            ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(ws.WebServiceUrl);
             ws.setWebServiceTimeout(5000);
             return authType;
         }
@@ -628,7 +628,7 @@ namespace ReminderCore
             {
                 url = removeLastSlashes(url);
                 url = addUserInUrl(url);
-                url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+                url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
                 string browserPath = config.BrowserPath;
                 if (string.IsNullOrEmpty(browserPath) || !browserPath.EndsWith(".exe") || !File.Exists(browserPath))
                 {
@@ -653,7 +653,7 @@ namespace ReminderCore
         public void OpenUrl(string url)
         {
             url = addUserInUrl(url);
-            url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+            url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
             try
             {
                 string browserPath = config.BrowserPath;

@@ -60,7 +60,7 @@ namespace ReminderCore
             {
                 // The setter passes the value through ReferenceHelper before storing it, so the
                 // getter may not return exactly what was assigned.
-                webService.Url = ReferenceHelper.addAnonymousParamIfDomainUser(value, false );
+                webService.Url = ReferenceHelper.addAnonymousParamIfNotDomainUser(value, false );
             }
         }
 
@@ -207,7 +207,7 @@ namespace ReminderCore
         /// <summary>Модифицированный метод проверки аутентификации</summary>
         public Core.AuthType GetAuthTypeMod(CoreConfig coreConfig)
         {
-            webService.Url = ReferenceHelper.addAnonymousParamIfDomainUser(webService.Url, coreConfig);
+            webService.Url = ReferenceHelper.addAnonymousParamIfNotDomainUser(webService.Url, coreConfig);
             Core.AuthType authType = Core.AuthType.NULL;
             int i = 0;
             while (authType == Core.AuthType.NULL && i < Core.ATTEMPTS_COUNT)
@@ -240,7 +240,7 @@ namespace ReminderCore
                 ++i;
             }
             // Runs on both success and failure, so the URL never keeps the temporary parameter.
-            webService.Url = ReferenceHelper.removeAnonimParametrFromUrl(webService.Url);
+            webService.Url = ReferenceHelper.removeAnonymousParamFromUrl(webService.Url);
             return authType;
         }
 

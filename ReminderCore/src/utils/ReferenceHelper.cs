@@ -11,32 +11,32 @@ namespace ReminderCore.utils
         public static string DOMAIN_SEPARATOR_1 = "\\";
         public static string DOMAIN_SEPARATOR_2 = "@";
 
-        public static string addAnonymousParamIfDomainUser(string url, bool checkForCurrentUserLogin)
+        public static string addAnonymousParamIfNotDomainUser(string url, bool checkForCurrentUserLogin)
         {
             // Если пользователь не доменный, то отмечать все ссылки как анонимные
             // The Word/Excel add-in runs Core, the Outlook add-in CoreIT: the config is the running core's.
             CoreConfig config = Core.HasInstance ? Core.GetInstance(null).Config : CoreIT.GetInstance(null).Config;
             if (!isDomainUser(config, checkForCurrentUserLogin))
-                url = addAnonimParametrToUrl(url);
+                url = addAnonymousParamToUrl(url);
             return url;
         }
 
-        public static string addAnonymousParamIfDomainUser(string url, CoreConfig coreConfig)
+        public static string addAnonymousParamIfNotDomainUser(string url, CoreConfig coreConfig)
         {
             // Если пользователь не доменный, то отмечать все ссылки как анонимные
             if (!isDomainUser(coreConfig, false))
-                url = addAnonimParametrToUrl(url);
+                url = addAnonymousParamToUrl(url);
             return url;
         }
 
-        public static string addAnonimParametrToUrl(string url)
+        public static string addAnonymousParamToUrl(string url)
         {
             return (url != null
                         ? !url.Contains("anon=1") ? (url.Contains("?") ? url + "&anon=1" : url + "/?anon=1") : url
                         : url);
         }
 
-        public static string removeAnonimParametrFromUrl(string url)
+        public static string removeAnonymousParamFromUrl(string url)
         {
             return (url != null
                         ? url.Replace("/?anon=1", "").Replace("&anon=1", "")
