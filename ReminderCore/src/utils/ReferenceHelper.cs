@@ -47,17 +47,17 @@ namespace ReminderCore.utils
         {
             if (config.UserLogin == null) { return false; }
             // Если тек. пользователь - доменный (это определяется по параметрам UseUserWindows и login-у)
-            bool isDomainUser = false;
+            bool isCurrentWindowsUser = false;
             if (checkForCurrentUserLogin)
             {
                 string login = config.UserLogin;
-                if (login.Contains("\\"))
-                    login = login.Substring(login.IndexOf("\\") + 1);
-                if (login.Contains("@"))
-                    login = login.Substring(0, login.IndexOf("@"));
-                isDomainUser = Environment.UserName.ToLower().Equals(login.ToLower());
+                if (login.Contains(DOMAIN_SEPARATOR_1))
+                    login = login.Substring(login.IndexOf(DOMAIN_SEPARATOR_1) + 1);
+                if (login.Contains(DOMAIN_SEPARATOR_2))
+                    login = login.Substring(0, login.IndexOf(DOMAIN_SEPARATOR_2));
+                isCurrentWindowsUser = Environment.UserName.ToLower().Equals(login.ToLower());
             }
-            return ((config.UseUserWindows || isDomainUser)
+            return ((config.UseUserWindows || isCurrentWindowsUser)
                     || (config.WebServiceConfig!=null && config.WebServiceConfig.ProxyDomain != null && !config.WebServiceConfig.ProxyDomain.Equals("")));
         }
     }
