@@ -63,12 +63,12 @@ namespace ReminderCore.utils
             return sBuilder.ToString();
         }
 
-        public static string EncryptString(string input, byte[] key)
+        public static string EncryptString(string input, byte[] publicKey)
         {
             try
             {
                 // set the public key
-                RSAParameters publicParam = RsaPublicKey(key);
+                RSAParameters publicParam = RsaPublicKey(publicKey);
 
                 // RSA provider to encrypt
                 RSACryptoServiceProvider rsa = InitRSAProvider(publicParam);
@@ -171,7 +171,7 @@ namespace ReminderCore.utils
 
                 if (binr.ReadByte() != 0x02) //expect an Integer for the exponent data
                     return rsaPublicKeyInfo;
-                int expbytes = (int)binr.ReadByte(); // should only need one byte for actual exponent data (for all useful values)
+                int expbytes = binr.ReadByte(); // should only need one byte for actual exponent data (for all useful values)
                 byte[] exponent = binr.ReadBytes(expbytes);
 
                 rsaPublicKeyInfo.Modulus = modulus;
@@ -193,11 +193,11 @@ namespace ReminderCore.utils
 
         private static RSACryptoServiceProvider InitRSAProvider(RSAParameters rsaParam)
         {
-            RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(new CspParameters() { ProviderType = 1, KeyNumber = 1 });
-            RSA.PersistKeyInCsp = false;
-            RSA.ImportParameters(rsaParam);
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(new CspParameters() { ProviderType = 1, KeyNumber = 1 });
+            rsa.PersistKeyInCsp = false;
+            rsa.ImportParameters(rsaParam);
 
-            return RSA;
+            return rsa;
         }
 
         private static int GetIntegerSize(BinaryReader binr)
