@@ -8,21 +8,21 @@ namespace ReminderCore.utils
         public static string GetDocKindId(CoreConstants.CardTypes cardType)
         {
             string result = null;
-            RegistryKey user = Registry.CurrentUser.OpenSubKey(@"Software\Welvobex\Config\");
-            if (user != null)
+            RegistryKey configKey = Registry.CurrentUser.OpenSubKey(@"Software\Welvobex\Config\");
+            if (configKey != null)
             {
                 try
                 {
                     try {
                         if (cardType.Equals(CoreConstants.CardTypes.SIMPLE_DOCUMENT))
                         {
-                            result = (string)user.GetValue("DOC_KIND_ID");
+                            result = (string)configKey.GetValue("DOC_KIND_ID");
                             if (result == null || (result != null && result.Length == 0))
                                 result = CoreConstants.DEFAULT_DOC_KIND_ID;
                         }
                         else
                         {
-                            result = (string)user.GetValue("CONTRACT_KIND_ID");
+                            result = (string)configKey.GetValue("CONTRACT_KIND_ID");
                             if (result == null || (result != null && result.Length == 0))
                                 result = CoreConstants.DEFAULT_CONTRACT_KIND_ID;
                         }
@@ -35,7 +35,7 @@ namespace ReminderCore.utils
                 }
                 finally
                 {
-                    user.Close();
+                    configKey.Close();
                 }
             }
             if (result == null)

@@ -16,9 +16,9 @@ namespace ReminderCore.xml
             XmlSerializer serializer = new XmlSerializer(typeof(config));
             using (Stream reader = new FileStream(path, FileMode.Open))
             {
-                config configs = (config)serializer.Deserialize(reader);
+                config reminderConfig = (config)serializer.Deserialize(reader);
                 reader.Close();
-                return configs;
+                return reminderConfig;
             }
         }
 
@@ -26,11 +26,11 @@ namespace ReminderCore.xml
         /// FileMode.Create truncates any existing file first, so a serialization failure can leave
         /// it empty or partly written.
         /// </summary>
-        public static void SaveXml(String path, config userConfigs)
+        public static void SaveXml(String path, config reminderConfig)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(config));
             Stream writer = new FileStream(path, FileMode.Create);
-            serializer.Serialize(writer, userConfigs);
+            serializer.Serialize(writer, reminderConfig);
             writer.Close();
         }
 
