@@ -915,7 +915,7 @@ namespace ReminderCore
             return result;
         }
 
-        public List<Entity> LoadListEntity(String entityName, Hashtable _params, List<string> fields)
+        public List<Entity> LoadListEntity(String entityName, Hashtable parameters, List<string> fields)
         {
             List<Entity> result = null;
 
@@ -929,7 +929,7 @@ namespace ReminderCore
                     WriteLog("Start LoadListEntity: session id:" + sessionId);
                 }
 
-                result = ws.LoadListEntity(sessionId, entityName, _params, fields);
+                result = ws.LoadListEntity(sessionId, entityName, parameters, fields);
 
                 if (isLog)
                 {

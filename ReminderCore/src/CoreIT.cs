@@ -260,11 +260,11 @@ namespace ReminderCore
             if (sessionId == null || sessionId == "") return null;
             try
             {
-                Hashtable _params = new Hashtable();
-                _params.Add("id", "currentOrSubstitutedUserId");
+                Hashtable queryParams = new Hashtable();
+                queryParams.Add("id", "currentOrSubstitutedUserId");
                 List<String> fields = new List<String>();
                 fields.Add("id");
-                List<Entity> userList = ws.LoadListEntity(sessionId, "sec$User", _params, fields);
+                List<Entity> userList = ws.LoadListEntity(sessionId, "sec$User", queryParams, fields);
                 if (userList == null || userList.Count == 0)
                     currentUserId = null;
                 else
@@ -550,7 +550,7 @@ namespace ReminderCore
             return list;
         }
 
-        public List<Entity> LoadListEntity(String entityName, Hashtable _params, List<String> fields)
+        public List<Entity> LoadListEntity(String entityName, Hashtable parameters, List<String> fields)
         {
             if (sessionId == null || sessionId == "") return null;
             List<Entity> res = null;
@@ -561,7 +561,7 @@ namespace ReminderCore
                     {
                         WriteLog("Start LoadListEntity: session id:" + sessionId);
                     }
-                    res = ws.LoadListEntity(sessionId, entityName, _params, fields);
+                    res = ws.LoadListEntity(sessionId, entityName, parameters, fields);
                     if (isLog)
                     {
                         WriteLog("End LoadListEntity: session id:" + sessionId);
@@ -830,8 +830,8 @@ namespace ReminderCore
             {
                 if (File.Exists(USERS_CONF_PATH))
                 {
-                    configs cs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
-                    foreach (var item in cs.Items)
+                    configs userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
+                    foreach (var item in userConfigs.Items)
                     {
                         foreach (var configItem in item.config)
                         {
@@ -889,10 +889,10 @@ namespace ReminderCore
 
                 if (File.Exists(REMINDER_CONF_PATH))
                 {
-                    ReminderCore.xml.config rc = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
-                    config.BrowserPath = rc.browser;
-                    config.Locale = rc.locale;
-                    config.PeriodicitySynch = int.Parse(rc.periodisitySynch);
+                    ReminderCore.xml.config reminderConfig = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
+                    config.BrowserPath = reminderConfig.browser;
+                    config.Locale = reminderConfig.locale;
+                    config.PeriodicitySynch = int.Parse(reminderConfig.periodisitySynch);
                 }
                 else
                 {
@@ -950,11 +950,11 @@ namespace ReminderCore
             catch (Exception e) { WriteLog("\nERROR: " + e.Message); WriteLog("\nTRACE: " + e.StackTrace); }
             finally { if (appKey != null) appKey.Close(); }
 
-            configs cs = null;
+            configs userConfigs = null;
             if (File.Exists(USERS_CONF_PATH))
             {
-                cs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
-                foreach (var item in cs.Items)
+                userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
+                foreach (var item in userConfigs.Items)
                 {
                     foreach (var configItem in item.config)
                     {
@@ -974,17 +974,17 @@ namespace ReminderCore
                         }
                     }
                 }
-                UserConfigXmlWorker.SaveXml(USERS_CONF_PATH, cs);
+                UserConfigXmlWorker.SaveXml(USERS_CONF_PATH, userConfigs);
             }
 
-            ReminderCore.xml.config rc = null;
+            ReminderCore.xml.config reminderConfig = null;
             if (File.Exists(REMINDER_CONF_PATH))
             {
-                rc = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
-                rc.browser = config.BrowserPath != null ? config.BrowserPath : "";
-                rc.locale = config.Locale != null ? config.Locale : "";
-                rc.periodisitySynch = "" + config.PeriodicitySynch;
-                ReminderConfigXmlWorker.SaveXml(REMINDER_CONF_PATH, rc);
+                reminderConfig = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
+                reminderConfig.browser = config.BrowserPath != null ? config.BrowserPath : "";
+                reminderConfig.locale = config.Locale != null ? config.Locale : "";
+                reminderConfig.periodisitySynch = "" + config.PeriodicitySynch;
+                ReminderConfigXmlWorker.SaveXml(REMINDER_CONF_PATH, reminderConfig);
             }
         }
 
