@@ -229,10 +229,10 @@ namespace ReminderCore
                             ReferenceHelper.useWindowsUserBefore = "true";
                             authType = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
                         }
-                        catch (Exception er)
+                        catch (Exception ex)
                         {
-                            Core.WriteLog("ERROR:" + er.Message);
-                            Core.WriteLog("STACK TRACE:" + er.StackTrace);
+                            Core.WriteLog("ERROR:" + ex.Message);
+                            Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         }
                     }
                 }
