@@ -53,14 +53,14 @@ namespace ReminderCore
         protected static Dictionary<String, String> fileFromPrisalioStatuses = new Dictionary<String, String>();
         protected static Dictionary<String, bool> fileGlobalEditable = new Dictionary<String, bool>();
 
-        protected MyList<String> reloadedFiles = new MyList<String>();
+        protected SynchronizedList<String> reloadedFiles = new SynchronizedList<String>();
 
-        protected class MyList<String>
+        protected class SynchronizedList<T>
         {
-            private System.Collections.Generic.List<String> _list = new System.Collections.Generic.List<String>();
+            private System.Collections.Generic.List<T> _list = new System.Collections.Generic.List<T>();
             private object _sync = new object();
 
-            public void Add(String value)
+            public void Add(T value)
             {
                 lock (_sync)
                 {
@@ -68,35 +68,35 @@ namespace ReminderCore
                 }
             }
 
-            public bool Contains(String predicate)
+            public bool Contains(T item)
             {
                 lock (_sync)
                 {
-                    return _list.Contains(predicate);
+                    return _list.Contains(item);
                 }
             }
 
-            public bool ContainsAndAdd(String predicate)
+            public bool AddIfAbsent(T item)
             {
                 lock (_sync)
                 {
-                    if (_list.Contains(predicate))
+                    if (_list.Contains(item))
                     {
                         return false;
                     }
                     else
                     {
-                        _list.Add(predicate);
+                        _list.Add(item);
                         return true;
                     }
                 }
             }
 
-            public bool Remove(String predicate)
+            public bool Remove(T item)
             {
                 lock (_sync)
                 {
-                    return _list.Remove(predicate);
+                    return _list.Remove(item);
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace ReminderCore
         {
             get
             {
-                return string.Format("\\WordExcel-{0}.log", DateTime.Now.ToString("yyyy-MM-dd"));
+                return string.Format("\\{0}-{1}.log", LOG_NAME, DateTime.Now.ToString("yyyy-MM-dd"));
             }
         }
 
@@ -284,7 +284,7 @@ namespace ReminderCore
 
         public AuthType GetAuthType()
         {
-            ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+            ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
             ws.setWebServiceTimeout(1000);
 
             AuthType result = AuthType.NULL;
@@ -308,11 +308,11 @@ namespace ReminderCore
                         WriteLog("GetAuthType: " + result);
                     }
                 }
-                catch (Exception Ex)
+                catch (Exception e)
                 {
-                    WriteLog("ERROR:" + Ex.Message);
-                    WriteLog("STACK TRACE:" + Ex.StackTrace);
-                    if (Ex.Message.Contains("Premature end of file"))
+                    WriteLog("ERROR:" + e.Message);
+                    WriteLog("STACK TRACE:" + e.StackTrace);
+                    if (e.Message.Contains("Premature end of file"))
                     {
                         try
                         {
@@ -335,7 +335,7 @@ namespace ReminderCore
                                 WriteLog(ex.Message);
                         }
                     }
-                    if (Ex.Message.Contains("Not Found [404]"))
+                    if (e.Message.Contains("Not Found [404]"))
                     {
                         try
                         {
@@ -355,7 +355,7 @@ namespace ReminderCore
                     }
                     else
                     {
-                        if (Ex.InnerException != null && Ex.InnerException.Message.Contains("404"))
+                        if (e.InnerException != null && e.InnerException.Message.Contains("404"))
                         {
                             string temp = ws.WebServiceUrl;
                             ws.WebServiceUrl = ws.WebServiceUrl.Replace("-portal", "");
@@ -365,7 +365,7 @@ namespace ReminderCore
                             }
                             finally
                             {
-                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(temp);
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(temp);
                                 ws.setWebServiceTimeout(5000);
                             }
                             throw new Exception("error_WebServiceClient_OldVersion");
@@ -373,15 +373,15 @@ namespace ReminderCore
                         else
                         {
                             if (isLog)
-                                WriteLog(Ex.Message + " Trace:" + Ex.StackTrace);
+                                WriteLog(e.Message + " Trace:" + e.StackTrace);
                             else
-                                WriteLog(Ex.Message);
+                                WriteLog(e.Message);
                         }
                     }
                 }
                 count++;
             }
-                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(ws.WebServiceUrl);
+                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(ws.WebServiceUrl);
                 ws.setWebServiceTimeout(5000);
             return result;
         }
@@ -491,31 +491,31 @@ namespace ReminderCore
                 }
                 return null;
             }
-            catch (WebServiceException we)
+            catch (WebServiceException ex)
             {
                 DecrementLoginCounter();
                 if (isLog)
-                    WriteLog(we.Message + " Trace:" + we.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(we.Message);
+                    WriteLog(ex.Message);
 
-                if (we.InnerException != null && we.InnerException.Message.Contains("active user count exceeded"))
+                if (ex.InnerException != null && ex.InnerException.Message.Contains("active user count exceeded"))
                     return "Active user count exceeded";
 
-                return we.Message;
+                return ex.Message;
             }
-            catch (Exception we)
+            catch (Exception ex)
             {
                 DecrementLoginCounter();
                 if (isLog)
-                    WriteLog(we.Message + " Trace:" + we.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(we.Message);
+                    WriteLog(ex.Message);
 
-                if (we.Message.Contains("active user count exceeded"))
+                if (ex.Message.Contains("active user count exceeded"))
                     return "Active user count exceeded";
 
-                return we.Message;
+                return ex.Message;
             }
         }
 
@@ -551,12 +551,12 @@ namespace ReminderCore
                     }
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
                 sessionId = null;
             }
         }
@@ -593,12 +593,12 @@ namespace ReminderCore
                         WriteLog("End IsMainAttachment: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -640,12 +640,12 @@ namespace ReminderCore
                         WriteLog("End IsCurrentUserCanSelectMainAttachments: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -687,12 +687,12 @@ namespace ReminderCore
                         WriteLog("End IsCurrentUserCanSelectMainAttachments: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -738,12 +738,12 @@ namespace ReminderCore
                         WriteLog("End IsPermittedDocumentCreate: session id:" + sessionId);
                     }
                 }
-                catch (Exception lo)
+                catch (Exception ex)
                 {
                     if (isLog)
-                        WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                        WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                     else
-                        WriteLog(lo.Message);
+                        WriteLog(ex.Message);
                 }
             }
             catch (Exception e)
@@ -775,7 +775,7 @@ namespace ReminderCore
                     ? cardId
                     : attachId;
 
-                if (!reloadedFiles.ContainsAndAdd(key))
+                if (!reloadedFiles.AddIfAbsent(key))
                 {
                     return;
                 }
@@ -786,7 +786,7 @@ namespace ReminderCore
                     String mes = this.Login(config.UserLogin, getPassword(), config.Locale, config.WebServiceConfig.ProxyDomain);
                     if (mes != null)
                         throw new Exception(mes);
-                    string combinedStatus = ws.IsAddAttachEnable(sessionId, attachId, cardId);
+                    string combinedStatus = ws.GetAttachActionStatuses(sessionId, attachId, cardId);
                     lock (fileFromPrisalioStatuses)
                     {
                         if (fileFromPrisalioStatuses.ContainsKey(key))
@@ -876,12 +876,12 @@ namespace ReminderCore
                     WriteLog("End CreateEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -904,18 +904,18 @@ namespace ReminderCore
                     WriteLog("End LoadEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
         }
 
-        public List<Entity> LoadListEntity(String entityName, Hashtable _params, List<string> fields)
+        public List<Entity> LoadListEntity(String entityName, Hashtable parameters, List<string> fields)
         {
             List<Entity> result = null;
 
@@ -929,19 +929,19 @@ namespace ReminderCore
                     WriteLog("Start LoadListEntity: session id:" + sessionId);
                 }
 
-                result = ws.LoadListEntity(sessionId, entityName, _params, fields);
+                result = ws.LoadListEntity(sessionId, entityName, parameters, fields);
 
                 if (isLog)
                 {
                     WriteLog("End LoadListEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -964,12 +964,12 @@ namespace ReminderCore
                     WriteLog("End SaveEntity: session id:" + sessionId);
                 }
             }
-            catch (Exception lo)
+            catch (Exception ex)
             {
                 if (isLog)
-                    WriteLog(lo.Message + " Trace:" + lo.StackTrace);
+                    WriteLog(ex.Message + " Trace:" + ex.StackTrace);
                 else
-                    WriteLog(lo.Message);
+                    WriteLog(ex.Message);
             }
 
             return result;
@@ -1056,7 +1056,7 @@ namespace ReminderCore
             {
                 url = removeLastSlashes(url);
                 url = addUserInUrl(url);
-                url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+                url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
 
                 String path = config.BrowserPath;
                 if (path != null && path.EndsWith(".exe") && File.Exists(path))
@@ -1087,7 +1087,7 @@ namespace ReminderCore
         public void OpenUrl(String url)
         {
             url = addUserInUrl(url);
-            url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+            url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
             try
             {
                 String path = config.BrowserPath;
@@ -1135,8 +1135,8 @@ namespace ReminderCore
 
         public void ChengeLocale()
         {
-            foreach (IListenerCulture a in listenersCulture)
-                a.ChangedCulture();
+            foreach (IListenerCulture listener in listenersCulture)
+                listener.ChangedCulture();
         }
 
         public static void ClearMemory()
@@ -1159,8 +1159,8 @@ namespace ReminderCore
         public static String GetSHA1Hash(String input)
         {
             String salt = "SALT_PLACEHOLDER"; //salt
-            int lenght = 20000; //количество итераций
-            Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), lenght);
+            int iterations = 20000; //количество итераций
+            Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), iterations);
             StringBuilder sBuilder = new StringBuilder();
 
             byte[] byteval = bytes.GetBytes(20); //Длина ключа 20
@@ -1259,21 +1259,21 @@ namespace ReminderCore
                     configs userConfig = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
                     foreach (var configList in userConfig.Items)
                     {
-                        foreach (var configx in configList.config)
+                        foreach (var entry in configList.config)
                         {
 
-                            if ("1".Equals(configx.numberConfig))
+                            if ("1".Equals(entry.numberConfig))
                             {
-                                config.WebServiceConfig.Url = configx.url;
-                                config.UserLogin = configx.login;
-                                config.UserPassword = configx.password;
-                                config.WebServiceConfig.ProxyDomain = configx.domain;
-                                config.WebServiceConfig.ProxyEnabled = Boolean.Parse(configx.proxyEnabled);
-                                config.WebServiceConfig.ProxyHost = configx.proxyHost;
-                                config.WebServiceConfig.ProxyLogin = configx.proxyLogin;
-                                config.WebServiceConfig.ProxyPort = int.Parse(configx.proxyPort);
-                                config.WebServiceConfig.ProxyPassword = Decrypt(configx.proxyPassword);
-                                config.UseUserWindows = bool.Parse(configx.useWindowsLogin);
+                                config.WebServiceConfig.Url = entry.url;
+                                config.UserLogin = entry.login;
+                                config.UserPassword = entry.password;
+                                config.WebServiceConfig.ProxyDomain = entry.domain;
+                                config.WebServiceConfig.ProxyEnabled = Boolean.Parse(entry.proxyEnabled);
+                                config.WebServiceConfig.ProxyHost = entry.proxyHost;
+                                config.WebServiceConfig.ProxyLogin = entry.proxyLogin;
+                                config.WebServiceConfig.ProxyPort = int.Parse(entry.proxyPort);
+                                config.WebServiceConfig.ProxyPassword = Decrypt(entry.proxyPassword);
+                                config.UseUserWindows = bool.Parse(entry.useWindowsLogin);
                                 break;
                             }
                         }
@@ -1392,20 +1392,20 @@ namespace ReminderCore
                 userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
                 foreach(var configList in userConfigs.Items)
                 {
-                    foreach (var configx in configList.config)
+                    foreach (var entry in configList.config)
                     {
-                        if ("1".Equals(configx.numberConfig))
+                        if ("1".Equals(entry.numberConfig))
                         {
-                            configx.url = config.WebServiceConfig.Url != null ? config.WebServiceConfig.Url : "";
-                            configx.login = config.UserLogin != null ? config.UserLogin : "";
-                            configx.password = config.UserPassword != null ? config.UserPassword : "";
-                            configx.domain = config.WebServiceConfig.ProxyDomain != null ? config.WebServiceConfig.ProxyDomain : "";
-                            configx.proxyEnabled = config.WebServiceConfig.ProxyEnabled.ToString();
-                            configx.proxyHost = config.WebServiceConfig.ProxyHost != null ? config.WebServiceConfig.ProxyHost : "";
-                            configx.proxyLogin = config.WebServiceConfig.ProxyLogin != null ? config.WebServiceConfig.ProxyLogin : "";
-                            configx.proxyPort = config.WebServiceConfig.ProxyPort.ToString();
-                            configx.proxyPassword = String.IsNullOrEmpty(config.WebServiceConfig.ProxyPassword) ? "" : Encrypt(config.WebServiceConfig.ProxyPassword);
-                            configx.useWindowsLogin = config.UseUserWindows.ToString();
+                            entry.url = config.WebServiceConfig.Url != null ? config.WebServiceConfig.Url : "";
+                            entry.login = config.UserLogin != null ? config.UserLogin : "";
+                            entry.password = config.UserPassword != null ? config.UserPassword : "";
+                            entry.domain = config.WebServiceConfig.ProxyDomain != null ? config.WebServiceConfig.ProxyDomain : "";
+                            entry.proxyEnabled = config.WebServiceConfig.ProxyEnabled.ToString();
+                            entry.proxyHost = config.WebServiceConfig.ProxyHost != null ? config.WebServiceConfig.ProxyHost : "";
+                            entry.proxyLogin = config.WebServiceConfig.ProxyLogin != null ? config.WebServiceConfig.ProxyLogin : "";
+                            entry.proxyPort = config.WebServiceConfig.ProxyPort.ToString();
+                            entry.proxyPassword = String.IsNullOrEmpty(config.WebServiceConfig.ProxyPassword) ? "" : Encrypt(config.WebServiceConfig.ProxyPassword);
+                            entry.useWindowsLogin = config.UseUserWindows.ToString();
                             break;
                         }
 
@@ -1448,7 +1448,6 @@ namespace ReminderCore
 
         public static bool SetPasswordValue(bool hidePass)
         {
-            string ExePath = Application.ExecutablePath;
             RegistryKey reg;
             String name = "HideSharePwds";
             reg = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Network");
@@ -1531,8 +1530,8 @@ namespace ReminderCore
                     String[] logs = Directory.GetFiles(path, LOG_NAME + "*.log");
                     foreach (String log in logs)
                     {
-                        DateTime crt = File.GetCreationTime(log);
-                        if(((long)(DateTime.Now - crt).TotalMilliseconds) / 24d / 60d / 60d / 1000d > 31d)
+                        DateTime created = File.GetCreationTime(log);
+                        if(((long)(DateTime.Now - created).TotalMilliseconds) / 24d / 60d / 60d / 1000d > 31d)
                             File.Delete(log);
                     }
                 }

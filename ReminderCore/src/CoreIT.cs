@@ -65,7 +65,7 @@ namespace ReminderCore
         {
             get
             {
-                return "\\Outlook-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                return "\\" + LOG_NAME + "-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
             }
         }
 
@@ -167,7 +167,7 @@ namespace ReminderCore
 
         public CoreIT.AuthType GetAuthType()
         {
-            this.ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+            this.ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
             ws.setWebServiceTimeout(1000);
             CoreIT.AuthType authType = CoreIT.AuthType.NULL;
             int i = 0;
@@ -190,7 +190,7 @@ namespace ReminderCore
                 }
                 catch (Exception e)
                 {
-                    ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfDomainUser(ws.WebServiceUrl, false);
+                    ws.WebServiceUrl = ReferenceHelper.addAnonymousParamIfNotDomainUser(ws.WebServiceUrl, false);
                     if (e.Message.Contains("Premature end of file"))
                     {
                         try
@@ -223,7 +223,7 @@ namespace ReminderCore
                             }
                             finally
                             {
-                                ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(backup);
+                                ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(backup);
                                 ws.setWebServiceTimeout(5000);
                             }
                             throw new Exception("error_WebServiceClient_OldVersion");
@@ -238,7 +238,7 @@ namespace ReminderCore
                 }
                 i = i + 1;
             }
-            ws.WebServiceUrl = ReferenceHelper.removeAnonimParametrFromUrl(ws.WebServiceUrl);
+            ws.WebServiceUrl = ReferenceHelper.removeAnonymousParamFromUrl(ws.WebServiceUrl);
             ws.setWebServiceTimeout(5000);
             return authType;
         }
@@ -260,11 +260,11 @@ namespace ReminderCore
             if (sessionId == null || sessionId == "") return null;
             try
             {
-                Hashtable _params = new Hashtable();
-                _params.Add("id", "currentOrSubstitutedUserId");
+                Hashtable queryParams = new Hashtable();
+                queryParams.Add("id", "currentOrSubstitutedUserId");
                 List<String> fields = new List<String>();
                 fields.Add("id");
-                List<Entity> userList = ws.LoadListEntity(sessionId, "sec$User", _params, fields);
+                List<Entity> userList = ws.LoadListEntity(sessionId, "sec$User", queryParams, fields);
                 if (userList == null || userList.Count == 0)
                     currentUserId = null;
                 else
@@ -325,11 +325,11 @@ namespace ReminderCore
             ws.WebServiceUrl = ws.WebServiceUrl;
             CoreIT.AuthType authType = GetAuthType();
             if (authType == CoreIT.AuthType.NULL) return "Error authorization";
-            String correctPass; // ssha1 or md5
+            String correctPass; // PBKDF2 or MD5
             if (authType == CoreIT.AuthType.STD)
             {
                 if (GetCryptType())
-                //ssha1
+                //PBKDF2
                 correctPass = GetSHA1Hash(password);
                 else
                     correctPass = GetMd5Hash(password);
@@ -550,7 +550,7 @@ namespace ReminderCore
             return list;
         }
 
-        public List<Entity> LoadListEntity(String entityName, Hashtable _params, List<String> fields)
+        public List<Entity> LoadListEntity(String entityName, Hashtable parameters, List<String> fields)
         {
             if (sessionId == null || sessionId == "") return null;
             List<Entity> res = null;
@@ -561,7 +561,7 @@ namespace ReminderCore
                     {
                         WriteLog("Start LoadListEntity: session id:" + sessionId);
                     }
-                    res = ws.LoadListEntity(sessionId, entityName, _params, fields);
+                    res = ws.LoadListEntity(sessionId, entityName, parameters, fields);
                     if (isLog)
                     {
                         WriteLog("End LoadListEntity: session id:" + sessionId);
@@ -602,20 +602,20 @@ namespace ReminderCore
 
         public string GetUrl(string url)
         {
-            int a = 0, i = 0, c = 0;
-            while (i < url.Length && c != 4)
+            int lastSlashIndex = 0, i = 0, slashCount = 0;
+            while (i < url.Length && slashCount != 4)
             {
                 if (url[i] == '/')
                 {
-                    c++;
-                    a = i;
+                    slashCount++;
+                    lastSlashIndex = i;
                 }
                 i++;
             }
 
-            if (c == 4)
+            if (slashCount == 4)
             {
-                return url = config.WebServiceConfig.Url + url.Substring(a);
+                return config.WebServiceConfig.Url + url.Substring(lastSlashIndex);
             }
             else
             {
@@ -628,7 +628,7 @@ namespace ReminderCore
             {
                 url = removeLastSlashes(url);
                 url = addUserInUrl(url);
-                url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+                url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
                 string browserPath = config.BrowserPath;
                 if (string.IsNullOrEmpty(browserPath) || !browserPath.EndsWith(".exe") || !File.Exists(browserPath))
                 {
@@ -653,7 +653,7 @@ namespace ReminderCore
         public void OpenUrl(string url)
         {
             url = addUserInUrl(url);
-            url = ReferenceHelper.addAnonymousParamIfDomainUser(url, true);
+            url = ReferenceHelper.addAnonymousParamIfNotDomainUser(url, true);
             try
             {
                 string browserPath = config.BrowserPath;
@@ -704,13 +704,13 @@ namespace ReminderCore
         public static string GetMd5Hash(string input)
         {
 
-            // Create a new instance of the MD5CryptoServiceProvider object.
+            // Create a new MD5 instance with MD5.Create().
             MD5 md5Hasher = MD5.Create();
 
             // Convert the input string to a byte array and compute the hash.
             byte[] data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            // Create a new Stringbuilder to collect the bytes
+            // Create a new StringBuilder to collect the bytes
             // and create a string.
             StringBuilder sBuilder = new StringBuilder();
 
@@ -733,13 +733,13 @@ namespace ReminderCore
             var deriveBytes = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(salt), iterations);
 
 
-            // Create a new Stringbuilder to collect the bytes
+            // Create a new StringBuilder to collect the bytes
             // and create a string.
             StringBuilder sBuilder = new StringBuilder();
 
             // Loop through each byte of the hashed data 
             // and format each one as a hexadecimal string.
-            byte[] data = deriveBytes.GetBytes(iterations - (iterations - 20));
+            byte[] data = deriveBytes.GetBytes(20);
             for (int i = 0; i < data.Length; i++)
             {
                 sBuilder.Append(data[i].ToString("x2"));
@@ -830,8 +830,8 @@ namespace ReminderCore
             {
                 if (File.Exists(USERS_CONF_PATH))
                 {
-                    configs cs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
-                    foreach (var item in cs.Items)
+                    configs userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
+                    foreach (var item in userConfigs.Items)
                     {
                         foreach (var configItem in item.config)
                         {
@@ -889,10 +889,10 @@ namespace ReminderCore
 
                 if (File.Exists(REMINDER_CONF_PATH))
                 {
-                    ReminderCore.xml.config rc = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
-                    config.BrowserPath = rc.browser;
-                    config.Locale = rc.locale;
-                    config.PeriodicitySynch = int.Parse(rc.periodisitySynch);
+                    ReminderCore.xml.config reminderConfig = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
+                    config.BrowserPath = reminderConfig.browser;
+                    config.Locale = reminderConfig.locale;
+                    config.PeriodicitySynch = int.Parse(reminderConfig.periodisitySynch);
                 }
                 else
                 {
@@ -950,11 +950,11 @@ namespace ReminderCore
             catch (Exception e) { WriteLog("\nERROR: " + e.Message); WriteLog("\nTRACE: " + e.StackTrace); }
             finally { if (appKey != null) appKey.Close(); }
 
-            configs cs = null;
+            configs userConfigs = null;
             if (File.Exists(USERS_CONF_PATH))
             {
-                cs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
-                foreach (var item in cs.Items)
+                userConfigs = UserConfigXmlWorker.LoadXml(USERS_CONF_PATH);
+                foreach (var item in userConfigs.Items)
                 {
                     foreach (var configItem in item.config)
                     {
@@ -974,17 +974,17 @@ namespace ReminderCore
                         }
                     }
                 }
-                UserConfigXmlWorker.SaveXml(USERS_CONF_PATH, cs);
+                UserConfigXmlWorker.SaveXml(USERS_CONF_PATH, userConfigs);
             }
 
-            ReminderCore.xml.config rc = null;
+            ReminderCore.xml.config reminderConfig = null;
             if (File.Exists(REMINDER_CONF_PATH))
             {
-                rc = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
-                rc.browser = config.BrowserPath != null ? config.BrowserPath : "";
-                rc.locale = config.Locale != null ? config.Locale : "";
-                rc.periodisitySynch = "" + config.PeriodicitySynch;
-                ReminderConfigXmlWorker.SaveXml(REMINDER_CONF_PATH, rc);
+                reminderConfig = ReminderConfigXmlWorker.LoadXml(REMINDER_CONF_PATH);
+                reminderConfig.browser = config.BrowserPath != null ? config.BrowserPath : "";
+                reminderConfig.locale = config.Locale != null ? config.Locale : "";
+                reminderConfig.periodisitySynch = "" + config.PeriodicitySynch;
+                ReminderConfigXmlWorker.SaveXml(REMINDER_CONF_PATH, reminderConfig);
             }
         }
 
@@ -1016,7 +1016,6 @@ namespace ReminderCore
 
         public static bool SetPasswordValue(bool hidePass)
         {
-            string ExePath = Application.ExecutablePath;
             RegistryKey reg;
 
             String name = "HideSharePwds";
@@ -1078,7 +1077,7 @@ namespace ReminderCore
                 error = Login(this.config.UserLogin, this.password, this.config.Locale, this.config.WebServiceConfig.ProxyDomain);
                 if (error != null) throw new Exception(error);
                 WriteLog("Start Create task: session id:" + sessionId);
-                string url = ws.CreateEntityFromServlet(sessionId, "tm$Task", null, parameters, files);
+                string url = ws.CreateEntityFromServlet(sessionId, CoreConstants.TASK_METACLASS_NAME, null, parameters, files);
                 core.OpenUrl(url);
 
                 WriteLog("End Create  task: session id:" + sessionId);
@@ -1092,11 +1091,11 @@ namespace ReminderCore
 
         public void CreateDocument(Hashtable parameters, Hashtable files)
         {
-            CreateDocument(parameters, files, "df$SimpleDoc");
+            CreateDocument(parameters, files, CoreConstants.SIMPLE_DOC_METACLASS_NAME);
         }
         public void CreateContract(Hashtable parameters, Hashtable files)
         {
-            CreateDocument(parameters, files, "df$Contract");
+            CreateDocument(parameters, files, CoreConstants.CONTRACT_METACLASS_NAME);
         }
 
         protected void CreateDocument(Hashtable parameters, Hashtable files, String metaClassName)
@@ -1113,49 +1112,42 @@ namespace ReminderCore
 
                 String dropEmailURL = StringUtils.TrimLastSymbols(this.config.WebServiceConfig.Url, "/") + "-portal/wseuc?s=" + sessionId;
 
-                List<String> limitedFileExtensions = new List<String>();
-
                 /* посылаем мультипарт-запрос на сервер */
 
                 Dictionary<String, Object> multipartValues = new Dictionary<String, Object>();
 
-                int i = 0;
                 if (parameters != null)
                 {
                     foreach (Object keyObj in parameters.Keys)
                     {
                         String key = (String)keyObj;
-                        Object par = parameters[key];
-                        if (par is int)
+                        Object value = parameters[key];
+                        if (value is int)
                         {
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
-                        else if (par is Double)
+                        else if (value is Double)
                         {
 
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
-                        else if (par is DateTime)
+                        else if (value is DateTime)
                         {
-                            multipartValues.Add(key, par.ToString());
+                            multipartValues.Add(key, value.ToString());
                         }
                         else
                         {
-                            multipartValues.Add(key.Equals("comment") ? "body" : key, par.ToString());
+                            multipartValues.Add(key.Equals("comment") ? "body" : key, value.ToString());
                         }
-
-                        i++;
                     }
                 }
 
                 if (files != null)
                 {
-                    i = 0;
                     foreach (Object keyObj in files.Keys)
                     {
                         String key = (String)keyObj;
                         multipartValues.Add(key, (byte[])files[key]);
-                        i++;
                     }
                 }
 
@@ -1219,7 +1211,7 @@ namespace ReminderCore
         private String removeLastSlashes(String url)
         {
             if (url == null) return url;
-            while (url.EndsWith("/") || url.EndsWith("/"))
+            while (url.EndsWith("/"))
                 url = url.Substring(0, url.Length - 1);
             return url;
         }

@@ -20,11 +20,6 @@ namespace ReminderCore
     /// </summary>
     public class WebServiceClient
     {
-        public enum ValueType
-        {
-            STRING,
-        }
-
         /// <summary>
         /// Compared against the configured server URL in Login to decide which local address to
         /// report.
@@ -65,7 +60,7 @@ namespace ReminderCore
             {
                 // The setter passes the value through ReferenceHelper before storing it, so the
                 // getter may not return exactly what was assigned.
-                webService.Url = ReferenceHelper.addAnonymousParamIfDomainUser(value, false );
+                webService.Url = ReferenceHelper.addAnonymousParamIfNotDomainUser(value, false );
             }
         }
 
@@ -137,8 +132,8 @@ namespace ReminderCore
                     webService.Proxy = WebHelpers.getWebProxy(config);
                     // This makes a network round trip through the newly set proxy, and it rewrites
                     // and then restores webService.Url.
-                    Core.AuthType AType = GetAuthTypeMod(coreConfig);
-                    webService.PreAuthenticate = AType.Equals(Core.AuthType.AD) || AType.Equals(Core.AuthType.NULL);
+                    Core.AuthType authType = GetAuthTypeMod(coreConfig);
+                    webService.PreAuthenticate = authType.Equals(Core.AuthType.AD) || authType.Equals(Core.AuthType.NULL);
                     // Connection sharing is enabled only when pre-authentication is on and the
                     // proxy uses NTLM.
                     webService.UnsafeAuthenticatedConnectionSharing = webService.PreAuthenticate && "NTLM".Equals(WebHelpers.proxyAuthType);
@@ -190,10 +185,10 @@ namespace ReminderCore
             {
                 // The server replies with the scheme it uses; only an AD reply counts as domain
                 // mode, and any other value is treated as standard.
-                thesis.GetAuthTypeResponse authtype = thesis.GetAuthTypeResponse.STD;
+                thesis.GetAuthTypeResponse authType = thesis.GetAuthTypeResponse.STD;
                 bool isAD = false;
-                authtype = webService.GetAuthType(thesis.GetAuthTypeResponse.AD);
-                if (authtype == thesis.GetAuthTypeResponse.AD)
+                authType = webService.GetAuthType(thesis.GetAuthTypeResponse.AD);
+                if (authType == thesis.GetAuthTypeResponse.AD)
                     isAD = true;
                 // Cached for Login, which uses it to choose how to form the login and whether to
                 // encrypt the password.
@@ -212,14 +207,14 @@ namespace ReminderCore
         /// <summary>Модифицированный метод проверки аутентификации</summary>
         public Core.AuthType GetAuthTypeMod(CoreConfig coreConfig)
         {
-            webService.Url = ReferenceHelper.addAnonymousParamIfDomainUser(webService.Url, coreConfig);
-            Core.AuthType at = Core.AuthType.NULL;
+            webService.Url = ReferenceHelper.addAnonymousParamIfNotDomainUser(webService.Url, coreConfig);
+            Core.AuthType authType = Core.AuthType.NULL;
             int i = 0;
-            while (at == Core.AuthType.NULL && i < 2)
+            while (authType == Core.AuthType.NULL && i < Core.ATTEMPTS_COUNT)
             {
                 try
                 {
-                    at = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
+                    authType = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
                 }
                 catch (Exception e)
                 {
@@ -232,12 +227,12 @@ namespace ReminderCore
                         {
                             ReferenceHelper.useWindowsUser = "true";
                             ReferenceHelper.useWindowsUserBefore = "true";
-                            at = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
+                            authType = (GetAuthType() ? Core.AuthType.AD : Core.AuthType.STD);
                         }
-                        catch (Exception er)
+                        catch (Exception ex)
                         {
-                            Core.WriteLog("ERROR:" + er.Message);
-                            Core.WriteLog("STACK TRACE:" + er.StackTrace);
+                            Core.WriteLog("ERROR:" + ex.Message);
+                            Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         }
                     }
                 }
@@ -245,8 +240,8 @@ namespace ReminderCore
                 ++i;
             }
             // Runs on both success and failure, so the URL never keeps the temporary parameter.
-            webService.Url = ReferenceHelper.removeAnonimParametrFromUrl(webService.Url);
-            return at;
+            webService.Url = ReferenceHelper.removeAnonymousParamFromUrl(webService.Url);
+            return authType;
         }
 
         /// <summary>Проверка режима шифрования</summary>
@@ -254,13 +249,13 @@ namespace ReminderCore
         {
             try
             {
-                thesis.GetCryptTypeResponse crtype = thesis.GetCryptTypeResponse.SHA;
-                bool isCRType = false;
+                thesis.GetCryptTypeResponse cryptType = thesis.GetCryptTypeResponse.SHA;
+                bool isSha = false;
                 // Returns true only when the server replies SHA.
-                crtype = webService.GetCryptType(thesis.GetCryptTypeResponse.SHA);
-                if (crtype == thesis.GetCryptTypeResponse.SHA)
-                    isCRType = true;
-                return isCRType;
+                cryptType = webService.GetCryptType(thesis.GetCryptTypeResponse.SHA);
+                if (cryptType == thesis.GetCryptTypeResponse.SHA)
+                    isSha = true;
+                return isSha;
             }
             catch (Exception e)
             {
@@ -446,7 +441,7 @@ namespace ReminderCore
         }
 
         /// <summary>Проверка текущего действия по вложению, переданному приложению, есть ли в настройках контроль по версиям</summary>
-        public String IsAddAttachEnable(String sessionId, String attachId, String cardId)
+        public String GetAttachActionStatuses(String sessionId, String attachId, String cardId)
         {
             try
             {
@@ -496,7 +491,7 @@ namespace ReminderCore
                 req.fields[i].name = key;
                 // The type tag is computed from the value's runtime type so that the server can
                 // rebuild it; see CreateValue for the reverse step.
-                req.fields[i].type = GetType(fields[key]);
+                req.fields[i].type = GetTypeTag(fields[key]);
                 req.fields[i].value = GetValue(fields[key]);
                 ++i;
             }
@@ -549,7 +544,6 @@ namespace ReminderCore
 
             List<Entity> resList = new List<Entity>();
             Entity resEntity;
-            EntityField resEntityField;
             foreach (thesis.entityType entitySoap in result)
             {
                 resEntity = new Entity();
@@ -560,7 +554,6 @@ namespace ReminderCore
                 {
                     foreach (thesis.fieldType fieldSoap in entitySoap.fields)
                     {
-                        resEntityField = new EntityField();
                         // Hashtable.Add throws if the server repeats a field name within one
                         // entity.
                         resEntity.Fields.Add(fieldSoap.name, CreateValue(fieldSoap.type, fieldSoap.value));
@@ -572,7 +565,7 @@ namespace ReminderCore
         }
 
         /// <summary>Получение списка сущностей</summary>
-        public List<Entity> LoadListEntity(string sessionId, string entityName, Hashtable _params, List<String> fields)
+        public List<Entity> LoadListEntity(string sessionId, string entityName, Hashtable parameters, List<String> fields)
         {
             thesis.LoadListEntitiesRequest req = new ReminderCore.thesis.LoadListEntitiesRequest();
             req.sessionId = sessionId;
@@ -588,15 +581,14 @@ namespace ReminderCore
 
             // подсчёт параметров
             i = 0;
-            foreach (object p in _params.Keys)
+            foreach (object p in parameters.Keys)
             {
                 string key = (string)p;
-                object value = _params[key];
+                object value = parameters[key];
                 if ((value is System.Collections.ICollection))
                 {
                     foreach (object v in (System.Collections.ICollection)value)
                     {
-                        object param = v;
                         ++i;
                     }
 
@@ -613,21 +605,20 @@ namespace ReminderCore
 
             // запись параметров
             i = 0;
-            foreach (object p in _params.Keys)
+            foreach (object p in parameters.Keys)
             {
                 string key = (string)p;
-                object value = _params[key];
+                object value = parameters[key];
                 if ((value is System.Collections.ICollection))
                 {
                     // Each element becomes its own parameter under the repeated key, e.g.
                     // {"state": ["a","b"]} yields two "state" entries.
                     foreach (object v in (System.Collections.ICollection)value)
                     {
-                        object param = v;
                         req.@params[i] = new thesis.fieldType();
                         req.@params[i].name = key;
-                        req.@params[i].value = GetValue(param);
-                        req.@params[i].type = GetType(param);
+                        req.@params[i].value = GetValue(v);
+                        req.@params[i].type = GetTypeTag(v);
                         ++i;
                     }
                 }
@@ -636,7 +627,7 @@ namespace ReminderCore
                     req.@params[i] = new thesis.fieldType();
                     req.@params[i].name = key;
                     req.@params[i].value = GetValue(value);
-                    req.@params[i].type = GetType(value);
+                    req.@params[i].type = GetTypeTag(value);
                     ++i;
                 }
             }
@@ -656,7 +647,6 @@ namespace ReminderCore
 
             List<Entity> resList = new List<Entity>();
             Entity resEntity;
-            EntityField resEntityField;
             foreach (thesis.entityType entitySoap in result)
             {
                 resEntity = new Entity();
@@ -667,7 +657,6 @@ namespace ReminderCore
                 {
                     foreach (thesis.fieldType fieldSoap in entitySoap.fields)
                     {
-                        resEntityField = new EntityField();
                         resEntity.Fields.Add(fieldSoap.name, CreateValue(fieldSoap.type, fieldSoap.value));
                     }
                 }
@@ -689,7 +678,7 @@ namespace ReminderCore
             {
                 req.fields[i] = new ReminderCore.thesis.fieldType();
                 req.fields[i].name = key;
-                req.fields[i].type = GetType(fields[key]);
+                req.fields[i].type = GetTypeTag(fields[key]);
                 req.fields[i].value = GetValue(fields[key]);
                 ++i;
             }
@@ -714,15 +703,15 @@ namespace ReminderCore
         }
 
         /// <summary>
-        /// Reverse of GetValue/GetType. Null or empty values become null, and a missing or blank
+        /// Reverse of GetValue/GetTypeTag. Null or empty values become null, and a missing or blank
         /// type returns the raw string. Parse errors propagate to the caller.
         /// </summary>
         public static object CreateValue(String type, String value)
         {
             if ((value == null) || ("".Equals(value)))
                 return null;
-            String tmpType = (type != null) ? type.Trim() : type;
-            if ((tmpType == null) || ((tmpType != null) && (tmpType.Length == 0)))
+            String trimmedType = (type != null) ? type.Trim() : type;
+            if ((trimmedType == null) || ((trimmedType != null) && (trimmedType.Length == 0)))
                 return value;
             
             Object result = null;
@@ -775,7 +764,7 @@ namespace ReminderCore
         /// Types not listed return the CLR type name, which CreateValue does not recognise, so
         /// those values round-trip as plain strings.
         /// </summary>
-        public static String GetType(object value)
+        public static String GetTypeTag(object value)
         {
             if (value == null)
             {
@@ -816,10 +805,9 @@ namespace ReminderCore
                 Dictionary<string, object> values = new Dictionary<string, object>();
                 // Only for this meta name is the document kind added, to the values sent and not to
                 // the caller's table. A parameter of the same name then throws.
-                if (metaName == "df$SimpleDoc")
+                if (metaName == CoreConstants.SIMPLE_DOC_METACLASS_NAME)
                     values.Add("docKindId", docKindUUID);
 
-                int i = 0;
                 if (parameters != null)
                 {
                     foreach (object p in parameters.Keys)
@@ -828,34 +816,31 @@ namespace ReminderCore
                         Object value = parameters[key];
                         if (value is Int32)
                         {
-                            values.Add(key, ((Int32)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else if (value is Double)
                         {
-                            values.Add(key, ((Double)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else if (value is DateTime)
                         {
-                            values.Add(key, ((DateTime)value).ToString());
+                            values.Add(key, value.ToString());
                         }
                         else
                         {
                             // Throws on a null value.
-                            values.Add(key, (string)value.ToString());
+                            values.Add(key, value.ToString());
                         }
-                        ++i;
                     }
                 }
                 if (files != null)
                 {
-                    i = 0;
                     foreach (object p in files.Keys)
                     {
                         string key = (string)p;
                         // Every file value must be a byte array; any other type makes the cast
                         // throw.
                         values.Add(key, (byte[])files[key]);
-                        ++i;
                     }
                 }
                 // The URL is joined directly onto config.Url, so the configured URL must end with
@@ -938,11 +923,11 @@ namespace ReminderCore
             req.entityId = (entityId == null) ? "" : entityId;
             req.cardId = (cardId == null) ? "" : cardId;
 
-            byte[] bytesBar = null;
+            byte[] barcodeBytes = null;
             try
             {
                 thesis.GetBarcodeResponse result = webService.GetBarcode(req);
-                bytesBar = (result != null) ? result.barcode : null;
+                barcodeBytes = (result != null) ? result.barcode : null;
             }
             catch (Exception e)
             {
@@ -951,9 +936,9 @@ namespace ReminderCore
                 throw new WebServiceException("GetBarcode error", e);
             }
             System.Drawing.Bitmap image = null;
-            if (bytesBar != null)
+            if (barcodeBytes != null)
             {
-                using (MemoryStream stream = new MemoryStream(bytesBar))
+                using (MemoryStream stream = new MemoryStream(barcodeBytes))
                 {
                     try
                     {
@@ -983,7 +968,7 @@ namespace ReminderCore
             {
                 thesis.IsTaskFinishedResponse result = webService.IsTaskFinished(req);
                 // A null response is reported as not finished.
-                return ((result != null) ? (bool)result.isFinished : false);
+                return ((result != null) ? result.isFinished : false);
             }
             catch (Exception e)
             {
@@ -1000,8 +985,7 @@ namespace ReminderCore
             {
                 // A non-numeric reply makes Parse throw, which is wrapped as a
                 // WebServiceException.
-                long result = long.Parse(webService.GetMaxFileSize(""));
-                return result;
+                return long.Parse(webService.GetMaxFileSize(""));
             }
             catch (Exception e)
             {
