@@ -393,8 +393,6 @@ namespace DocEditorAddin
             AddinExpress.MSO.ADXAddinModule.ADXUnregister(t);
         }
 
-        #region Overrides that use the Designer
-
         public override void UninstallControls()
         {
             base.UninstallControls();
@@ -1763,8 +1761,6 @@ namespace DocEditorAddin
             }
             return null;
         }
-
-        #endregion
 
     }
 }
