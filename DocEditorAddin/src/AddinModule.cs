@@ -113,14 +113,14 @@ namespace DocEditorAddin
             this.adxRibbonButton8.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(adxRibbonButton8_OnClick);
             this.adxCommandBarButton8.Click += new AddinExpress.MSO.ADXClick_EventHandler(adxCommandBarButton8_Click);
             this.adxRibbonButton9.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(adxRibbonButton9_OnClick);
-            WordSaveHandler wordsaveHandler = new WordSaveHandler(this);
-            wordsaveHandler.AfterAutoSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterAutoSaveEvent);
-            wordsaveHandler.AfterSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterSaveEvent);
-            wordsaveHandler.AfterUiSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterUiSaveEvent);
-            ExcelSaveHandler esh = new ExcelSaveHandler(this);
-            esh.AfterAutoSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterAutoSaveEvent);
-            esh.AfterSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterSaveEvent);
-            esh.AfterUiSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterUiSaveEvent);
+            WordSaveHandler wordSaveHandler = new WordSaveHandler(this);
+            wordSaveHandler.AfterAutoSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterAutoSaveEvent);
+            wordSaveHandler.AfterSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterSaveEvent);
+            wordSaveHandler.AfterUiSaveEvent += new WordSaveHandler.AfterSaveDelegate(wsh_AfterUiSaveEvent);
+            ExcelSaveHandler excelSaveHandler = new ExcelSaveHandler(this);
+            excelSaveHandler.AfterAutoSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterAutoSaveEvent);
+            excelSaveHandler.AfterSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterSaveEvent);
+            excelSaveHandler.AfterUiSaveEvent += new ExcelSaveHandler.AfterSaveDelegate(esh_AfterUiSaveEvent);
 
             this.OnSendMessage += new ADXSendMessage_EventHandler(this.AddinModule_OnSendMessage);
             Core.WriteLog("AddinModule finished");
@@ -235,7 +235,7 @@ namespace DocEditorAddin
                     // The shape taken is InlineShapes[1], which is assumed to be the image just
                     // pasted at the start of the document. If an inline shape already comes before
                     // it, that earlier shape is the one converted and moved instead.
-                    Word.InlineShape inlineShape = ((Word.Document)WordApp.ActiveDocument).InlineShapes[1];
+                    Word.InlineShape inlineShape = WordApp.ActiveDocument.InlineShapes[1];
                     Word.Shape shape = inlineShape.ConvertToShape();
 
                     shape.Width = barCodeWidth;
@@ -252,7 +252,7 @@ namespace DocEditorAddin
                     shape.WrapFormat.DistanceRight = 2.0f; // Points
                     // Right-aligned with a 50 point margin. On a 595 point wide page with a 77
                     // point barcode, Left is 595 − 77 − 50 = 468.
-                    shape.Left =((Word.Document)WordApp.ActiveDocument).PageSetup.PageWidth - barCodeWidth - 50f;
+                    shape.Left =WordApp.ActiveDocument.PageSetup.PageWidth - barCodeWidth - 50f;
                     shape.Top = 5f;
                 }
                 else
@@ -301,25 +301,24 @@ namespace DocEditorAddin
                     DialogResult result = versionsForm.ShowDialog();
                     if (result == DialogResult.OK)
                     {
-                        WaitingForm wf = null;
-                        wf = new WaitingForm(versionsForm.SelectedAttachment, doc, documentsPath);
-                        wf.setInformationMessage(resources.GetString("downloadingVersion"));
-                        DialogResult waitingResult = wf.ShowDialog();
-                        documentsPath = wf.getDocumentsPath();
+                        WaitingForm waitingForm = new WaitingForm(versionsForm.SelectedAttachment, doc, documentsPath);
+                        waitingForm.setInformationMessage(resources.GetString("downloadingVersion"));
+                        DialogResult waitingResult = waitingForm.ShowDialog();
+                        documentsPath = waitingForm.getDocumentsPath();
                         // A failed download or save closes the form with OK too, but leaves no
                         // version path.
-                        if (waitingResult == DialogResult.OK && wf.getVersionPath() != null)
+                        if (waitingResult == DialogResult.OK && waitingForm.getVersionPath() != null)
                         {
                             // The compare enums are looked up by name in the host's interop
                             // assembly, and CompareDocuments is called through late binding. This
                             // keeps the call from being bound at compile time to the interop
                             // assembly this add-in references.
-                            Type WdCompareDestination = WordApp.GetType().Assembly.GetType("Microsoft.Office.Interop.Word.WdCompareDestination");
-                            Type WdGranularity = WordApp.GetType().Assembly.GetType("Microsoft.Office.Interop.Word.WdGranularity");
+                            Type compareDestinationType = WordApp.GetType().Assembly.GetType("Microsoft.Office.Interop.Word.WdCompareDestination");
+                            Type granularityType = WordApp.GetType().Assembly.GetType("Microsoft.Office.Interop.Word.WdGranularity");
                             Object missing = System.Type.Missing;
-                            Object pathToOriginalFile = wf.getVersionPath();
-                            Object readOnly = (Object)false;
-                            Word.Document origDoc = WordApp.Documents.Open(ref pathToOriginalFile, ref missing,
+                            Object versionPath = waitingForm.getVersionPath();
+                            Object readOnly = false;
+                            Word.Document versionDoc = WordApp.Documents.Open(ref versionPath, ref missing,
                                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                                 ref missing, ref readOnly);
                             try
@@ -329,15 +328,15 @@ namespace DocEditorAddin
                                     System.Reflection.BindingFlags.InvokeMethod,
                                     null,
                                     WordApp,
-                                    new Object[] { doc, origDoc, Enum.ToObject(WdCompareDestination, 0), Enum.ToObject(WdGranularity, 1),
+                                    new Object[] { doc, versionDoc, Enum.ToObject(compareDestinationType, 0), Enum.ToObject(granularityType, 1),
                                             true, true, true, true, true, true, true, true, true, true, "", true });
                             }
                             finally
                             {
-                                ((Word._Document)origDoc).Close(ref missing, ref missing, ref missing);
+                                ((Word._Document)versionDoc).Close(ref missing, ref missing, ref missing);
                             }
                         }
-                        wf.Dispose();
+                        waitingForm.Dispose();
                     }
                     else if (result == DialogResult.Abort)
                     {
