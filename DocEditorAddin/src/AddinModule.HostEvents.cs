@@ -1648,12 +1648,12 @@ namespace DocEditorAddin
             List<allowCardType> allowCardTypes = core.AllowCardTypes;
             Dictionary<string, ADXCommandBarButton> cmbButtonsDict = new Dictionary<string, ADXCommandBarButton>();
             Dictionary<string, ADXRibbonButton> rbButtonsDict = new Dictionary<string, ADXRibbonButton>();
-            cmbButtonsDict.Add("tm$Task", adxCommandBarButton4);
-            cmbButtonsDict.Add("df$SimpleDoc", adxCommandBarButton5);
-            cmbButtonsDict.Add("df$Contract", adxCommandBarButton8);
-            rbButtonsDict.Add("tm$Task", adxRibbonButton4);
-            rbButtonsDict.Add("df$SimpleDoc", adxRibbonButton5);
-            rbButtonsDict.Add("df$Contract", adxRibbonButton9);
+            cmbButtonsDict.Add(CoreConstants.TASK_METACLASS_NAME, adxCommandBarButton4);
+            cmbButtonsDict.Add(CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxCommandBarButton5);
+            cmbButtonsDict.Add(CoreConstants.CONTRACT_METACLASS_NAME, adxCommandBarButton8);
+            rbButtonsDict.Add(CoreConstants.TASK_METACLASS_NAME, adxRibbonButton4);
+            rbButtonsDict.Add(CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxRibbonButton5);
+            rbButtonsDict.Add(CoreConstants.CONTRACT_METACLASS_NAME, adxRibbonButton9);
             //скрытие неразрешенных типов
             foreach (ADXRibbonButton b in rbButtonsDict.Values)
             {

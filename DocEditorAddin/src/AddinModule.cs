@@ -382,32 +382,32 @@ namespace DocEditorAddin
 
         private void adxCommandBarButton8_Click(object sender)
         {
-            handleCreateCardAction("df$Contract", CoreConstants.CardTypes.CONTRACT, "error_PermissionCreateContract");
+            handleCreateCardAction(CoreConstants.CONTRACT_METACLASS_NAME, CoreConstants.CardTypes.CONTRACT, "error_PermissionCreateContract");
         }
 
         private void adxRibbonButton9_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction("df$Contract", CoreConstants.CardTypes.CONTRACT, "error_PermissionCreateContract");
+            handleCreateCardAction(CoreConstants.CONTRACT_METACLASS_NAME, CoreConstants.CardTypes.CONTRACT, "error_PermissionCreateContract");
         }
 
         private void adxCommandBarButton5_Click(object sender)
         {
-            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
+            handleCreateCardAction(CoreConstants.SIMPLE_DOC_METACLASS_NAME, CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
         }
 
         private void adxRibbonButton5_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction("df$SimpleDoc", CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
+            handleCreateCardAction(CoreConstants.SIMPLE_DOC_METACLASS_NAME, CoreConstants.CardTypes.SIMPLE_DOCUMENT, "error_PermissionCreateDocument");
         }
 
         private void adxCommandBarButton4_Click(object sender)
         {
-            handleCreateCardAction("tm$Task", CoreConstants.CardTypes.TASK, "error_PermissionCreateTask");
+            handleCreateCardAction(CoreConstants.TASK_METACLASS_NAME, CoreConstants.CardTypes.TASK, "error_PermissionCreateTask");
         }
 
         private void adxRibbonButton4_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            handleCreateCardAction("tm$Task", CoreConstants.CardTypes.TASK, "error_PermissionCreateTask");
+            handleCreateCardAction(CoreConstants.TASK_METACLASS_NAME, CoreConstants.CardTypes.TASK, "error_PermissionCreateTask");
         }
 
         private void adxCommandBarButton1_Click(object sender)

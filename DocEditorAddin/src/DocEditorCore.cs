@@ -516,7 +516,7 @@ namespace DocEditorAddin
                 if (sessionId != null)
                 {
                     Hashtable taskParameters = new Hashtable();
-                    string url = CreateEntity(sessionId, "tm$Task", taskParameters, files);
+                    string url = CreateEntity(sessionId, CoreConstants.TASK_METACLASS_NAME, taskParameters, files);
                     // Disconnect happens before opening the browser, and the finally block still
                     // calls Logout.
                     Disconnect();
@@ -542,12 +542,12 @@ namespace DocEditorAddin
 
         public bool CreateDocument(Hashtable files)
         {
-            return CreateDocument(files, "df$SimpleDoc");
+            return CreateDocument(files, CoreConstants.SIMPLE_DOC_METACLASS_NAME);
         }
 
         public bool CreateContract(Hashtable files)
         {
-            return CreateDocument(files, "df$Contract");
+            return CreateDocument(files, CoreConstants.CONTRACT_METACLASS_NAME);
         }
         /// <summary>
         /// Uploads the files to "-portal/wseuc", then opens the card-creation screen with the
@@ -625,13 +625,13 @@ namespace DocEditorAddin
         {
             Dictionary<String, Object> filesToSend = new Dictionary<String, Object>();
 
-            if (metaName == "df$SimpleDoc")
+            if (metaName == CoreConstants.SIMPLE_DOC_METACLASS_NAME)
             {
                 // The doc kind is chosen by meta class. A duplicate "docKindId" key already
                 // present in parameters makes Hashtable.Add throw.
                 parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.SIMPLE_DOCUMENT));
             }
-            else if (metaName == "df$Contract")
+            else if (metaName == CoreConstants.CONTRACT_METACLASS_NAME)
             {
                 parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.CONTRACT));
             }
@@ -706,7 +706,7 @@ namespace DocEditorAddin
                     {
                         WriteLog("Start IsPermittedTaskCreate: session id:" + sessionId);
                     }
-                    result = ws.IsPermittedEntity(sessionId, "tm$Task:create");
+                    result = ws.IsPermittedEntity(sessionId, CoreConstants.TASK_METACLASS_NAME + ":create");
                     if (config.IsLog)
                     {
                         WriteLog("End IsPermittedTaskCreate: session id:" + sessionId);
@@ -743,7 +743,7 @@ namespace DocEditorAddin
                     {
                         WriteLog("Start IsPermittedDocumentCreate: session id:" + sessionId);
                     }
-                    result = ws.IsPermittedEntity(sessionId, "df$SimpleDoc:create");
+                    result = ws.IsPermittedEntity(sessionId, CoreConstants.SIMPLE_DOC_METACLASS_NAME + ":create");
                     if (config.IsLog)
                     {
                         WriteLog("End IsPermittedDocumentCreate: session id:" + sessionId);
@@ -1028,7 +1028,7 @@ namespace DocEditorAddin
                 // be null.
                 if (sessionId != null && attachmentId != null && !"".Equals(attachmentId))
                 {
-                    result = ws.IsTaskFinished(sessionId, "tm$Task", attachmentId, cardId);
+                    result = ws.IsTaskFinished(sessionId, CoreConstants.TASK_METACLASS_NAME, attachmentId, cardId);
                 }
             }
             catch (Exception ex)
