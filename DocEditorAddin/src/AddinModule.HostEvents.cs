@@ -678,7 +678,7 @@ namespace DocEditorAddin
             }
         }
 
-        private void CheckExcel(Excel.Workbook excel, string cardId, string attachId, bool doNotAskVisible)
+        private void CheckExcel(Excel.Workbook workbook, string cardId, string attachId, bool doNotAskVisible)
         {
             Lock = true;
             try
@@ -687,7 +687,7 @@ namespace DocEditorAddin
                 {
                     return;
                 }
-                ExcelSaveHandler.CheckExcel(excel, attachId, doNotAskVisible, WordSaveHandler.lever.N);
+                ExcelSaveHandler.CheckExcel(workbook, attachId, doNotAskVisible, WordSaveHandler.lever.N);
             }
             catch (Exception e)
             {
@@ -723,7 +723,7 @@ namespace DocEditorAddin
         /// permission check below uses the server's current answer. The active document is passed
         /// instead of doc.
         /// </summary>
-        private void wsh_AfterUiSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isClosed)
+        private void wsh_AfterUiSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isRetryAfterError)
         {
             Core.WriteLog("wsh_AfterUiSaveEvent Started");
             core.ReloadThesisStatus(cardId, attachId);
@@ -731,7 +731,7 @@ namespace DocEditorAddin
             Core.WriteLog("wsh_AfterUiSaveEvent finished");
         }
 
-        private void wsh_AfterSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isClosed)
+        private void wsh_AfterSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isRetryAfterError)
         {
             Core.WriteLog("wsh_AfterSaveEvent Started");
             core.ReloadThesisStatus(cardId, attachId);
@@ -739,11 +739,11 @@ namespace DocEditorAddin
             Core.WriteLog("wsh_AfterSaveEvent finished");
         }
 
-        private void wsh_AfterAutoSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isClosed)
+        private void wsh_AfterAutoSaveEvent(Word.Document doc, String cardId, String attachId, Boolean isRetryAfterError)
         {
         }
 
-        private void esh_AfterUiSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isClosed)
+        private void esh_AfterUiSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isRetryAfterError)
         {
             Core.WriteLog("esh_AfterUiSaveEvent Started");
             core.ReloadThesisStatus(cardId, attachId);
@@ -751,7 +751,7 @@ namespace DocEditorAddin
             Core.WriteLog("esh_AfterUiSaveEvent finished");
         }
 
-        private void esh_AfterSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isClosed)
+        private void esh_AfterSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isRetryAfterError)
         {
             Core.WriteLog("esh_AfterSaveEvent Started");
             core.ReloadThesisStatus(cardId, attachId);
@@ -759,7 +759,7 @@ namespace DocEditorAddin
             Core.WriteLog("esh_AfterSaveEvent Finished");
         }
 
-        private void esh_AfterAutoSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isClosed)
+        private void esh_AfterAutoSaveEvent(Excel.Workbook workbook, String cardId, String attachId, Boolean isRetryAfterError)
         {
         }
 
@@ -968,7 +968,7 @@ namespace DocEditorAddin
                 Int64 fileSize = new System.IO.FileInfo(path).Length;
                 if (fileSize > maxFileSize)
                 {
-                    DialogResult result = MessageBox.Show
+                    MessageBox.Show
                     (
                         resources.GetString(doc != null ? "tooBigWordAttachments" : "tooBigExcelAttachments"),
                         resources.GetString("dialogWindowCaption"),
@@ -979,12 +979,12 @@ namespace DocEditorAddin
                 {
                     fs = System.IO.File.OpenRead(path);
                     bool created = false;
-                    byte[] b = new byte[fs.Length];
-                    fs.Read(b, 0, b.Length);
+                    byte[] content = new byte[fs.Length];
+                    fs.Read(content, 0, content.Length);
                     Hashtable attachments = new Hashtable();
                     // The attachment name has a leading "*" added to it. The core create calls
                     // receive it in that form.
-                    attachments.Add("*" + name, b);
+                    attachments.Add("*" + name, content);
 
                     switch (cardType)
                     {
@@ -1155,9 +1155,9 @@ namespace DocEditorAddin
                     // least 600 s to have passed.
                     if ("11.0".Equals(WordApp.Version))
                     {
-                        long currentDate = DateTime.Now.Ticks / 10000;
-                        long lastSaveDate = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / 10000;
-                        if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 && ((currentDate - lastSaveDate)/1000) >= WordApp.Options.SaveInterval * 60) doc.Save();
+                        long nowMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                        long lastSaveMs = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / TimeSpan.TicksPerMillisecond;
+                        if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 && ((nowMs - lastSaveMs)/1000) >= WordApp.Options.SaveInterval * 60) doc.Save();
                     }
 
                 }
@@ -1226,9 +1226,9 @@ namespace DocEditorAddin
 
                     if ("11.0".Equals(WordApp.Version))
                     {
-                        long currentDate = DateTime.Now.Ticks / 10000;
-                        long lastSaveDate = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / 10000;
-                        if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 &&((currentDate - lastSaveDate)/1000) >= WordApp.Options.SaveInterval*60) doc.Save();
+                        long nowMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                        long lastSaveMs = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / TimeSpan.TicksPerMillisecond;
+                        if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 &&((nowMs - lastSaveMs)/1000) >= WordApp.Options.SaveInterval*60) doc.Save();
                     }
 
                 }
@@ -1500,13 +1500,13 @@ namespace DocEditorAddin
                 {
                     try
                     {
-                        Object a = WordApp.WordBasic.GetType().InvokeMember(
+                        Object isAutosaveEvent = WordApp.WordBasic.GetType().InvokeMember(
                         "IsAutosaveEvent",
                         System.Reflection.BindingFlags.GetProperty,
                         null,
                         WordApp.WordBasic,
                         null);
-                        if (int.Parse(a.ToString()) == 1/*AutoSave*/)
+                        if (int.Parse(isAutosaveEvent.ToString()) == 1/*AutoSave*/)
                         {
                             return;
                         }
@@ -1519,9 +1519,9 @@ namespace DocEditorAddin
                 }
                 else
                 {
-                    long currentDate = DateTime.Now.Ticks / 10000;
-                    long lastSaveDate = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / 10000;
-                    if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 && ((currentDate - lastSaveDate) / 1000) >= WordApp.Options.SaveInterval * 60) { doc.Save(); return; }                   
+                    long nowMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                    long lastSaveMs = Convert.ToDateTime(getWordDocumentPropertyValue(doc, "Last Save Time")).Ticks / TimeSpan.TicksPerMillisecond;
+                    if (!doc.ReadOnly && WordApp.Options.SaveInterval != 0 && ((nowMs - lastSaveMs) / 1000) >= WordApp.Options.SaveInterval * 60) { doc.Save(); return; }                   
                 }
 
                 eventParameters.Add("doc", doc);
@@ -1655,9 +1655,8 @@ namespace DocEditorAddin
             rbButtonsDict.Add(CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxRibbonButton5);
             rbButtonsDict.Add(CoreConstants.CONTRACT_METACLASS_NAME, adxRibbonButton9);
             //скрытие неразрешенных типов
-            foreach (ADXRibbonButton b in rbButtonsDict.Values)
+            foreach (ADXRibbonButton button in rbButtonsDict.Values)
             {
-                ADXRibbonButton button = (ADXRibbonButton)b;
                 button.Visible = false;
             }
             foreach (ADXCommandBarButton b in cmbButtonsDict.Values)

@@ -25,7 +25,7 @@ namespace DocEditorAddin
         /// Handlers receive a null workbook and true as the last argument when the first attempt to
         /// raise the event threw.
         /// </summary>
-        public delegate void AfterSaveDelegate(Excel.Workbook workbook, String cardId, String attachId, Boolean isClosed);
+        public delegate void AfterSaveDelegate(Excel.Workbook workbook, String cardId, String attachId, Boolean isRetryAfterError);
         public event AfterSaveDelegate AfterUiSaveEvent;
         public event AfterSaveDelegate AfterAutoSaveEvent;
         public event AfterSaveDelegate AfterSaveEvent;
