@@ -665,7 +665,7 @@ namespace DocEditorAddin
                 {
                     return;
                 }
-                WordSaveHandler.CheckDoc(doc, attachId, doNotAskVisible, WordSaveHandler.lever.N);
+                WordSaveHandler.CheckDoc(doc, attachId, doNotAskVisible, WordSaveHandler.SendMode.N);
             }
             catch (Exception e)
             {
@@ -687,7 +687,7 @@ namespace DocEditorAddin
                 {
                     return;
                 }
-                ExcelSaveHandler.CheckExcel(workbook, attachId, doNotAskVisible, WordSaveHandler.lever.N);
+                ExcelSaveHandler.CheckExcel(workbook, attachId, doNotAskVisible, WordSaveHandler.SendMode.N);
             }
             catch (Exception e)
             {
@@ -808,13 +808,13 @@ namespace DocEditorAddin
                 if (WordApp != null)
                 {
                     Lock = true;
-                    WordSaveHandler.CheckDoc(getActiveDocument(), false, WordSaveHandler.lever.F);
+                    WordSaveHandler.CheckDoc(getActiveDocument(), false, WordSaveHandler.SendMode.F);
                     Lock = false;
                 }
                 else
                 {
                     Lock = true;
-                    ExcelSaveHandler.CheckExcel(getActiveWorkbook(), false, WordSaveHandler.lever.F);
+                    ExcelSaveHandler.CheckExcel(getActiveWorkbook(), false, WordSaveHandler.SendMode.F);
                     Lock = false;
                 }
                 Core.ClearMemory();
@@ -854,7 +854,7 @@ namespace DocEditorAddin
                     string attachId = DocEditorCore.GetAttachId(doc);
                     if (!string.IsNullOrEmpty(attachId))
                     {
-                        WordSaveHandler.CheckDoc(doc, false, WordSaveHandler.lever.T);
+                        WordSaveHandler.CheckDoc(doc, false, WordSaveHandler.SendMode.T);
                     }
                     else
                     {
@@ -871,7 +871,7 @@ namespace DocEditorAddin
                     string attachId = DocEditorCore.GetAttachId(workbook);
                     if (!string.IsNullOrEmpty(attachId))
                     {
-                        ExcelSaveHandler.CheckExcel(workbook, false, WordSaveHandler.lever.T);
+                        ExcelSaveHandler.CheckExcel(workbook, false, WordSaveHandler.SendMode.T);
                     }
                     else
                     {

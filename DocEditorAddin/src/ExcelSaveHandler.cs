@@ -16,7 +16,7 @@ namespace DocEditorAddin
 {
     /// <summary>
     /// Watches Excel's WorkbookBeforeSave event and uploads linked workbooks after they are saved.
-    /// The static CheckExcel methods read oExcel, so an instance must be constructed before they
+    /// The static CheckExcel methods read addinModule, so an instance must be constructed before they
     /// are called.
     /// </summary>
     class ExcelSaveHandler
@@ -45,21 +45,21 @@ namespace DocEditorAddin
         private bool preserveBackgroundSave;
 
 
-        private static AddinModule oExcel;
+        private static AddinModule addinModule;
 
-        public ExcelSaveHandler(AddinModule oApp)
+        public ExcelSaveHandler(AddinModule addinModule)
         {
-            oExcel = oApp;
-            oExcel.adxExcelEvents.WorkbookBeforeSave += new ADXHostBeforeSave_EventHandler(oApp_WorkbookBeforeSave);
+            ExcelSaveHandler.addinModule = addinModule;
+            addinModule.adxExcelEvents.WorkbookBeforeSave += new ADXHostBeforeSave_EventHandler(adxExcelEvents_WorkbookBeforeSave);
         }
 
         public static bool isMissedBeforeSave = false;
 
-        private void oApp_WorkbookBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
+        private void adxExcelEvents_WorkbookBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
         {
-            Excel.Workbook workbook = getActiveWorkbook(oExcel.ExcelApp);
+            Excel.Workbook workbook = getActiveWorkbook(addinModule.ExcelApp);
             // A workbook that is already Saved has nothing pending, so no upload is started.
-            if (oExcel.ExcelApp.Workbooks.Count == 0 || workbook == null || workbook.Saved || saveLock)
+            if (addinModule.ExcelApp.Workbooks.Count == 0 || workbook == null || workbook.Saved || saveLock)
                 return;
 
             // CheckExcelByCardId sets this flag just before it re-saves the workbook. Skipping
@@ -70,8 +70,8 @@ namespace DocEditorAddin
                 return;
             }
 
-            String cardId = DocEditorCore.GetCardId((workbook));
-            String attachId = DocEditorCore.GetAttachId((workbook));
+            String cardId = DocEditorCore.GetCardId(workbook);
+            String attachId = DocEditorCore.GetAttachId(workbook);
 
             // Only workbooks linked to a card or an attachment are handled.
             if (String.IsNullOrEmpty(cardId) && String.IsNullOrEmpty(attachId))
@@ -90,7 +90,7 @@ namespace DocEditorAddin
             {
                 isBeforeClose = false;
 
-                if (oExcel.ExcelApp == null || (oExcel.ExcelApp != null && oExcel.ExcelApp.Workbooks.Count == 0))
+                if (addinModule.ExcelApp == null || (addinModule.ExcelApp != null && addinModule.ExcelApp.Workbooks.Count == 0))
                 {
                     return;
                 }
@@ -104,7 +104,7 @@ namespace DocEditorAddin
                             // Must be set before CheckExcel, because CheckExcel may call
                             // excel.Save() and raise this event again.
                             saveLock = true;
-                            CheckExcel(workbook, true, WordSaveHandler.lever.N);
+                            CheckExcel(workbook, true, WordSaveHandler.SendMode.N);
                         }
                         catch (Exception ex)
                         {
@@ -137,8 +137,6 @@ namespace DocEditorAddin
         /// </summary>
         private void Handle_WaitForAfterSave(Excel.Workbook workbook, string cardId, string attachId, bool UiSave)
         {
-            Exception exep;
-
             try
             {
                 if (UiSave)
@@ -154,9 +152,8 @@ namespace DocEditorAddin
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                 return;
             }
             try
@@ -172,9 +169,8 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterUiSaveEvent(null, cardId, attachId, true);
                     }
                 }
@@ -192,21 +188,16 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterSaveEvent(null, cardId, attachId, true);
                     }
                 }
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
-            }
-            finally
-            {
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
             }
         }
         
@@ -246,28 +237,28 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the attachment id from the workbook's own properties.
         /// </summary>
-        public static void CheckExcel(Excel._Workbook excel, Boolean doNotAskVisible, WordSaveHandler.lever isNewFlag)
+        public static void CheckExcel(Excel._Workbook excel, Boolean doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || excel == null) return;
             
-            String fieldId = DocEditorCore.GetAttachId(excel);
+            String attachId = DocEditorCore.GetAttachId(excel);
 
-            CheckExcel(excel, fieldId, doNotAskVisible, isNewFlag);
+            CheckExcel(excel, attachId, doNotAskVisible, sendMode);
         }
 
-        public static void CheckExcel(Excel._Workbook excel, string fieldId, bool doNotAskVisible, WordSaveHandler.lever isNewFlag)
+        public static void CheckExcel(Excel._Workbook excel, string attachId, bool doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || excel == null) return;
 
             // Read-only is checked on the active workbook, not on excel.
-            if (!String.IsNullOrEmpty(fieldId) && !oExcel.ExcelApp.ActiveWorkbook.ReadOnly)
+            if (!String.IsNullOrEmpty(attachId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 
-                if (!core.IsTaskFinished(fieldId, null))
+                if (!core.IsTaskFinished(attachId, null))
                 {
-                    Dictionary<string, bool> statuses = core.GetStatuses(fieldId);
+                    Dictionary<string, bool> statuses = core.GetStatuses(attachId);
 
                     // Created even when not shown, because SaveAsNew is read from it below. The
                     // statuses indexer throws if either key is missing.
@@ -288,13 +279,13 @@ namespace DocEditorAddin
                     // DO_NOT_ASK set, doNotAskVisible false and flag N use the stored SAVE_AS_NEW.
                     // Otherwise N uses the form's choice, T means true, and any other flag means
                     // false.
-                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && WordSaveHandler.lever.N.Equals(isNewFlag) ? Properties.Settings.Default.SAVE_AS_NEW
-                                          : (WordSaveHandler.lever.N.Equals(isNewFlag) ? sendForm.SaveAsNew : (WordSaveHandler.lever.T.Equals(isNewFlag) ? true : false));
+                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && WordSaveHandler.SendMode.N.Equals(sendMode) ? Properties.Settings.Default.SAVE_AS_NEW
+                                          : (WordSaveHandler.SendMode.N.Equals(sendMode) ? sendForm.SaveAsNew : (WordSaveHandler.SendMode.T.Equals(sendMode) ? true : false));
                     
                     String attachName;
                     if (isNew)
                     {
-                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(fieldId));
+                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(attachId));
                         DialogResult result = attachmentNameForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
@@ -351,8 +342,7 @@ namespace DocEditorAddin
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     Boolean isError = false;
                     Boolean? sendResult = null;
@@ -360,7 +350,7 @@ namespace DocEditorAddin
                     {
                         // A null result is counted as an error with no message here. A false
                         // result shows the failure message.
-                        sendResult = SenderHelper.SendFile(attachName, fieldId, fileToSend, isNew);
+                        sendResult = SenderHelper.SendFile(attachName, attachId, fileToSend, isNew);
                         if (sendResult == null)
                         {
                             isError = true;
@@ -406,7 +396,7 @@ namespace DocEditorAddin
         /// </summary>
         public static void CheckExcelByCardId(Excel._Workbook excel)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || excel == null) return;
 
             String cardId = DocEditorCore.GetCardId(excel);
 
@@ -415,10 +405,10 @@ namespace DocEditorAddin
 
         public static void CheckExcelByCardId(Excel._Workbook excel, String cardId)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || excel == null) return;
 
             // Only an empty string is rejected here; a null cardId passes this check.
-            if (!"".Equals(cardId) && !oExcel.ExcelApp.ActiveWorkbook.ReadOnly)
+            if (!"".Equals(cardId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
 
@@ -439,8 +429,7 @@ namespace DocEditorAddin
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     try
                     {
@@ -461,7 +450,7 @@ namespace DocEditorAddin
                             // The workbook is marked unsaved so the next Save writes the new
                             // property. The skip flag makes the BeforeSave handler ignore that
                             // Save.
-                            DocEditorCore.SetCustomProperty(excel, "prisalio_attach_id", result.ToString());
+                            DocEditorCore.SetCustomProperty(excel, "prisalio_attach_id", result);
                             excel.Saved = false;
                             WordSaveHandler.isMissedBeforeSave = true;
                             excel.Save();

@@ -16,7 +16,7 @@ namespace DocEditorAddin
 {
     /// <summary>
     /// Watches Word's DocumentBeforeSave event and uploads linked documents after they are saved.
-    /// The static CheckDoc methods read oWord, so an instance must be constructed before they
+    /// The static CheckDoc methods read addinModule, so an instance must be constructed before they
     /// are called.
     /// </summary>
     class WordSaveHandler
@@ -25,7 +25,7 @@ namespace DocEditorAddin
         /// What a save is sent as: N asks (or uses the stored choice), T a new attachment, F a new
         /// version.
         /// </summary>
-        public enum lever { N, T, F }
+        public enum SendMode { N, T, F }
 
         /// <summary>
         /// Handlers receive a null document and true as the last argument when the first attempt to
@@ -51,21 +51,21 @@ namespace DocEditorAddin
         private bool preserveBackgroundSave;
 
 
-        private static AddinModule oWord;
+        private static AddinModule addinModule;
 
-        public WordSaveHandler(AddinModule oApp)
+        public WordSaveHandler(AddinModule addinModule)
         {
-            oWord = oApp;
-            oWord.adxWordEvents.DocumentBeforeSave += new ADXHostBeforeSave_EventHandler(oApp_DocumentBeforeSave);
+            WordSaveHandler.addinModule = addinModule;
+            addinModule.adxWordEvents.DocumentBeforeSave += new ADXHostBeforeSave_EventHandler(adxWordEvents_DocumentBeforeSave);
         }
 
         public static bool isMissedBeforeSave = false;
 
-        private void oApp_DocumentBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
+        private void adxWordEvents_DocumentBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
         {
-            Word.Document doc = getActiveDocument(oWord.WordApp);
+            Word.Document doc = getActiveDocument(addinModule.WordApp);
             // A document that is already Saved has nothing pending, so no upload is started.
-            if (oWord.WordApp.Documents.Count == 0 || doc == null || doc.Saved || saveLock)
+            if (addinModule.WordApp.Documents.Count == 0 || doc == null || doc.Saved || saveLock)
                 return;
 
             // CheckDocByCardId sets this flag just before it re-saves the document. Skipping
@@ -76,8 +76,8 @@ namespace DocEditorAddin
                 return;
             }
 
-            String cardId = DocEditorCore.GetCardId((doc));
-            String attachId = DocEditorCore.GetAttachId((doc));
+            String cardId = DocEditorCore.GetCardId(doc);
+            String attachId = DocEditorCore.GetAttachId(doc);
 
             // Only documents linked to a card or an attachment are handled.
             if (String.IsNullOrEmpty(cardId) && String.IsNullOrEmpty(attachId))
@@ -96,7 +96,7 @@ namespace DocEditorAddin
             {
                 isBeforeClose = false;
 
-                if (oWord.WordApp == null || (oWord.WordApp != null && oWord.WordApp.Documents.Count == 0))
+                if (addinModule.WordApp == null || (addinModule.WordApp != null && addinModule.WordApp.Documents.Count == 0))
                 {
                     return;
                 }
@@ -110,7 +110,7 @@ namespace DocEditorAddin
                             // Must be set before CheckDoc, because CheckDoc may call
                             // doc.Save() and raise this event again.
                             saveLock = true;
-                            CheckDoc(doc, true, lever.N);
+                            CheckDoc(doc, true, SendMode.N);
                         }
                         catch (Exception ex)
                         {
@@ -143,8 +143,6 @@ namespace DocEditorAddin
         /// </summary>
         private void Handle_WaitForAfterSave(Word.Document doc, string cardId, string attachId, bool UiSave)
         {
-            Exception exep;
-
             try
             {
                 if (UiSave)
@@ -160,9 +158,8 @@ namespace DocEditorAddin
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                 return;
             }
             try
@@ -178,9 +175,8 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterUiSaveEvent(null, cardId, attachId, true);
                     }
                 }
@@ -198,21 +194,16 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterSaveEvent(null, cardId, attachId, true);
                     }
                 }
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
-            }
-            finally
-            {
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
             }
         }
         
@@ -252,28 +243,28 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the attachment id from the document's own properties.
         /// </summary>
-        public static void CheckDoc(Word._Document doc, Boolean doNotAskVisible, lever isNewFlag)
+        public static void CheckDoc(Word._Document doc, Boolean doNotAskVisible, SendMode sendMode)
         {
-            if (oWord.WordApp == null || doc == null) return;
+            if (addinModule.WordApp == null || doc == null) return;
             
-            String fieldId = DocEditorCore.GetAttachId(doc);
+            String attachId = DocEditorCore.GetAttachId(doc);
 
-            CheckDoc(doc, fieldId, doNotAskVisible, isNewFlag);
+            CheckDoc(doc, attachId, doNotAskVisible, sendMode);
         }
 
-        public static void CheckDoc(Word._Document doc, string fieldId, bool doNotAskVisible, lever isNewFlag)
+        public static void CheckDoc(Word._Document doc, string attachId, bool doNotAskVisible, SendMode sendMode)
         {
-            if (oWord.WordApp == null || doc == null) return;
+            if (addinModule.WordApp == null || doc == null) return;
 
             // Read-only is checked on the active document, not on doc.
-            if (!String.IsNullOrEmpty(fieldId) && !oWord.WordApp.ActiveDocument.ReadOnly)
+            if (!String.IsNullOrEmpty(attachId) && !addinModule.WordApp.ActiveDocument.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 
-                if (!core.IsTaskFinished(fieldId, null))
+                if (!core.IsTaskFinished(attachId, null))
                 {
-                    Dictionary<string, bool> statuses = core.GetStatuses(fieldId);
+                    Dictionary<string, bool> statuses = core.GetStatuses(attachId);
 
                     // Created even when not shown, because SaveAsNew is read from it below. The
                     // statuses indexer throws if either key is missing.
@@ -294,13 +285,13 @@ namespace DocEditorAddin
                     // DO_NOT_ASK set, doNotAskVisible false and flag N use the stored SAVE_AS_NEW.
                     // Otherwise N uses the form's choice, T means true, and any other flag means
                     // false.
-                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && lever.N.Equals(isNewFlag) ? Properties.Settings.Default.SAVE_AS_NEW
-                                          : (lever.N.Equals(isNewFlag) ? sendForm.SaveAsNew : (lever.T.Equals(isNewFlag) ? true : false));
+                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && SendMode.N.Equals(sendMode) ? Properties.Settings.Default.SAVE_AS_NEW
+                                          : (SendMode.N.Equals(sendMode) ? sendForm.SaveAsNew : (SendMode.T.Equals(sendMode) ? true : false));
                     
                     String attachName;
                     if (isNew)
                     {
-                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(fieldId));
+                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(attachId));
                         DialogResult result = attachmentNameForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
@@ -357,8 +348,7 @@ namespace DocEditorAddin
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     Boolean isError = false;
                     Boolean? sendResult = null;
@@ -366,7 +356,7 @@ namespace DocEditorAddin
                     {
                         // A null result is counted as an error with no message here. A false
                         // result shows the failure message.
-                        sendResult = SenderHelper.SendFile(attachName, fieldId, fileToSend, isNew);
+                        sendResult = SenderHelper.SendFile(attachName, attachId, fileToSend, isNew);
                         if (sendResult == null)
                         {
                             isError = true;
@@ -412,7 +402,7 @@ namespace DocEditorAddin
         /// </summary>
         public static void CheckDocByCardId(Word._Document doc)
         {
-            if (oWord.WordApp == null || doc == null) return;
+            if (addinModule.WordApp == null || doc == null) return;
 
             String cardId = DocEditorCore.GetCardId(doc);
 
@@ -421,10 +411,10 @@ namespace DocEditorAddin
 
         public static void CheckDocByCardId(Word._Document doc, String cardId)
         {
-            if (oWord.WordApp == null || doc == null) return;
+            if (addinModule.WordApp == null || doc == null) return;
 
             // Only an empty string is rejected here; a null cardId passes this check.
-            if (!"".Equals(cardId) && !oWord.WordApp.ActiveDocument.ReadOnly)
+            if (!"".Equals(cardId) && !addinModule.WordApp.ActiveDocument.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
 
@@ -445,8 +435,7 @@ namespace DocEditorAddin
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     try
                     {
@@ -467,7 +456,7 @@ namespace DocEditorAddin
                             // The document is marked unsaved so the next Save writes the new
                             // property. The skip flag makes the BeforeSave handler ignore that
                             // Save.
-                            DocEditorCore.SetCustomProperty(doc, "prisalio_attach_id", result.ToString());
+                            DocEditorCore.SetCustomProperty(doc, "prisalio_attach_id", result);
                             doc.Saved = false;
                             isMissedBeforeSave = true;
                             doc.Save();
