@@ -55,16 +55,14 @@ namespace DocEditorAddin
         {
             if (document == null) return null;
             var properties = document.CustomDocumentProperties as DocumentProperties;
-            String cardID = GetCustomProperty(properties, "prisalio_card_id");
-            return cardID;
+            return GetCustomProperty(properties, "prisalio_card_id");
         }
 
         public static String GetCardId(Word._Document document)
         {
             if (document == null) return null;
             var properties = document.CustomDocumentProperties as DocumentProperties;
-            String cardID = GetCustomProperty(properties, "prisalio_card_id");
-            return cardID;
+            return GetCustomProperty(properties, "prisalio_card_id");
         }
 
         /// <summary>
@@ -203,18 +201,18 @@ namespace DocEditorAddin
 
                 if (sessionId != null)
                 {
-                    var sb = StringUtils.TrimLastSymbols(this.config.WebServiceConfig.Url, "/") + "-portal/edit" +
+                    var url = StringUtils.TrimLastSymbols(this.config.WebServiceConfig.Url, "/") + "-portal/edit" +
                                     "?f=" + fileId +
                                     "&s=" + sessionId;
                     if (isMain)
                     {
-                        sb += "&main=true";
+                        url += "&main=true";
                     }
-                    if (isNew) sb += "&c=true";
+                    if (isNew) url += "&c=true";
 
-                    sb = ReferenceHelper.addAnonimParametrToUrl(sb);
+                    url = ReferenceHelper.addAnonimParametrToUrl(url);
 
-                    request = WebRequest.Create(sb) as HttpWebRequest;
+                    request = WebRequest.Create(url) as HttpWebRequest;
                     if (!String.IsNullOrEmpty(fileName))
                     {
                         // The file name is Base64 of its UTF-8 bytes so that non-ASCII names
@@ -345,17 +343,17 @@ namespace DocEditorAddin
 
                 if (sessionId != null)
                 {
-                    var sb = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "-portal/fileCreate" +
+                    var url = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "-portal/fileCreate" +
                                     "?c_id=" + cardId +
                                     "&s=" + sessionId;
                     // name is URL-encoded, so spaces, '&' or non-ASCII characters in it reach the
                     // server unchanged.
-                    if (name != null) sb = sb + "&name=" + Uri.EscapeDataString(name);
+                    if (name != null) url = url + "&name=" + Uri.EscapeDataString(name);
 
 
-                    sb = ReferenceHelper.addAnonimParametrToUrl(sb);
+                    url = ReferenceHelper.addAnonimParametrToUrl(url);
 
-                    request = WebRequest.Create(sb) as HttpWebRequest;
+                    request = WebRequest.Create(url) as HttpWebRequest;
 
                     //Если не смогли получить запрос, возвращаем false
                     if (request == null)
@@ -419,13 +417,13 @@ namespace DocEditorAddin
                     //Close requestsream
                     if (requestStream != null) requestStream.Close();
                     //Запрашиваем поток ответа, в противном случае создается соединение, что мешает работе Windows Search 
-                    String result_uuid = "";
+                    String attachmentId = "";
                     if (request != null)
                     {
                         StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-                        result_uuid = sr.ReadToEnd();
+                        attachmentId = sr.ReadToEnd();
                     }
-                    return result_uuid;
+                    return attachmentId;
                 }
 
             }
@@ -566,30 +564,25 @@ namespace DocEditorAddin
 
                 string url = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "-portal/wseuc?s=" + sessionId;
 
-                List<string> attachments = new List<string>();
-
                 Dictionary<string, Object> filesToSend = new Dictionary<string, Object>();
-                int count = 0;
                 if (files != null)
                 {
-                    count = 0;
                     foreach (string key in files.Keys)
                     {
                         // Every value in files must be a byte array; any other type throws
                         // InvalidCastException and the method returns false.
                         filesToSend.Add(key, (byte[])files[key]);
-                        count++;
                     }
                 }
                 HttpWebResponse response = WebHelpers.MultipartFormDataPost(config.WebServiceConfig, url, "Reminder", filesToSend);
                 StreamReader sr = new StreamReader(response.GetResponseStream());
-                string emailData = sr.ReadToEnd();
+                string uploadResponseParams = sr.ReadToEnd();
                 sr.Close();
 
 
                 string urlToOpen = StringUtils.TrimLastSymbols(config.WebServiceConfig.Url, "/") + "/open" +
                     "?screen=createCardFromEmail" +
-                    "&params=" + emailData +
+                    "&params=" + uploadResponseParams +
                     ",entityName:" + documentMetaClass +
                     ",actionId:create";
 
@@ -636,7 +629,6 @@ namespace DocEditorAddin
                 parameters.Add("docKindId", CardUtils.GetDocKindId(CoreConstants.CardTypes.CONTRACT));
             }
 
-            int count = 0;
             string key;
             Object value;
 
@@ -665,18 +657,15 @@ namespace DocEditorAddin
                         // A null value in parameters throws here.
                         filesToSend.Add(key, value.ToString());
                     }
-                    count++;
                 }
             }
 
             if (files != null)
             {
-                count = 0;
                 foreach (Object obj in files.Keys)
                 {
                     key = (String)obj;
                     filesToSend.Add(key, (byte[])files[key]);
-                    count++;
                 }
             }
 
@@ -794,10 +783,10 @@ namespace DocEditorAddin
         /// </summary>
         public SortableSearchableList<Attachment> GetVersions(string fileId)
         {
-            SortableSearchableList<Attachment> arrayList = new SortableSearchableList<Attachment>();
+            SortableSearchableList<Attachment> versions = new SortableSearchableList<Attachment>();
             try
             {
-                if (!Connect()) return arrayList;
+                if (!Connect()) return versions;
                 Hashtable parameters = new Hashtable();
                 parameters.Add("id", new UUID(fileId));
                 parameters.Add("card.deleteTs", "null");
@@ -808,44 +797,40 @@ namespace DocEditorAddin
                 propertyNames.Add("file");
                 propertyNames.Add("versionOf");
                 propertyNames.Add("versionNum");
-                List<Entity> entitys = (List<Entity>)LoadListEntity("wf$CardAttachment", parameters, propertyNames);
-                if (entitys == null || (entitys != null && entitys.Count == 0)) return arrayList;
-                Attachment currentAttachment = GetAttachment(entitys[0]);
+                List<Entity> entities = LoadListEntity("wf$CardAttachment", parameters, propertyNames);
+                if (entities == null || (entities != null && entities.Count == 0)) return versions;
+                Attachment currentAttachment = GetAttachment(entities[0]);
                 // With an empty versionOf, the loaded attachment is itself the root. Otherwise its
                 // versionOf is the root, so either branch gathers the same family.
                 if (currentAttachment.VersionOfId == null || "".Equals(currentAttachment.VersionOfId))
                 {
                     parameters = new Hashtable();
                     parameters.Add("versionOf.id", new UUID(currentAttachment.Id));
-                    entitys = (List<Entity>)LoadListEntity("wf$Attachment", parameters, propertyNames);
-                    if (entitys != null)
+                    entities = LoadListEntity("wf$Attachment", parameters, propertyNames);
+                    if (entities != null)
                     {
-                        foreach (Entity entity in entitys)
+                        foreach (Entity entity in entities)
                         {
-                            arrayList.Add(GetAttachment(entity));
+                            versions.Add(GetAttachment(entity));
                         }
                     }
-                    parameters = new Hashtable();
-                    parameters.Add("id", new UUID(currentAttachment.Id));
-                    Entity entity1 = (Entity)LoadEntity("wf$Attachment", currentAttachment.Id, propertyNames);
-                    if (entity1 != null) arrayList.Add(GetAttachment(entity1));
+                    Entity rootEntity = LoadEntity("wf$Attachment", currentAttachment.Id, propertyNames);
+                    if (rootEntity != null) versions.Add(GetAttachment(rootEntity));
                 }
                 else
                 {
                     parameters = new Hashtable();
                     parameters.Add("versionOf.id", new UUID(currentAttachment.VersionOfId));
-                    entitys = (List<Entity>)LoadListEntity("wf$Attachment", parameters, propertyNames);
-                    if (entitys != null)
+                    entities = LoadListEntity("wf$Attachment", parameters, propertyNames);
+                    if (entities != null)
                     {
-                        foreach (Entity entity in entitys)
+                        foreach (Entity entity in entities)
                         {
-                            arrayList.Add(GetAttachment(entity));
+                            versions.Add(GetAttachment(entity));
                         }
                     }
-                    parameters = new Hashtable();
-                    parameters.Add("id", new UUID(currentAttachment.VersionOfId));
-                    Entity entity1 = (Entity)LoadEntity("wf$Attachment", currentAttachment.VersionOfId, propertyNames);
-                    if (entity1 != null) arrayList.Add(GetAttachment(entity1));
+                    Entity rootEntity = LoadEntity("wf$Attachment", currentAttachment.VersionOfId, propertyNames);
+                    if (rootEntity != null) versions.Add(GetAttachment(rootEntity));
                 }
 
             }
@@ -861,7 +846,7 @@ namespace DocEditorAddin
             {
                 Disconnect();
             }
-            return arrayList;
+            return versions;
         }
 
         public string getFileDownloadUrl(string fileId)
