@@ -26,15 +26,15 @@ namespace DocEditorAddin.forms
         private string documentsPath;
         private string versionPath;
         private System.ComponentModel.IContainer components = null;
-        private BackgroundWorker bg = new BackgroundWorker();
+        private BackgroundWorker downloadWorker = new BackgroundWorker();
 
         public WaitingForm(Attachment attachment, _Document doc, string documentsPath)
 		{
 			InitializeComponent();
             cancelButton.Click += new EventHandler(Button_Cancel);
-            bg.DoWork += new DoWorkEventHandler(bg_DoWork);
-            bg.ProgressChanged += new ProgressChangedEventHandler(bg_ProgressChanged);
-            bg.WorkerReportsProgress = true;
+            downloadWorker.DoWork += new DoWorkEventHandler(downloadWorker_DoWork);
+            downloadWorker.ProgressChanged += new ProgressChangedEventHandler(downloadWorker_ProgressChanged);
+            downloadWorker.WorkerReportsProgress = true;
             // The download starts only once the form is shown, so progress reports always have a
             // visible form to update.
             this.Shown += new System.EventHandler(WaitingForm_Shown);
@@ -51,7 +51,7 @@ namespace DocEditorAddin.forms
         private void WaitingForm_Shown(object sender, System.EventArgs e)
         {
             // Start the time-consuming operation.
-            bg.RunWorkerAsync();
+            downloadWorker.RunWorkerAsync();
         }
 
         /// <summary>
@@ -73,9 +73,9 @@ namespace DocEditorAddin.forms
         }
 
         /// <summary>
-        /// Получаем файл с сервера и пишем ему в БЭ
+        /// Получаем файл с сервера и пишем его в MemoryStream
         /// </summary>
-        private void bg_DoWork(object sender, DoWorkEventArgs e)
+        private void downloadWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
             MemoryStream ms = null;
@@ -92,33 +92,33 @@ namespace DocEditorAddin.forms
                     stream = webResponse.GetResponseStream();
                     // ContentLength is -1 when the server sends no length, so the local file size
                     // stands in for it below.
-                    long fileSize = webResponse.ContentLength;
+                    long totalSize = webResponse.ContentLength;
 
-                    if (this.fileSize > 0 && fileSize <= 0)
+                    if (this.fileSize > 0 && totalSize <= 0)
                     {
-                        fileSize = this.fileSize;
+                        totalSize = this.fileSize;
                     }
 
-                    // Despite its name this counts bytes read, not a percentage.
-                    Int64 percentRead = 0;
+                    // Bytes read so far; the percentage below is worked out from it.
+                    Int64 bytesRead = 0;
                     ms = new MemoryStream();
 
                     byte[] buffer = new byte[256];
                     int n = stream.Read(buffer, 0, buffer.Length);
                     while (n > 0)
                     {
-                        percentRead += n;
+                        bytesRead += n;
                         ms.Write(buffer, 0, n);
                         n = stream.Read(buffer, 0, buffer.Length);
                         // Integer math, e.g. 512 of 2048 bytes gives 25. If both sizes are zero
                         // this divides by zero; that exception ends up in the catch below and
                         // nothing is saved.
-                        Int64 percent = percentRead * 100 / fileSize;
+                        Int64 percent = bytesRead * 100 / totalSize;
                         // Clamped because the local fallback size can differ from the server file,
                         // which would push the ratio outside 0..100.
                         if (percent < 0) percent = 0;
                         if (percent > 100) percent = 100;
-                        bg.ReportProgress((int)percent);
+                        downloadWorker.ReportProgress((int)percent);
                     }
                     // Rewound so saveAndCheckVersion reads the buffer from the start.
                     ms.Position = 0;
@@ -166,7 +166,7 @@ namespace DocEditorAddin.forms
         /// Метод сохраняет скаченный файл версии в папку документов
         /// и ожидает, пока файл не будет разблокирован.
         /// </summary>
-        /// <param name="ms">Флешка с файлом в ней</param>
+        /// <param name="ms">MemoryStream с файлом в нём</param>
         /// <param name="core">Ядро для логирования.</param>
         protected void saveAndCheckVersion(MemoryStream ms, DocEditorCore core)
         {
@@ -176,10 +176,10 @@ namespace DocEditorAddin.forms
             {
                 string path = this.doc.Path;
                 string filename = this.doc.Name;
-                int point = filename.LastIndexOf(".");
+                int dotIndex = filename.LastIndexOf(".");
                 // Extension including the dot, e.g. "report.docx" gives ".docx"; a name without a
                 // dot gives none.
-                string format = point < 0 ? "" : filename.Substring(point, filename.Length - point);
+                string extension = dotIndex < 0 ? "" : filename.Substring(dotIndex, filename.Length - dotIndex);
                 //если каталог не существует,
                 //то он создастся,
                 //если существует,
@@ -189,17 +189,17 @@ namespace DocEditorAddin.forms
                     documentsPath = path + "\\" + fileId;
                     Directory.CreateDirectory(documentsPath);
                 }
-                FileStream fileVersion = null;
+                FileStream versionFile = null;
                 try
                 {
                     // Path like "<documentsPath>\Version_3.docx"; the same version number always
                     // maps to the same file, which is why an open copy must be waited on.
-                    versionPath = this.documentsPath + "\\Version_" + attachment.Version + format;
+                    versionPath = this.documentsPath + "\\Version_" + attachment.Version + extension;
                     if (FileAttributeHelper.isFileBlocked(versionPath))
                     {
-                        // 101 is a sentinel outside the 0..100 range; bg_ProgressChanged shows the
-                        // "waiting for unlock" text instead of moving the bar.
-                        bg.ReportProgress(101);
+                        // 101 is a sentinel outside the 0..100 range; downloadWorker_ProgressChanged
+                        // shows the "waiting for unlock" text instead of moving the bar.
+                        downloadWorker.ReportProgress(101);
                         System.Threading.Thread.Sleep(500);
                         // Polls every 500 ms with no timeout, so this waits as long as another
                         // process holds the file.
@@ -208,16 +208,16 @@ namespace DocEditorAddin.forms
                             System.Threading.Thread.Sleep(500);
                         }
                     }
-                    fileVersion = File.Create(this.versionPath);
-                    //считываем код флешки и пишим в файл, чтоб переменные освободить и освоить памяти не досталось
+                    versionFile = File.Create(this.versionPath);
+                    //считываем MemoryStream и пишем в файл, чтоб переменные освободить и освоить памяти не досталось
                     byte[] buffer = new byte[256];
                     int n = ms.Read(buffer, 0, buffer.Length);
                     while (n > 0)
                     {
-                        fileVersion.Write(buffer, 0, n);
+                        versionFile.Write(buffer, 0, n);
                         n = ms.Read(buffer, 0, buffer.Length);
                     }
-                    fileVersion.Flush();
+                    versionFile.Flush();
                 }
                 catch (Exception ex)
                 {
@@ -231,7 +231,7 @@ namespace DocEditorAddin.forms
                 }
                 finally
                 {
-                    if (fileVersion != null) fileVersion.Close();
+                    if (versionFile != null) versionFile.Close();
                     // ms is always closed here, so it cannot be reused after this call.
                     ms.Close();
                 }
@@ -243,7 +243,7 @@ namespace DocEditorAddin.forms
                         // process holds the new file.
                         if (FileAttributeHelper.isFileBlocked(versionPath))
                         {
-                            bg.ReportProgress(101);
+                            downloadWorker.ReportProgress(101);
                             System.Threading.Thread.Sleep(500);
                             while (FileAttributeHelper.isFileBlocked(versionPath))
                             {
@@ -267,9 +267,9 @@ namespace DocEditorAddin.forms
         }
 
         /// <summary>
-        /// Обработчик для азначения хода в прогрессбаре и lable % загрузки файла.
+        /// Обработчик для назначения хода в прогрессбаре и label % загрузки файла.
         /// </summary>
-        private void bg_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void downloadWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // Must return before touching the bar: ProgressBar.Value throws for 101, above its
             // default Maximum of 100.
@@ -300,7 +300,6 @@ namespace DocEditorAddin.forms
             return this.documentsPath;
         }
 
-        #region ResourceDesigner
         /// <summary>
         /// Clean up any resources being used.
         /// </summary>
@@ -368,6 +367,5 @@ namespace DocEditorAddin.forms
 
         }
 		#endregion
-        #endregion
     }
 }
