@@ -56,7 +56,7 @@ namespace DocEditorAddin
             this.Name = "AttachmentNameForm";
             this.ShowIcon = false;
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.EnterAttachmentName_Load);
+            this.Load += new System.EventHandler(this.AttachmentNameForm_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

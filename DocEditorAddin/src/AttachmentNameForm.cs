@@ -20,7 +20,7 @@ namespace DocEditorAddin
             this.CenterToParent();
         }
 
-        private void EnterAttachmentName_Load(object sender, EventArgs e)
+        private void AttachmentNameForm_Load(object sender, EventArgs e)
         {
         }
 

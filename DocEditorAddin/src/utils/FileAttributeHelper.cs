@@ -9,16 +9,16 @@ namespace DocEditorAddin.utils
         /// <summary>
         /// Метод убирает атрибут только для чтения
         /// </summary>
-        /// <param name="fullNameTemp">Полный путь к файлу</param>
-        public static void removeReadOnlyAttr(String fullNameTemp)
+        /// <param name="path">Полный путь к файлу</param>
+        public static void removeReadOnlyAttr(String path)
         {
             // A missing path is ignored, not reported.
-            if (File.Exists(fullNameTemp))
+            if (File.Exists(path))
             {
-                FileAttributes attributes = File.GetAttributes(fullNameTemp);
+                FileAttributes attributes = File.GetAttributes(path);
                 // Clears only the ReadOnly bit and keeps every other attribute.
                 attributes = attributes & ~FileAttributes.ReadOnly;
-                File.SetAttributes(fullNameTemp, attributes);
+                File.SetAttributes(path, attributes);
             }
         }
 

@@ -55,7 +55,6 @@ namespace DocEditorAddin.utils
         public static string SendFile(string cardId, FileStream fileStream, string name)
         {
             DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
 
             return core.SendFile(cardId, fileStream, name);
         }
