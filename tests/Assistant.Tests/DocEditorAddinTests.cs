@@ -6,7 +6,7 @@ namespace Assistant.Tests
 {
     /// <summary>
     /// The Word/Excel add-in as the host stand-in drives it (module, host application, startup, File actions),
-    /// against the server stand-in on a free loopback port: W1 startup, W2 linked files, W3 web client, and the
+    /// against the server stand-in on a free loopback port: startup, linked files, the web client, and the
     /// rules they rest on.
     /// </summary>
     [Collection("registry")]

@@ -12,8 +12,8 @@ using Word = Microsoft.Office.Interop.Word;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// Word with the add-in against the server stand-in: W11 compare with an earlier version, W12 barcode,
-    /// W13 closing (downloaded versions removed, a hidden host ends), each through the add-in's buttons,
+    /// Word with the add-in against the server stand-in: compare with an earlier version, the barcode,
+    /// closing (downloaded versions removed, a hidden host ends), each through the add-in's buttons,
     /// and their refusals. The add-in's dialogs and message boxes are answered while their loops run.
     /// </summary>
     [Collection("registry")]

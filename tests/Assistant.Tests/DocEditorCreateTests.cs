@@ -6,7 +6,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// W4-W6: the Word/Excel add-in's create buttons as the host drives them, against the server stand-in on a free
+    /// The Word/Excel add-in's create buttons as the host drives them, against the server stand-in on a free
     /// loopback port: what the server stored, which URL was opened, and the messages that refuse a create.
     /// </summary>
     [Collection("registry")]

@@ -12,7 +12,7 @@ namespace Assistant.Tests
 {
     /// <summary>
     /// The Word/Excel add-in's saves to the server, as the host stand-in drives it, against the server stand-in:
-    /// W7 save as version, W8 save as new attachment, W9 upload after the user's own save, W10 the settings dialog,
+    /// save as version, save as new attachment, upload after the user's own save, the settings dialog,
     /// and the rules they rest on. The add-in's modal dialogs are answered as they open.
     /// </summary>
     [Collection("registry")]
