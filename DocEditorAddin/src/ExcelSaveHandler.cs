@@ -102,7 +102,7 @@ namespace DocEditorAddin
                         try
                         {
                             // Must be set before CheckExcel, because CheckExcel may call
-                            // excel.Save() and raise this event again.
+                            // workbook.Save() and raise this event again.
                             saveLock = true;
                             CheckExcel(workbook, true, WordSaveHandler.SendMode.N);
                         }
@@ -237,20 +237,20 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the attachment id from the workbook's own properties.
         /// </summary>
-        public static void CheckExcel(Excel._Workbook excel, Boolean doNotAskVisible, WordSaveHandler.SendMode sendMode)
+        public static void CheckExcel(Excel._Workbook workbook, Boolean doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (addinModule.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
             
-            String attachId = DocEditorCore.GetAttachId(excel);
+            String attachId = DocEditorCore.GetAttachId(workbook);
 
-            CheckExcel(excel, attachId, doNotAskVisible, sendMode);
+            CheckExcel(workbook, attachId, doNotAskVisible, sendMode);
         }
 
-        public static void CheckExcel(Excel._Workbook excel, string attachId, bool doNotAskVisible, WordSaveHandler.SendMode sendMode)
+        public static void CheckExcel(Excel._Workbook workbook, string attachId, bool doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (addinModule.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
-            // Read-only is checked on the active workbook, not on excel.
+            // Read-only is checked on the active workbook, not on the one passed in.
             if (!String.IsNullOrEmpty(attachId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
@@ -294,26 +294,26 @@ namespace DocEditorAddin
                             return;
                         }
                         // For example, "Report" typed for "Book1.xlsx" gives "Report.xlsx".
-                        attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(excel.Name);
+                        attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(workbook.Name);
                         attachmentNameForm.Dispose();
                     }
                     else
                     {
-                        attachName = excel.Name;
+                        attachName = workbook.Name;
                     }
 
                     if (!sendForm.IsDisposed)
                         sendForm.Dispose();
 
-                    string filePath = excel.FullName;
+                    string filePath = workbook.FullName;
                     
                     // Saving first makes the copy hold the current content. isBeforeClose is
                     // cleared so the BeforeSave raised here does not take the synchronous close
                     // path.
-                    if (!excel.Saved)
+                    if (!workbook.Saved)
                     {
                         isBeforeClose = false;
-                        excel.Save();
+                        workbook.Save();
                     }
                     
                     // These checks come after the local save, so the file is saved even when the
@@ -338,7 +338,7 @@ namespace DocEditorAddin
                     // For example, "Book1.xlsx" becomes "Book1.xlsx.temp" in the temp folder. The
                     // copy can be read while Excel keeps the original open. Clearing read-only
                     // first lets File.Copy overwrite a leftover copy.
-                    String  tempfile = System.IO.Path.GetTempPath() + excel.Name + ".temp";
+                    String  tempfile = System.IO.Path.GetTempPath() + workbook.Name + ".temp";
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
@@ -394,18 +394,18 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the card id from the workbook's own properties.
         /// </summary>
-        public static void CheckExcelByCardId(Excel._Workbook excel)
+        public static void CheckExcelByCardId(Excel._Workbook workbook)
         {
-            if (addinModule.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
-            String cardId = DocEditorCore.GetCardId(excel);
+            String cardId = DocEditorCore.GetCardId(workbook);
 
-            CheckExcelByCardId(excel, cardId);
+            CheckExcelByCardId(workbook, cardId);
         }
 
-        public static void CheckExcelByCardId(Excel._Workbook excel, String cardId)
+        public static void CheckExcelByCardId(Excel._Workbook workbook, String cardId)
         {
-            if (addinModule.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
             // Only an empty string is rejected here; a null cardId passes this check.
             if (!"".Equals(cardId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
@@ -415,17 +415,17 @@ namespace DocEditorAddin
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 if (!core.IsTaskFinished(null, cardId))
                 {
-                    string filePath = excel.FullName;
+                    string filePath = workbook.FullName;
                     bool isError = false;    
                     string result;
 
-                    if (!excel.Saved)
+                    if (!workbook.Saved)
                     {
                         isBeforeClose = false;
-                        excel.Save();
+                        workbook.Save();
                     }
                         
-                    String tempfile = System.IO.Path.GetTempPath() + excel.Name + ".temp";
+                    String tempfile = System.IO.Path.GetTempPath() + workbook.Name + ".temp";
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
@@ -435,7 +435,7 @@ namespace DocEditorAddin
                     {
                         // On success the result is the new attachment id, which links later saves
                         // to the attachment path.
-                        result = SenderHelper.SendFile(cardId, fileToSend, excel.Name);
+                        result = SenderHelper.SendFile(cardId, fileToSend, workbook.Name);
                         if (result == null)
                         {
                             isError = true;
@@ -450,10 +450,10 @@ namespace DocEditorAddin
                             // The workbook is marked unsaved so the next Save writes the new
                             // property. The skip flag makes the BeforeSave handler ignore that
                             // Save.
-                            DocEditorCore.SetCustomProperty(excel, "prisalio_attach_id", result);
-                            excel.Saved = false;
+                            DocEditorCore.SetCustomProperty(workbook, "prisalio_attach_id", result);
+                            workbook.Saved = false;
                             WordSaveHandler.isMissedBeforeSave = true;
-                            excel.Save();
+                            workbook.Save();
                         }
                     }
                     catch (Exception ex)
