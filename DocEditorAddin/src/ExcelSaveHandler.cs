@@ -16,7 +16,7 @@ namespace DocEditorAddin
 {
     /// <summary>
     /// Watches Excel's WorkbookBeforeSave event and uploads linked workbooks after they are saved.
-    /// The static CheckExcel methods read oExcel, so an instance must be constructed before they
+    /// The static CheckExcel methods read addinModule, so an instance must be constructed before they
     /// are called.
     /// </summary>
     class ExcelSaveHandler
@@ -25,7 +25,7 @@ namespace DocEditorAddin
         /// Handlers receive a null workbook and true as the last argument when the first attempt to
         /// raise the event threw.
         /// </summary>
-        public delegate void AfterSaveDelegate(Excel.Workbook workbook, String cardId, String attachId, Boolean isClosed);
+        public delegate void AfterSaveDelegate(Excel.Workbook workbook, String cardId, String attachId, Boolean isRetryAfterError);
         public event AfterSaveDelegate AfterUiSaveEvent;
         public event AfterSaveDelegate AfterAutoSaveEvent;
         public event AfterSaveDelegate AfterSaveEvent;
@@ -45,21 +45,21 @@ namespace DocEditorAddin
         private bool preserveBackgroundSave;
 
 
-        private static AddinModule oExcel;
+        private static AddinModule addinModule;
 
-        public ExcelSaveHandler(AddinModule oApp)
+        public ExcelSaveHandler(AddinModule addinModule)
         {
-            oExcel = oApp;
-            oExcel.adxExcelEvents.WorkbookBeforeSave += new ADXHostBeforeSave_EventHandler(oApp_WorkbookBeforeSave);
+            ExcelSaveHandler.addinModule = addinModule;
+            addinModule.adxExcelEvents.WorkbookBeforeSave += new ADXHostBeforeSave_EventHandler(adxExcelEvents_WorkbookBeforeSave);
         }
 
         public static bool isMissedBeforeSave = false;
 
-        private void oApp_WorkbookBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
+        private void adxExcelEvents_WorkbookBeforeSave(object sender, ADXHostBeforeSaveEventArgs e)
         {
-            Excel.Workbook workbook = getActiveWorkbook(oExcel.ExcelApp);
+            Excel.Workbook workbook = getActiveWorkbook(addinModule.ExcelApp);
             // A workbook that is already Saved has nothing pending, so no upload is started.
-            if (oExcel.ExcelApp.Workbooks.Count == 0 || workbook == null || workbook.Saved || saveLock)
+            if (addinModule.ExcelApp.Workbooks.Count == 0 || workbook == null || workbook.Saved || saveLock)
                 return;
 
             // CheckExcelByCardId sets this flag just before it re-saves the workbook. Skipping
@@ -70,8 +70,8 @@ namespace DocEditorAddin
                 return;
             }
 
-            String cardId = DocEditorCore.GetCardId((workbook));
-            String attachId = DocEditorCore.GetAttachId((workbook));
+            String cardId = DocEditorCore.GetCardId(workbook);
+            String attachId = DocEditorCore.GetAttachId(workbook);
 
             // Only workbooks linked to a card or an attachment are handled.
             if (String.IsNullOrEmpty(cardId) && String.IsNullOrEmpty(attachId))
@@ -90,7 +90,7 @@ namespace DocEditorAddin
             {
                 isBeforeClose = false;
 
-                if (oExcel.ExcelApp == null || (oExcel.ExcelApp != null && oExcel.ExcelApp.Workbooks.Count == 0))
+                if (addinModule.ExcelApp == null || (addinModule.ExcelApp != null && addinModule.ExcelApp.Workbooks.Count == 0))
                 {
                     return;
                 }
@@ -102,9 +102,9 @@ namespace DocEditorAddin
                         try
                         {
                             // Must be set before CheckExcel, because CheckExcel may call
-                            // excel.Save() and raise this event again.
+                            // workbook.Save() and raise this event again.
                             saveLock = true;
-                            CheckExcel(workbook, true, WordSaveHandler.lever.N);
+                            CheckExcel(workbook, true, WordSaveHandler.SendMode.N);
                         }
                         catch (Exception ex)
                         {
@@ -137,8 +137,6 @@ namespace DocEditorAddin
         /// </summary>
         private void Handle_WaitForAfterSave(Excel.Workbook workbook, string cardId, string attachId, bool UiSave)
         {
-            Exception exep;
-
             try
             {
                 if (UiSave)
@@ -154,9 +152,8 @@ namespace DocEditorAddin
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                 return;
             }
             try
@@ -172,9 +169,8 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterUiSaveEvent(null, cardId, attachId, true);
                     }
                 }
@@ -192,21 +188,16 @@ namespace DocEditorAddin
                     }
                     catch (Exception ex)
                     {
-                        exep = ex;
-                        Core.WriteLog("ERROR:" + exep.Message);
-                        Core.WriteLog("STACK TRACE:" + exep.StackTrace);
+                        Core.WriteLog("ERROR:" + ex.Message);
+                        Core.WriteLog("STACK TRACE:" + ex.StackTrace);
                         AfterSaveEvent(null, cardId, attachId, true);
                     }
                 }
             }
             catch (Exception ex)
             {
-                exep = ex;
-                Core.WriteLog("ERROR:" + exep.Message);
-                Core.WriteLog("STACK TRACE:" + exep.StackTrace);
-            }
-            finally
-            {
+                Core.WriteLog("ERROR:" + ex.Message);
+                Core.WriteLog("STACK TRACE:" + ex.StackTrace);
             }
         }
         
@@ -246,28 +237,28 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the attachment id from the workbook's own properties.
         /// </summary>
-        public static void CheckExcel(Excel._Workbook excel, Boolean doNotAskVisible, WordSaveHandler.lever isNewFlag)
+        public static void CheckExcel(Excel._Workbook workbook, Boolean doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
             
-            String fieldId = DocEditorCore.GetAttachId(excel);
+            String attachId = DocEditorCore.GetAttachId(workbook);
 
-            CheckExcel(excel, fieldId, doNotAskVisible, isNewFlag);
+            CheckExcel(workbook, attachId, doNotAskVisible, sendMode);
         }
 
-        public static void CheckExcel(Excel._Workbook excel, string fieldId, bool doNotAskVisible, WordSaveHandler.lever isNewFlag)
+        public static void CheckExcel(Excel._Workbook workbook, string attachId, bool doNotAskVisible, WordSaveHandler.SendMode sendMode)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
-            // Read-only is checked on the active workbook, not on excel.
-            if (!String.IsNullOrEmpty(fieldId) && !oExcel.ExcelApp.ActiveWorkbook.ReadOnly)
+            // Read-only is checked on the active workbook, not on the one passed in.
+            if (!String.IsNullOrEmpty(attachId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 
-                if (!core.IsTaskFinished(fieldId, null))
+                if (!core.IsTaskFinished(attachId, null))
                 {
-                    Dictionary<string, bool> statuses = core.GetStatuses(fieldId);
+                    Dictionary<string, bool> statuses = core.GetStatuses(attachId);
 
                     // Created even when not shown, because SaveAsNew is read from it below. The
                     // statuses indexer throws if either key is missing.
@@ -288,13 +279,13 @@ namespace DocEditorAddin
                     // DO_NOT_ASK set, doNotAskVisible false and flag N use the stored SAVE_AS_NEW.
                     // Otherwise N uses the form's choice, T means true, and any other flag means
                     // false.
-                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && WordSaveHandler.lever.N.Equals(isNewFlag) ? Properties.Settings.Default.SAVE_AS_NEW
-                                          : (WordSaveHandler.lever.N.Equals(isNewFlag) ? sendForm.SaveAsNew : (WordSaveHandler.lever.T.Equals(isNewFlag) ? true : false));
+                    bool isNew = Properties.Settings.Default.DO_NOT_ASK && (!doNotAskVisible) && WordSaveHandler.SendMode.N.Equals(sendMode) ? Properties.Settings.Default.SAVE_AS_NEW
+                                          : (WordSaveHandler.SendMode.N.Equals(sendMode) ? sendForm.SaveAsNew : (WordSaveHandler.SendMode.T.Equals(sendMode) ? true : false));
                     
                     String attachName;
                     if (isNew)
                     {
-                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(fieldId));
+                        AttachmentNameForm attachmentNameForm = new AttachmentNameForm(core.GetAttachmentName(attachId));
                         DialogResult result = attachmentNameForm.ShowDialog();
                         if (result == DialogResult.Cancel)
                         {
@@ -303,26 +294,26 @@ namespace DocEditorAddin
                             return;
                         }
                         // For example, "Report" typed for "Book1.xlsx" gives "Report.xlsx".
-                        attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(excel.Name);
+                        attachName = attachmentNameForm.getAttachmentName() + Path.GetExtension(workbook.Name);
                         attachmentNameForm.Dispose();
                     }
                     else
                     {
-                        attachName = excel.Name;
+                        attachName = workbook.Name;
                     }
 
                     if (!sendForm.IsDisposed)
                         sendForm.Dispose();
 
-                    string filePath = excel.FullName;
+                    string filePath = workbook.FullName;
                     
                     // Saving first makes the copy hold the current content. isBeforeClose is
                     // cleared so the BeforeSave raised here does not take the synchronous close
                     // path.
-                    if (!excel.Saved)
+                    if (!workbook.Saved)
                     {
                         isBeforeClose = false;
-                        excel.Save();
+                        workbook.Save();
                     }
                     
                     // These checks come after the local save, so the file is saved even when the
@@ -347,12 +338,11 @@ namespace DocEditorAddin
                     // For example, "Book1.xlsx" becomes "Book1.xlsx.temp" in the temp folder. The
                     // copy can be read while Excel keeps the original open. Clearing read-only
                     // first lets File.Copy overwrite a leftover copy.
-                    String  tempfile = System.IO.Path.GetTempPath() + excel.Name + ".temp";
+                    String  tempfile = System.IO.Path.GetTempPath() + workbook.Name + ".temp";
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     Boolean isError = false;
                     Boolean? sendResult = null;
@@ -360,7 +350,7 @@ namespace DocEditorAddin
                     {
                         // A null result is counted as an error with no message here. A false
                         // result shows the failure message.
-                        sendResult = SenderHelper.SendFile(attachName, fieldId, fileToSend, isNew);
+                        sendResult = SenderHelper.SendFile(attachName, attachId, fileToSend, isNew);
                         if (sendResult == null)
                         {
                             isError = true;
@@ -404,49 +394,48 @@ namespace DocEditorAddin
         /// <summary>
         /// Takes the card id from the workbook's own properties.
         /// </summary>
-        public static void CheckExcelByCardId(Excel._Workbook excel)
+        public static void CheckExcelByCardId(Excel._Workbook workbook)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
-            String cardId = DocEditorCore.GetCardId(excel);
+            String cardId = DocEditorCore.GetCardId(workbook);
 
-            CheckExcelByCardId(excel, cardId);
+            CheckExcelByCardId(workbook, cardId);
         }
 
-        public static void CheckExcelByCardId(Excel._Workbook excel, String cardId)
+        public static void CheckExcelByCardId(Excel._Workbook workbook, String cardId)
         {
-            if (oExcel.ExcelApp == null || excel == null) return;
+            if (addinModule.ExcelApp == null || workbook == null) return;
 
             // Only an empty string is rejected here; a null cardId passes this check.
-            if (!"".Equals(cardId) && !oExcel.ExcelApp.ActiveWorkbook.ReadOnly)
+            if (!"".Equals(cardId) && !addinModule.ExcelApp.ActiveWorkbook.ReadOnly)
             {
                 DocEditorCore core = (DocEditorCore)DocEditorCore.GetInstance(null);
 
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 if (!core.IsTaskFinished(null, cardId))
                 {
-                    string filePath = excel.FullName;
+                    string filePath = workbook.FullName;
                     bool isError = false;    
                     string result;
 
-                    if (!excel.Saved)
+                    if (!workbook.Saved)
                     {
                         isBeforeClose = false;
-                        excel.Save();
+                        workbook.Save();
                     }
                         
-                    String tempfile = System.IO.Path.GetTempPath() + excel.Name + ".temp";
+                    String tempfile = System.IO.Path.GetTempPath() + workbook.Name + ".temp";
                     FileAttributeHelper.removeReadOnlyAttr(tempfile);
                     System.IO.File.Copy(filePath, tempfile, true);
 
-                    FileStream fileToSend = null;
-                    fileToSend = System.IO.File.OpenRead(tempfile);
+                    FileStream fileToSend = System.IO.File.OpenRead(tempfile);
 
                     try
                     {
                         // On success the result is the new attachment id, which links later saves
                         // to the attachment path.
-                        result = SenderHelper.SendFile(cardId, fileToSend, excel.Name);
+                        result = SenderHelper.SendFile(cardId, fileToSend, workbook.Name);
                         if (result == null)
                         {
                             isError = true;
@@ -461,10 +450,10 @@ namespace DocEditorAddin
                             // The workbook is marked unsaved so the next Save writes the new
                             // property. The skip flag makes the BeforeSave handler ignore that
                             // Save.
-                            DocEditorCore.SetCustomProperty(excel, "prisalio_attach_id", result.ToString());
-                            excel.Saved = false;
+                            DocEditorCore.SetCustomProperty(workbook, "prisalio_attach_id", result);
+                            workbook.Saved = false;
                             WordSaveHandler.isMissedBeforeSave = true;
-                            excel.Save();
+                            workbook.Save();
                         }
                     }
                     catch (Exception ex)
