@@ -99,10 +99,9 @@ namespace CyraVan
         {
             try
             {
-                var protocols = typeof(SecurityProtocolType);
-                var underlyingType = Enum.GetUnderlyingType(protocols);
-                var allProtocols = Enum.GetValues(protocols);
-                var sec = SecurityProtocolType.Tls12;
+                var protocolType = typeof(SecurityProtocolType);
+                var allProtocols = Enum.GetValues(protocolType);
+                var enabledProtocols = SecurityProtocolType.Tls12;
                 for (var i = 0; i < allProtocols.Length; i++)
                 {
                     var item = allProtocols.GetValue(i);
@@ -110,10 +109,9 @@ namespace CyraVan
                     {
                         continue;
                     }
-                    var convertedItem = Convert.ChangeType(item, underlyingType);
-                    sec = sec | (SecurityProtocolType)item;
+                    enabledProtocols = enabledProtocols | (SecurityProtocolType)item;
                 }
-                ServicePointManager.SecurityProtocol = sec;
+                ServicePointManager.SecurityProtocol = enabledProtocols;
                 ReminderCore.CoreIT.WriteLog("INFO .Net version:" + Environment.Version.ToString());
                 ReminderCore.CoreIT.WriteLog("INFO Supported SecurityProtocol:" + ServicePointManager.SecurityProtocol);
             }
