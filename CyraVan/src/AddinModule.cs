@@ -57,9 +57,9 @@ namespace CyraVan
         public static void addForm(ADXOlForm form)
         {
             try {
-                form.Shown += addinModule.form_Shown;
-                form.Activated += addinModule.form_Shown;
-                form.Deactivate += addinModule.form_Shown;
+                form.Shown += addinModule.pane_SyncVisibility;
+                form.Activated += addinModule.pane_SyncVisibility;
+                form.Deactivate += addinModule.pane_SyncVisibility;
                 forms.Add(form);
             } catch (Exception e)
             {
@@ -72,7 +72,7 @@ namespace CyraVan
         /// Hooked to Shown, Activated and Deactivate, so that every pane follows the saved
         /// VISIBLE_PANE setting and the icon matches it.
         /// </summary>
-        public void form_Shown(object sender, EventArgs e)
+        public void pane_SyncVisibility(object sender, EventArgs e)
         {
             try {
                 ((ADXOlForm)sender).Visible = Settings.Default.VISIBLE_PANE;
@@ -221,12 +221,12 @@ namespace CyraVan
                         break;
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ReminderCore.CoreIT.WriteLog("ERROR:" + e1.Message);
+                ReminderCore.CoreIT.WriteLog("ERROR:" + ex.Message);
                 enableButtons();
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
-                MessageBox.Show(null, e1.Message,
+                MessageBox.Show(null, ex.Message,
                     resources.GetString("dialogWindowCaption"),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk,
@@ -306,12 +306,11 @@ namespace CyraVan
         }
         private void OpenFile(string sFile) {
             
-            byte[] file = File.ReadAllBytes(sFile);
+            byte[] content = File.ReadAllBytes(sFile);
             // The name is the file name of the path.
-            int m = sFile.LastIndexOf('.');
             string name = Path.GetFileName(sFile);
 
-            ((ImportantCardCore)core).addFileInDocument(name, file);
+            ((ImportantCardCore)core).addFileInDocument(name, content);
 
         }
         /// <summary>
@@ -320,14 +319,14 @@ namespace CyraVan
         /// </summary>
         private Outlook.MailItem getSingleSelectedMail()
         {
-            Outlook.Explorer exp = addinModule.OutlookApp.ActiveExplorer();
-            if (exp != null)
+            Outlook.Explorer explorer = addinModule.OutlookApp.ActiveExplorer();
+            if (explorer != null)
             {
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 Outlook.Selection selection = null;
                 try
                 {
-                    selection = exp.Selection;
+                    selection = explorer.Selection;
                 }
                 catch (Exception e)
                 {
@@ -344,7 +343,7 @@ namespace CyraVan
                     if (selection.Count == 1)
                     {
                         if (selection.Item(1) is Outlook.MailItem)
-                            return exp.Selection.Item(1) as Outlook.MailItem;
+                            return explorer.Selection.Item(1) as Outlook.MailItem;
                         else
                             MessageBox.Show(null, Resources.error_SelectItem,
                                 resources.GetString("dialogWindowCaption"),
@@ -404,29 +403,29 @@ namespace CyraVan
                 File.Delete(tempfile);
             }
 
-            Hashtable outValue = new Hashtable();
-            outValue.Add("parameters", parameters);
-            outValue.Add("files", files);
-            outValue.Add("cardType", cardType);
-            return outValue;
+            Hashtable cardData = new Hashtable();
+            cardData.Add("parameters", parameters);
+            cardData.Add("files", files);
+            cardData.Add("cardType", cardType);
+            return cardData;
         }
         /// <summary>
         /// Runs on a worker thread under a lock on core, so only one card is created at a time.
         /// Attachments larger than GetMaxFileSize are dropped, and the user chooses whether to go
         /// on without them or to cancel.
         /// </summary>
-        private void CreateCard(object obj)
+        private void CreateCard(object state)
         {
-            Hashtable arg = (Hashtable)obj;
-            Hashtable parameters = (Hashtable)arg["parameters"];
-            Hashtable files = (Hashtable)arg["files"];
+            Hashtable cardData = (Hashtable)state;
+            Hashtable parameters = (Hashtable)cardData["parameters"];
+            Hashtable files = (Hashtable)cardData["files"];
             try
             {
                
 
                 lock (core)
                 {
-                    Boolean flag = true;
+                    Boolean proceed = true;
                     long maxFileSize = core.GetMaxFileSize();
                     List<object> keysForRemove = new List<object>();
                     foreach (DictionaryEntry entry in files)
@@ -440,7 +439,7 @@ namespace CyraVan
                     {
                         files.Remove(key);
                     }
-                    if (keysForRemove.ToArray().Length != 0)
+                    if (keysForRemove.Count != 0)
                     {
                         ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                         DialogResult dialogResult = MessageBox.Show(
@@ -450,13 +449,13 @@ namespace CyraVan
                             MessageBoxDefaultButton.Button1);
                         if (dialogResult.Equals(DialogResult.No))
                         {
-                            flag = false;
+                            proceed = false;
                         }
                     }
 
-                    if (flag)
+                    if (proceed)
                     {
-                        switch ((ReminderCore.utils.CoreConstants.CardTypes)arg["cardType"])
+                        switch ((ReminderCore.utils.CoreConstants.CardTypes)cardData["cardType"])
                         {
                             case ReminderCore.utils.CoreConstants.CardTypes.TASK: core.CreateTask(parameters, files); break;
                             case ReminderCore.utils.CoreConstants.CardTypes.CONTRACT: core.CreateContract(parameters, files); break;
@@ -471,7 +470,7 @@ namespace CyraVan
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
             // The error text is looked up by card type, for example "error_FailedCreate_TASK", so
             // every CardTypes value needs a matching resource.
-            MessageBox.Show(null, resources.GetString("error_FailedCreate_" + arg["cardType"].ToString()),
+            MessageBox.Show(null, resources.GetString("error_FailedCreate_" + cardData["cardType"].ToString()),
                 resources.GetString("dialogWindowCaption"),
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Asterisk,
@@ -496,11 +495,11 @@ namespace CyraVan
 
                     if (core.IsPermittedEntityCreate(metaClassName))
                     {
-                        Hashtable outValue = getDataFromCreateCard(cardType);
-                        if (outValue != null)
+                        Hashtable cardData = getDataFromCreateCard(cardType);
+                        if (cardData != null)
                         {
                             Thread thread = new Thread(CreateCard);
-                            thread.Start(outValue);
+                            thread.Start(cardData);
                         }
                     }
                     else
@@ -545,11 +544,11 @@ namespace CyraVan
                     disableButtons();
                     if (core.IsPermittedEntityCreate("tm$Task"))
                     {
-                        Hashtable outValue = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
-                        if (outValue != null)
+                        Hashtable cardData = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
+                        if (cardData != null)
                         {
                             Thread thread = new Thread(CreateCard);
-                            thread.Start(outValue);
+                            thread.Start(cardData);
                         }
                     }
                     else {
@@ -976,7 +975,7 @@ namespace CyraVan
         /// </summary>
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
-            ThreadStart InitializeThread = () =>  {
+            ThreadStart initialize = () =>  {
                 ReminderCore.CoreIT.RemoveOldLogFiles();
 
                 // These lists are static and filled on each startup; a second start adds the same
@@ -996,7 +995,7 @@ namespace CyraVan
                     ReminderCore.CoreIT.WriteLog("STACK TRACE:" + ex.StackTrace);
                 }
             };
-            new Thread(InitializeThread).Start();
+            new Thread(initialize).Start();
 
         }
 
@@ -1011,39 +1010,36 @@ namespace CyraVan
         {
             List<ReminderCore.thesis.allowCardType> allowCardTypes = core.AllowCardTypes;
 
-            Dictionary<string, ADXCommandBarButton> buttonCommands = new Dictionary<string, ADXCommandBarButton>();
-            Dictionary<string, ADXRibbonButton> ribbonCommands = new Dictionary<string, ADXRibbonButton>();
+            Dictionary<string, ADXCommandBarButton> barButtonsByType = new Dictionary<string, ADXCommandBarButton>();
+            Dictionary<string, ADXRibbonButton> ribbonButtonsByType = new Dictionary<string, ADXRibbonButton>();
             
-            buttonCommands.Add("tm$Task", adxCommandBarButton4);
-            buttonCommands.Add("df$SimpleDoc", adxCommandBarButton1);
-            buttonCommands.Add("df$Contract", adxCommandBarButton6);
-            ribbonCommands.Add("tm$Task", adxRibbonButton4);
-            ribbonCommands.Add("df$SimpleDoc", adxRibbonButton2);
-            ribbonCommands.Add("df$Contract", adxRibbonButton6);
-            ADXRibbonButton ribbonButton;
-            ADXCommandBarButton button;
+            barButtonsByType.Add("tm$Task", adxCommandBarButton4);
+            barButtonsByType.Add("df$SimpleDoc", adxCommandBarButton1);
+            barButtonsByType.Add("df$Contract", adxCommandBarButton6);
+            ribbonButtonsByType.Add("tm$Task", adxRibbonButton4);
+            ribbonButtonsByType.Add("df$SimpleDoc", adxRibbonButton2);
+            ribbonButtonsByType.Add("df$Contract", adxRibbonButton6);
 
-            foreach (ADXRibbonButton button1 in ribbonCommands.Values)
+            foreach (ADXRibbonButton ribbonButton in ribbonButtonsByType.Values)
             {
-                ribbonButton = button1;
                 ribbonButton.Visible = false;
             }
-            foreach (ADXCommandBarButton button2 in buttonCommands.Values)
+            foreach (ADXCommandBarButton button in barButtonsByType.Values)
             {
-                button2.Visible = false;
+                button.Visible = false;
             }
 
             foreach (ReminderCore.thesis.allowCardType cardType in allowCardTypes)
             {
                 if (cardType.allowCreate)
                 {
-                    ribbonButton = null;
-                    if (ribbonCommands.TryGetValue(cardType.name, out ribbonButton))
+                    ADXRibbonButton ribbonButton;
+                    if (ribbonButtonsByType.TryGetValue(cardType.name, out ribbonButton))
                     {
                         ribbonButton.Visible = true;
                     }
-                    button = null;
-                    if (buttonCommands.TryGetValue(cardType.name, out button))
+                    ADXCommandBarButton button;
+                    if (barButtonsByType.TryGetValue(cardType.name, out button))
                     {
                         button.Visible = true;
                     }
@@ -1064,11 +1060,11 @@ namespace CyraVan
                 core = ImportantCardCore.GetInstance();
                 ((ImportantCardCore)core).CommandValue = new ButtonsCommand(this);
 
-                ReminderCore.CoreConfig _config = core.Config;
+                ReminderCore.CoreConfig config = core.Config;
 
-                string cultureName = string.IsNullOrEmpty(_config.Locale) ? "ru-RU" :
-                    (_config.Locale.Length == 2) ? _config.Locale + "-" + _config.Locale.ToUpper() : _config.Locale;
-                if ("en".Equals(_config.Locale))
+                string cultureName = string.IsNullOrEmpty(config.Locale) ? "ru-RU" :
+                    (config.Locale.Length == 2) ? config.Locale + "-" + config.Locale.ToUpper() : config.Locale;
+                if ("en".Equals(config.Locale))
                     cultureName = "en-US";
 
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(cultureName);
@@ -1160,10 +1156,10 @@ namespace CyraVan
                     _newMail = null;
                     return;
                 }
-            } catch (Exception e1)
+            } catch (Exception ex)
             {
-                ReminderCore.CoreIT.WriteLog("ERROR:" + e1.Message);
-                ReminderCore.CoreIT.WriteLog("STACK TRACE:" + e1.StackTrace);
+                ReminderCore.CoreIT.WriteLog("ERROR:" + ex.Message);
+                ReminderCore.CoreIT.WriteLog("STACK TRACE:" + ex.StackTrace);
             }
         }
 
@@ -1387,14 +1383,13 @@ namespace CyraVan
         /// </summary>
         public static void parallelUpdateButtonsVisible()
         {
-            ThreadStart InitializeThread = () =>
+            ThreadStart fetchAllowCardTypes = () =>
             {
                 try
                 {
                     ImportantCardCore core = (ImportantCardCore)ImportantCardCore.GetInstance();
-                    ReminderCore.CoreConfig _config = core.Config;
 
-                    List<ReminderCore.thesis.allowCardType> allowCardTypes = core.GetAllowCardTypeList();
+                    core.GetAllowCardTypeList();
                     CurrentInstance.SendMessage(BUTTONS_VISIBLE_EVENT, IntPtr.Zero, IntPtr.Zero);
 
                 }
@@ -1404,7 +1399,7 @@ namespace CyraVan
                     ReminderCore.CoreIT.WriteLog("STACK TRACE:" + e.StackTrace);
                 }
             };
-            new Thread(InitializeThread).Start();
+            new Thread(fetchAllowCardTypes).Start();
         }
 
         private string GetSMTPAddressViaOutlookObjectModel(Microsoft.Office.Interop.Outlook.AddressEntry entry)
@@ -1473,7 +1468,7 @@ namespace CyraVan
                         if (addrBook.ResolveName(0, 8, null, pxTaggedValue) == 0)
                         {
 
-                            SPropValue spropvalue = new SPropValue();//结果值
+                            SPropValue spropvalue;//结果值
                             int vals = Marshal.ReadInt32(new IntPtr(pxTaggedValue.ToInt32() + 8));
                             IntPtr addr = new IntPtr(Marshal.ReadInt32(new IntPtr(pxTaggedValue.ToInt32() + 12)));
 
