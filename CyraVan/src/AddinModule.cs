@@ -1168,29 +1168,29 @@ namespace CyraVan
 		/// attachments. The marker input is stripped from the HTML so that the copy is not
 		/// recognised and replaced again when it is opened.
 		/// </summary>
-		private Outlook.MailItem CreateNewMailItem(Outlook.MailItem oldMail)
+		private Outlook.MailItem CreateNewMailItem(Outlook.MailItem source)
 		{
-			Outlook.MailItem newmail = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
+			Outlook.MailItem copy = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
 			string tempdir;
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)newmail).To = ((Outlook._MailItem)oldMail).To;
-			((Outlook._MailItem)newmail).Subject = ((Outlook._MailItem)oldMail).Subject;
-			((Outlook._MailItem)newmail).Body = ((Outlook._MailItem)oldMail).Body;
-			((Outlook._MailItem)newmail).HTMLBody = ((Outlook._MailItem)oldMail).HTMLBody.Replace(HIDDEN_FIELD, "");
+			((Outlook._MailItem)copy).To = ((Outlook._MailItem)source).To;
+			((Outlook._MailItem)copy).Subject = ((Outlook._MailItem)source).Subject;
+			((Outlook._MailItem)copy).Body = ((Outlook._MailItem)source).Body;
+			((Outlook._MailItem)copy).HTMLBody = ((Outlook._MailItem)source).HTMLBody.Replace(HIDDEN_FIELD, "");
 
 			// Recipients are copied by address only if assigning To did not already fill them, so
 			// that each recipient appears once.
-			if (((Outlook._MailItem)newmail).Recipients == null || ((Outlook._MailItem)newmail).Recipients.Count == 0)
-				for (i = 1; i <= ((Outlook._MailItem)oldMail).Recipients.Count; i++)
-					((Outlook._MailItem)newmail).Recipients.Add(((Outlook._MailItem)oldMail).Recipients.Item(i).Address);
+			if (((Outlook._MailItem)copy).Recipients == null || ((Outlook._MailItem)copy).Recipients.Count == 0)
+				for (i = 1; i <= ((Outlook._MailItem)source).Recipients.Count; i++)
+					((Outlook._MailItem)copy).Recipients.Add(((Outlook._MailItem)source).Recipients.Item(i).Address);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((Outlook._MailItem)oldMail).Attachments == null ? 0 : ((Outlook._MailItem)oldMail).Attachments.Count); i++)
+			for (i = 1; i <= (((Outlook._MailItem)source).Attachments == null ? 0 : ((Outlook._MailItem)source).Attachments.Count); i++)
 			{
 				// сохраняем
-				Outlook.Attachment oldAttach = ((Outlook._MailItem)oldMail).Attachments.Item(i);
+				Outlook.Attachment oldAttach = ((Outlook._MailItem)source).Attachments.Item(i);
 				// Each attachment goes through the temp folder under its own file name and is
 				// deleted right after it is added. Two attachments with the same name reuse one
 				// path, one after the other.
@@ -1199,11 +1199,11 @@ namespace CyraVan
 
 				// The original attachment type is kept, so a by-reference or embedded attachment
 				// stays of that kind in the copy.
-				Outlook.Attachment newAttach = ((Outlook._MailItem)newmail).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
+				Outlook.Attachment newAttach = ((Outlook._MailItem)copy).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
-			return newmail;
+			return copy;
 		}
 
 		/// <summary>
@@ -1211,42 +1211,42 @@ namespace CyraVan
 		/// sender becomes the recipient when To gave none, the conversation index is cleared so the
 		/// copy starts its own thread, and the copy is marked unread.
 		/// </summary>
-		private Outlook.MailItem FillEmailFiled(CDO.Message oldMail)
+		private Outlook.MailItem CreateNewMailItemFromEml(CDO.Message source)
 		{
-			Outlook.MailItem newmail = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
+			Outlook.MailItem copy = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
 			string tempdir;
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)newmail).To = ((IMessage)oldMail).To;
+			((Outlook._MailItem)copy).To = ((IMessage)source).To;
 			// Charsets are set to UTF-8 before TextBody is read into the copy, so that non-Latin
 			// text is decoded correctly.
-			if (((IMessage)oldMail).TextBody != null && ((IMessage)oldMail).TextBody.Length > 0)
+			if (((IMessage)source).TextBody != null && ((IMessage)source).TextBody.Length > 0)
 			{
-				((IMessage)oldMail).TextBodyPart.Charset = "UTF-8";
-				((IMessage)oldMail).BodyPart.Charset = "UTF-8";
+				((IMessage)source).TextBodyPart.Charset = "UTF-8";
+				((IMessage)source).BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)newmail).Body = ((IMessage)oldMail).TextBody;
+			((Outlook._MailItem)copy).Body = ((IMessage)source).TextBody;
 
-			if (((IMessage)oldMail).HTMLBody.Length > 0)
+			if (((IMessage)source).HTMLBody.Length > 0)
 			{
-				((IMessage)oldMail).HTMLBodyPart.Charset = "UTF-8";
-				((IMessage)oldMail).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
-				((IMessage)oldMail).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
-				if (((IMessage)oldMail).BodyPart != null)
-					((IMessage)oldMail).BodyPart.Charset = "UTF-8";
+				((IMessage)source).HTMLBodyPart.Charset = "UTF-8";
+				((IMessage)source).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
+				((IMessage)source).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
+				if (((IMessage)source).BodyPart != null)
+					((IMessage)source).BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)newmail).HTMLBody = ((IMessage)oldMail).HTMLBody.Replace(HIDDEN_FIELD, "");
+			((Outlook._MailItem)copy).HTMLBody = ((IMessage)source).HTMLBody.Replace(HIDDEN_FIELD, "");
 
 
-			if (((Outlook._MailItem)newmail).Recipients == null || ((Outlook._MailItem)newmail).Recipients.Count == 0)
-				((Outlook._MailItem)newmail).Recipients.Add(((IMessage)oldMail).From);
+			if (((Outlook._MailItem)copy).Recipients == null || ((Outlook._MailItem)copy).Recipients.Count == 0)
+				((Outlook._MailItem)copy).Recipients.Add(((IMessage)source).From);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((CDO.IMessage)oldMail).Attachments == null ? 0 : ((CDO.IMessage)oldMail).Attachments.Count); i++)
+			for (i = 1; i <= (((CDO.IMessage)source).Attachments == null ? 0 : ((CDO.IMessage)source).Attachments.Count); i++)
 			{
 				// сохраняем
-				CDO.IBodyPart oldAttach = ((CDO.IMessage)oldMail).Attachments[i];
+				CDO.IBodyPart oldAttach = ((CDO.IMessage)source).Attachments[i];
 				// Each attachment is forced to base64 octet-stream before it is saved, so
 				// SaveToFile writes the raw bytes rather than a decoded text form.
 				oldAttach.Charset = "UTF-8";
@@ -1255,15 +1255,15 @@ namespace CyraVan
 				tempfile = tempdir + System.IO.Path.GetFileName(oldAttach.FileName);
 				oldAttach.SaveToFile(tempfile);
 
-				Outlook.Attachment newAttach = ((Outlook._MailItem)newmail).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
+				Outlook.Attachment newAttach = ((Outlook._MailItem)copy).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
-			((Outlook._MailItem)newmail).ClearConversationIndex();
-			((Outlook._MailItem)newmail).Subject = ((IMessage)oldMail).Subject;
-			((Outlook._MailItem)newmail).UnRead = true;
+			((Outlook._MailItem)copy).ClearConversationIndex();
+			((Outlook._MailItem)copy).Subject = ((IMessage)source).Subject;
+			((Outlook._MailItem)copy).UnRead = true;
 
-			return newmail;
+			return copy;
 		}
 
 		/// <summary>
@@ -1317,7 +1317,7 @@ namespace CyraVan
 								// oldMail is recorded, so it does not end up in anything built
 								// from that mail.
 								mail.Attachments.Remove(1);
-								_newMail = FillEmailFiled(msg);
+								_newMail = CreateNewMailItemFromEml(msg);
 								oldMail = mail;
 							}
 						}
@@ -1448,15 +1448,15 @@ namespace CyraVan
             {
                 try
                 {
-                    IntPtr pEntryId = IntPtr.Zero;
+                    IntPtr pExchangeAddress = IntPtr.Zero;
                     // Builds a one-row address list by hand, in 16-byte blocks. The pointer
                     // arithmetic uses ToInt32, so it only holds for a 32-bit process.
                     IntPtr pxTag = Marshal.AllocHGlobal(16);
                     IntPtr pxTaggedValue = Marshal.AllocHGlobal(16);
                     Marshal.WriteInt32(pxTag, 0x3001001E);
                     Marshal.WriteInt32(new IntPtr(pxTag.ToInt32() + 4), 0);
-                    pEntryId = Marshal.StringToHGlobalAnsi(exchangeAddress);
-                    Marshal.WriteInt64(new IntPtr(pxTag.ToInt32() + 8), pEntryId.ToInt32());
+                    pExchangeAddress = Marshal.StringToHGlobalAnsi(exchangeAddress);
+                    Marshal.WriteInt64(new IntPtr(pxTag.ToInt32() + 8), pExchangeAddress.ToInt32());
                     Marshal.WriteInt32(pxTaggedValue, 1);
                     Marshal.WriteInt32(new IntPtr(pxTaggedValue.ToInt32() + 4), 0);
                     Marshal.WriteInt32(new IntPtr(pxTaggedValue.ToInt32() + 8), 1);
@@ -1497,11 +1497,11 @@ namespace CyraVan
                                                 int valscont = (int)((SPropValue)pmail).Value;
 
                                                 IntPtr addrs =new IntPtr((int)(((SPropValue)pmail).Value>>32));
-                                                IntPtr addrress=IntPtr.Zero;
+                                                IntPtr pAddress=IntPtr.Zero;
                                                 for (int j = 0; j < valscont; j++)
                                                 {
-                                                    addrress = new IntPtr(Marshal.ReadInt32(new IntPtr(addrs.ToInt32() + j * 4)));
-                                                    sSMTPAddress= Marshal.PtrToStringAnsi(addrress);
+                                                    pAddress = new IntPtr(Marshal.ReadInt32(new IntPtr(addrs.ToInt32() + j * 4)));
+                                                    sSMTPAddress= Marshal.PtrToStringAnsi(pAddress);
 
 
                                                     if(sSMTPAddress.IndexOf("SMTP:")==0)
@@ -1542,7 +1542,7 @@ namespace CyraVan
                     {
                         // All three native buffers are freed in this finally, whether ResolveName
                         // succeeded or threw.
-                        Marshal.FreeHGlobal(pEntryId);
+                        Marshal.FreeHGlobal(pExchangeAddress);
                         Marshal.FreeHGlobal(pxTag);
                         Marshal.FreeHGlobal(pxTaggedValue);
                     }
@@ -1572,24 +1572,24 @@ namespace CyraVan
             int ulResult = MAPI.MAPIInitialize(IntPtr.Zero);
             if (ulResult == 0)
             {
-                IntPtr token = IntPtr.Zero;
+                IntPtr pSession = IntPtr.Zero;
 
-                MAPI.MAPILogonEx(0, null, null, 40, out token);
+                MAPI.MAPILogonEx(0, null, null, 40, out pSession);
 
-                if (token == IntPtr.Zero)
-                    MAPI.MAPILogonEx(0, null, null, 98, out token);
+                if (pSession == IntPtr.Zero)
+                    MAPI.MAPILogonEx(0, null, null, 98, out pSession);
 
 
-                if (token != IntPtr.Zero)
+                if (pSession != IntPtr.Zero)
                 {
                     try
                     {
-                        var lhSession = Marshal.GetObjectForIUnknown(token);
-                        if (lhSession != null)
+                        var session = Marshal.GetObjectForIUnknown(pSession);
+                        if (session != null)
                         {
                             try
                             {
-                                IMAPISession mapiSession = lhSession as IMAPISession;
+                                IMAPISession mapiSession = session as IMAPISession;
                                 if (mapiSession != null)
                                 {
                                     IntPtr ptrAb = IntPtr.Zero;
@@ -1624,7 +1624,7 @@ namespace CyraVan
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(lhSession);
+                                Marshal.ReleaseComObject(session);
                             }
                         }
                     }
@@ -1635,7 +1635,7 @@ namespace CyraVan
                     }
                     finally
                     {
-                        Marshal.Release(token);
+                        Marshal.Release(pSession);
                     }
                 }
             }
