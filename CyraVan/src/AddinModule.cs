@@ -1199,7 +1199,7 @@ namespace CyraVan
 
 				// The original attachment type is kept, so a by-reference or embedded attachment
 				// stays of that kind in the copy.
-				Outlook.Attachment newAttach = ((Outlook._MailItem)copy).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
+				((Outlook._MailItem)copy).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
@@ -1255,7 +1255,7 @@ namespace CyraVan
 				tempfile = tempdir + System.IO.Path.GetFileName(oldAttach.FileName);
 				oldAttach.SaveToFile(tempfile);
 
-				Outlook.Attachment newAttach = ((Outlook._MailItem)copy).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
+				((Outlook._MailItem)copy).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
