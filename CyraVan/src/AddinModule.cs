@@ -180,7 +180,7 @@ namespace CyraVan
         private void adxCommandBarButton5_Click(object sender)
         {
             try {
-                ((ImportantCardCore)core).OpenPrisalio();
+                core.OpenPrisalio();
             } catch (Exception e) {
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
                 ErrorMessegeHelper.showWSErrorMessage(e);
@@ -189,7 +189,7 @@ namespace CyraVan
         private void adxRibbonButton5_OnClick(object sender, IRibbonControl control, bool pressed)
         {
             try {
-                ((ImportantCardCore)core).OpenPrisalio();
+                core.OpenPrisalio();
             } catch (Exception e) {
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
                 ErrorMessegeHelper.showWSErrorMessage(e);
@@ -285,7 +285,7 @@ namespace CyraVan
             adxCommandBarButton4.Enabled = false;
             adxRibbonButton2.Enabled = false;
             adxCommandBarButton1.Enabled = false;
-            ((ImportantCardCore)core).IsLock = true;
+            core.IsLock = true;
         }
         private void enableButtons() {
             adxRibbonButton6.Enabled = true;
@@ -294,7 +294,7 @@ namespace CyraVan
             adxCommandBarButton4.Enabled = true;
             adxRibbonButton2.Enabled = true;
             adxCommandBarButton1.Enabled = true;
-            ((ImportantCardCore)core).IsLock = false;
+            core.IsLock = false;
         }
         private void addFileInDocument() {
             OpenFileDialog openFileDlg = new OpenFileDialog();
@@ -310,7 +310,7 @@ namespace CyraVan
             // The name is the file name of the path.
             string name = Path.GetFileName(sFile);
 
-            ((ImportantCardCore)core).addFileInDocument(name, content);
+            core.addFileInDocument(name, content);
 
         }
         /// <summary>
@@ -486,7 +486,7 @@ namespace CyraVan
         /// </summary>
         private void createDocument(string metaClassName, ReminderCore.utils.CoreConstants.CardTypes cardType)
         {
-            if (!((ImportantCardCore)core).IsLock)
+            if (!core.IsLock)
             {
                 try
                 {
@@ -537,7 +537,7 @@ namespace CyraVan
         }
         private void createTask()
         {
-            if (!((ImportantCardCore)core).IsLock)
+            if (!core.IsLock)
             {
                 try
                 {
@@ -649,7 +649,7 @@ namespace CyraVan
         private System.Windows.Forms.ImageList imageList16;
         private AddinExpress.MSO.ADXRibbonGroup adxRibbonGroup2;
         private AddinExpress.MSO.ADXRibbonButton adxRibbonButton1;
-        private ReminderCore.CoreIT core;
+        private ImportantCardCore core;
         /// <summary>
         /// Required by Designer
         /// </summary>
@@ -1057,8 +1057,8 @@ namespace CyraVan
         {
             try
             {
-                core = ImportantCardCore.GetInstance();
-                ((ImportantCardCore)core).CommandValue = new ButtonsCommand(this);
+                core = (ImportantCardCore)ImportantCardCore.GetInstance();
+                core.CommandValue = new ButtonsCommand(this);
 
                 ReminderCore.CoreConfig config = core.Config;
 
@@ -1135,8 +1135,8 @@ namespace CyraVan
                     // olDiscard, so its window goes away without a save prompt and nothing is
                     // written back to the stored item.
                     newMail = CreateNewMailItem(oldMail);
-                    ((Outlook._Inspector)((Outlook._MailItem)oldMail).GetInspector).WindowState = Outlook.OlWindowState.olMinimized;
-                    ((Outlook._MailItem)newMail).Display(false);
+                    oldMail.GetInspector.WindowState = Outlook.OlWindowState.olMinimized;
+                    newMail.Display(false);
                     ((Outlook._MailItem)oldMail).Close(Outlook.OlInspectorClose.olDiscard);
                     // Cleared so that a later message of any number does not rebuild the same mail
                     // a second time.
@@ -1147,8 +1147,8 @@ namespace CyraVan
                 if ((oldMail != null) && (_newMail != null))
                 {
                     newMail = _newMail;
-                    ((Outlook._Inspector)((Outlook._MailItem)oldMail).GetInspector).WindowState = Outlook.OlWindowState.olMinimized;
-                    ((Outlook._MailItem)newMail).Display(false);
+                    oldMail.GetInspector.WindowState = Outlook.OlWindowState.olMinimized;
+                    newMail.Display(false);
                     ((Outlook._MailItem)oldMail).Close(Outlook.OlInspectorClose.olDiscard);
                     oldMail = null;
                     // Both fields are reset together; leaving _newMail set would make the next
@@ -1175,22 +1175,22 @@ namespace CyraVan
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)copy).To = ((Outlook._MailItem)source).To;
-			((Outlook._MailItem)copy).Subject = ((Outlook._MailItem)source).Subject;
-			((Outlook._MailItem)copy).Body = ((Outlook._MailItem)source).Body;
-			((Outlook._MailItem)copy).HTMLBody = ((Outlook._MailItem)source).HTMLBody.Replace(HIDDEN_FIELD, "");
+			copy.To = source.To;
+			copy.Subject = source.Subject;
+			copy.Body = source.Body;
+			copy.HTMLBody = source.HTMLBody.Replace(HIDDEN_FIELD, "");
 
 			// Recipients are copied by address only if assigning To did not already fill them, so
 			// that each recipient appears once.
-			if (((Outlook._MailItem)copy).Recipients == null || ((Outlook._MailItem)copy).Recipients.Count == 0)
-				for (i = 1; i <= ((Outlook._MailItem)source).Recipients.Count; i++)
-					((Outlook._MailItem)copy).Recipients.Add(((Outlook._MailItem)source).Recipients.Item(i).Address);
+			if (copy.Recipients == null || copy.Recipients.Count == 0)
+				for (i = 1; i <= source.Recipients.Count; i++)
+					copy.Recipients.Add(source.Recipients.Item(i).Address);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((Outlook._MailItem)source).Attachments == null ? 0 : ((Outlook._MailItem)source).Attachments.Count); i++)
+			for (i = 1; i <= (source.Attachments == null ? 0 : source.Attachments.Count); i++)
 			{
 				// сохраняем
-				Outlook.Attachment oldAttach = ((Outlook._MailItem)source).Attachments.Item(i);
+				Outlook.Attachment oldAttach = source.Attachments.Item(i);
 				// Each attachment goes through the temp folder under its own file name and is
 				// deleted right after it is added. Two attachments with the same name reuse one
 				// path, one after the other.
@@ -1199,7 +1199,7 @@ namespace CyraVan
 
 				// The original attachment type is kept, so a by-reference or embedded attachment
 				// stays of that kind in the copy.
-				((Outlook._MailItem)copy).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
+				copy.Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
@@ -1218,35 +1218,35 @@ namespace CyraVan
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)copy).To = ((IMessage)source).To;
+			copy.To = source.To;
 			// Charsets are set to UTF-8 before TextBody is read into the copy, so that non-Latin
 			// text is decoded correctly.
-			if (((IMessage)source).TextBody != null && ((IMessage)source).TextBody.Length > 0)
+			if (source.TextBody != null && source.TextBody.Length > 0)
 			{
-				((IMessage)source).TextBodyPart.Charset = "UTF-8";
-				((IMessage)source).BodyPart.Charset = "UTF-8";
+				source.TextBodyPart.Charset = "UTF-8";
+				source.BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)copy).Body = ((IMessage)source).TextBody;
+			copy.Body = source.TextBody;
 
-			if (((IMessage)source).HTMLBody.Length > 0)
+			if (source.HTMLBody.Length > 0)
 			{
-				((IMessage)source).HTMLBodyPart.Charset = "UTF-8";
-				((IMessage)source).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
-				((IMessage)source).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
-				if (((IMessage)source).BodyPart != null)
-					((IMessage)source).BodyPart.Charset = "UTF-8";
+				source.HTMLBodyPart.Charset = "UTF-8";
+				source.HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
+				source.HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
+				if (source.BodyPart != null)
+					source.BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)copy).HTMLBody = ((IMessage)source).HTMLBody.Replace(HIDDEN_FIELD, "");
+			copy.HTMLBody = source.HTMLBody.Replace(HIDDEN_FIELD, "");
 
 
-			if (((Outlook._MailItem)copy).Recipients == null || ((Outlook._MailItem)copy).Recipients.Count == 0)
-				((Outlook._MailItem)copy).Recipients.Add(((IMessage)source).From);
+			if (copy.Recipients == null || copy.Recipients.Count == 0)
+				copy.Recipients.Add(source.From);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((CDO.IMessage)source).Attachments == null ? 0 : ((CDO.IMessage)source).Attachments.Count); i++)
+			for (i = 1; i <= (source.Attachments == null ? 0 : source.Attachments.Count); i++)
 			{
 				// сохраняем
-				CDO.IBodyPart oldAttach = ((CDO.IMessage)source).Attachments[i];
+				CDO.IBodyPart oldAttach = source.Attachments[i];
 				// Each attachment is forced to base64 octet-stream before it is saved, so
 				// SaveToFile writes the raw bytes rather than a decoded text form.
 				oldAttach.Charset = "UTF-8";
@@ -1255,13 +1255,13 @@ namespace CyraVan
 				tempfile = tempdir + System.IO.Path.GetFileName(oldAttach.FileName);
 				oldAttach.SaveToFile(tempfile);
 
-				((Outlook._MailItem)copy).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
+				copy.Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
-			((Outlook._MailItem)copy).ClearConversationIndex();
-			((Outlook._MailItem)copy).Subject = ((IMessage)source).Subject;
-			((Outlook._MailItem)copy).UnRead = true;
+			copy.ClearConversationIndex();
+			copy.Subject = source.Subject;
+			copy.UnRead = true;
 
 			return copy;
 		}
@@ -1304,11 +1304,11 @@ namespace CyraVan
 							// Charset and encoding are forced on the HTML part before the marker
 							// is searched for, so that the marker text is read as UTF-8 and
 							// matched.
-							if (((CDO.Message)msg).HTMLBody.Length > 0)
+							if (msg.HTMLBody.Length > 0)
 							{
-								((CDO.Message)msg).HTMLBodyPart.Charset = "UTF-8";
-								((CDO.Message)msg).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
-								((CDO.Message)msg).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
+								msg.HTMLBodyPart.Charset = "UTF-8";
+								msg.HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
+								msg.HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
 							}
 
 							if (msg.HTMLBody != null && msg.HTMLBody.Contains(HIDDEN_FIELD))
@@ -1353,8 +1353,8 @@ namespace CyraVan
 			CDO.Message msg = new CDO.MessageClass();
 			msg.AutoGenerateTextBody = true;
 			ADODB.Stream stream = new ADODB.StreamClass();
-			if (((CDO.IMessage)msg).BodyPart != null)
-				((CDO.IMessage)msg).BodyPart.Charset = "UTF-8";
+			if (msg.BodyPart != null)
+				msg.BodyPart.Charset = "UTF-8";
 			stream.Open(System.Type.Missing, ADODB.ConnectModeEnum.adModeUnknown, ADODB.StreamOpenOptionsEnum.adOpenStreamUnspecified, "", "");
 			// The charset is set both before and after LoadFromFile, so that later reads of the
 			// stream are in UTF-8 whatever the load left behind.
@@ -1363,11 +1363,11 @@ namespace CyraVan
 			stream.Charset = "UTF-8";
 			stream.Flush();
 
-			((CDO.IMessage)msg).DataSource.OpenObject(stream, "_Stream");
-			((CDO.IMessage)msg).GetStream().Charset = "UTF-8";
-			((CDO.IMessage)msg).DataSource.Save();
-			if (((CDO.IMessage)msg).BodyPart != null)
-				((CDO.IMessage)msg).BodyPart.Charset = "UTF-8";
+			msg.DataSource.OpenObject(stream, "_Stream");
+			msg.GetStream().Charset = "UTF-8";
+			msg.DataSource.Save();
+			if (msg.BodyPart != null)
+				msg.BodyPart.Charset = "UTF-8";
 			// The stream is closed only after Save, because until then the message still reads
 			// from it.
 			stream.Close();
@@ -1493,10 +1493,10 @@ namespace CyraVan
                                         {
                                             if (MAPI.HrGetOneProp(pMailUser, 0x800F101E, out pval) == 0)
                                             {
-                                                var pmail = Marshal.PtrToStructure(pval,typeof(SPropValue));
-                                                int valscont = (int)((SPropValue)pmail).Value;
+                                                SPropValue pmail = (SPropValue)Marshal.PtrToStructure(pval,typeof(SPropValue));
+                                                int valscont = (int)pmail.Value;
 
-                                                IntPtr addrs =new IntPtr((int)(((SPropValue)pmail).Value>>32));
+                                                IntPtr addrs =new IntPtr((int)(pmail.Value>>32));
                                                 IntPtr pAddress=IntPtr.Zero;
                                                 for (int j = 0; j < valscont; j++)
                                                 {

@@ -45,7 +45,7 @@ namespace CyraVan {
         private ImportantCard currentImportantCard = null;
         private ImportantCard seletedImportantCard = null;
         private Hashtable currentMap = null;
-        private CoreIT core;
+        private ImportantCardCore core;
         private string caption;
         private DelegateOpenFile delegateOpenFile;
 
@@ -61,12 +61,12 @@ namespace CyraVan {
 
             // The core is one shared instance. Each pane binds to its MainSource and registers its
             // grid with it, so every open pane shows the same list.
-            core = ImportantCardCore.GetInstance();
+            core = (ImportantCardCore)ImportantCardCore.GetInstance();
             this.InitializeComponent();
             // Columns are bound by position to fixed property names, so the designer column order
             // must stay Type, CreateDate, TaskName, Comment, State, CurrentActor.
             ImportantTasksGrid.AutoGenerateColumns = false;
-            ImportantTasksGrid.DataSource = ((ImportantCardCore)core).MainSource;
+            ImportantTasksGrid.DataSource = core.MainSource;
 
             ImportantTasksGrid.Columns[0].DataPropertyName = ImportantCardsPane.COLUMN_TYPE;
             ImportantTasksGrid.Columns[1].DataPropertyName = ImportantCardsPane.COLUMN_CREATE_DATE;
@@ -86,7 +86,7 @@ namespace CyraVan {
             // blanks it.
             caption = this.Text;
 
-            ((ImportantCardCore)core).ImportantTaskGrids.Add(ImportantTasksGrid);
+            core.ImportantTaskGrids.Add(ImportantTasksGrid);
 
             AddinModule.addForm(this);
 
@@ -101,8 +101,8 @@ namespace CyraVan {
                 if (e.RowIndex > -1)
                 {
                     ImportantTasksGrid.CurrentCell = ImportantTasksGrid[e.ColumnIndex, e.RowIndex];
-                    currentImportantCard = (ImportantCard)((ImportantCardCore)core).MainSource.List[e.RowIndex];
-                    currentMap = ((ImportantCardCore)core).Map;
+                    currentImportantCard = (ImportantCard)core.MainSource.List[e.RowIndex];
+                    currentMap = core.Map;
                     this.OpenUrl();
                 }
 			}
@@ -165,9 +165,9 @@ namespace CyraVan {
                 // the fields. The UI thread may null or replace those fields (OpenUrl clears them)
                 // while this thread still runs.
                 ImportantCard currentImportantCard = (ImportantCard)((Hashtable)map)["currentImportantCard"];
-                CoreIT core = (CoreIT)((Hashtable)map)["core"];
+                ImportantCardCore core = (ImportantCardCore)((Hashtable)map)["core"];
                 Hashtable currentMap = (Hashtable)((Hashtable)map)["currentMap"];
-                ((ImportantCardCore)core).RemoveImportantTask(currentImportantCard, (string)currentMap[currentImportantCard.Id]);
+                core.RemoveImportantTask(currentImportantCard, (string)currentMap[currentImportantCard.Id]);
             }
             catch (Exception ex)
             {
@@ -192,8 +192,8 @@ namespace CyraVan {
                         // matches the card that Open and Remove will act on.
                         ImportantTasksGrid.CurrentCell = ImportantTasksGrid[e.ColumnIndex, e.RowIndex];
                         popupMenu.Show(Control.MousePosition, ToolStripDropDownDirection.Right);
-                        currentImportantCard = (ImportantCard)((ImportantCardCore)core).MainSource.List[e.RowIndex];
-                        currentMap = ((ImportantCardCore)core).Map;
+                        currentImportantCard = (ImportantCard)core.MainSource.List[e.RowIndex];
+                        currentMap = core.Map;
                     }
                     else
                     {
@@ -229,7 +229,7 @@ namespace CyraVan {
         private void ImportantCardsPane_Shown(object sender, EventArgs e)
         {
             
-            ((ImportantCardCore)core).updateImpotantCardsPane();
+            core.updateImpotantCardsPane();
         }
 
         private void ImportantTasksGrid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
@@ -239,9 +239,9 @@ namespace CyraVan {
                 // The row is restored only after a Reset, which rebinds the whole list and drops
                 // the selection. The card is found again by reference. If the refreshed list holds
                 // new objects, Contains fails and nothing is selected.
-                if (seletedImportantCard != null && ((ImportantCardCore)core).MainSource.Contains(seletedImportantCard) && e.ListChangedType == ListChangedType.Reset)
+                if (seletedImportantCard != null && core.MainSource.Contains(seletedImportantCard) && e.ListChangedType == ListChangedType.Reset)
                 {
-                    int row = ((ImportantCardCore)core).MainSource.IndexOf(seletedImportantCard);
+                    int row = core.MainSource.IndexOf(seletedImportantCard);
                     // Selection is posted with BeginInvoke because setting CurrentCell inside
                     // DataBindingComplete can run before the grid has finished building its rows.
                     ImportantTasksGrid.BeginInvoke(new MethodInvoker(delegate()
@@ -262,7 +262,7 @@ namespace CyraVan {
             try
             {
                 if (ImportantTasksGrid.SelectedRows.Count > 0)
-                    seletedImportantCard = (ImportantCard)((ImportantCardCore)core).MainSource[ImportantTasksGrid.SelectedRows[0].Index];
+                    seletedImportantCard = (ImportantCard)core.MainSource[ImportantTasksGrid.SelectedRows[0].Index];
             }
             catch (Exception ex)
             {
@@ -460,7 +460,7 @@ namespace CyraVan {
 
                 String FileName = System.IO.Path.GetFileName(sFile);
 
-                ((ImportantCardCore)core).addFileInDocument(FileName, bytes);
+                core.addFileInDocument(FileName, bytes);
             }
             catch (Exception ex)
             {
