@@ -477,8 +477,8 @@ namespace CyraVan
                 MessageBoxDefaultButton.Button1);
             }
         }
-        private void createDocument() { createDocument("df$SimpleDoc", ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT); }
-        private void createContract() { createDocument("df$Contract", ReminderCore.utils.CoreConstants.CardTypes.CONTRACT); }
+        private void createDocument() { createDocument(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT); }
+        private void createContract() { createDocument(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, ReminderCore.utils.CoreConstants.CardTypes.CONTRACT); }
         /// <summary>
         /// disableButtons also sets IsLock, which keeps a second create from starting. The finally
         /// block re-enables the buttons as soon as the worker thread has started, not when it
@@ -542,7 +542,7 @@ namespace CyraVan
                 try
                 {
                     disableButtons();
-                    if (core.IsPermittedEntityCreate("tm$Task"))
+                    if (core.IsPermittedEntityCreate(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME))
                     {
                         Hashtable cardData = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
                         if (cardData != null)
@@ -1013,12 +1013,12 @@ namespace CyraVan
             Dictionary<string, ADXCommandBarButton> barButtonsByType = new Dictionary<string, ADXCommandBarButton>();
             Dictionary<string, ADXRibbonButton> ribbonButtonsByType = new Dictionary<string, ADXRibbonButton>();
             
-            barButtonsByType.Add("tm$Task", adxCommandBarButton4);
-            barButtonsByType.Add("df$SimpleDoc", adxCommandBarButton1);
-            barButtonsByType.Add("df$Contract", adxCommandBarButton6);
-            ribbonButtonsByType.Add("tm$Task", adxRibbonButton4);
-            ribbonButtonsByType.Add("df$SimpleDoc", adxRibbonButton2);
-            ribbonButtonsByType.Add("df$Contract", adxRibbonButton6);
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME, adxCommandBarButton4);
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxCommandBarButton1);
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, adxCommandBarButton6);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME, adxRibbonButton4);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxRibbonButton2);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, adxRibbonButton6);
 
             foreach (ADXRibbonButton ribbonButton in ribbonButtonsByType.Values)
             {

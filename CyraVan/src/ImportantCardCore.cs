@@ -274,7 +274,7 @@ namespace CyraVan
                     views.Add("currentActors$list");
                     views.Add("fullDescr");
 
-                    entities = LoadListEntity("tm$Task", properties, views);
+                    entities = LoadListEntity(CoreConstants.TASK_METACLASS_NAME, properties, views);
 
                     if (entities == null) return new SortableSearchableList<ImportantCard>();
 
@@ -305,7 +305,7 @@ namespace CyraVan
                     views.Add("comment");
                     views.Add("docKind$instance");
 
-                    entities = LoadListEntity("df$SimpleDoc", properties, views);
+                    entities = LoadListEntity(CoreConstants.SIMPLE_DOC_METACLASS_NAME, properties, views);
 
                     if (entities == null) return new SortableSearchableList<ImportantCard>();
 
@@ -324,7 +324,7 @@ namespace CyraVan
                     }
 
                     //Обновить все договора
-                    entities = LoadListEntity("df$Contract", properties, views);
+                    entities = LoadListEntity(CoreConstants.CONTRACT_METACLASS_NAME, properties, views);
 
                     if (entities == null) return new SortableSearchableList<ImportantCard>();
 
