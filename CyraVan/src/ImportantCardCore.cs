@@ -27,17 +27,17 @@ namespace CyraVan
         /// The space after the colon is part of the pattern, so the text starts with a space before
         /// day.month.year.
         /// </summary>
-        private static String FORMAT_TIME = "{0: dd.MM.yyyy}";
+        private static String FORMAT_DATE = "{0: dd.MM.yyyy}";
         private System.Windows.Forms.Timer timer;
 
         private Command commandValue;
 
         private bool isBadConnection = false;
 
-        private Hashtable map = new Hashtable();
+        private Hashtable cardUserInfoIdsByCardId = new Hashtable();
 
         private volatile bool lockCore = false;
-        private bool block = false;
+        private bool isStartingFetch = false;
 
         // сохраненные в ядре карточки
         private SortableSearchableList<ImportantCard> savedInCoreImportantCards = new SortableSearchableList<ImportantCard>();
@@ -85,7 +85,7 @@ namespace CyraVan
         public Hashtable Map
         {
             // Returns a copy, so callers cannot change the card id to card-info id mapping.
-            get { return new Hashtable(this.map); }
+            get { return new Hashtable(this.cardUserInfoIdsByCardId); }
         }
 
         private static CoreConfig getConfig()
@@ -231,7 +231,7 @@ namespace CyraVan
 
                     List<UUID> ids = new List<UUID>();
 
-                    this.map.Clear();
+                    this.cardUserInfoIdsByCardId.Clear();
 
                     foreach (Entity entity in entities)
                     {
@@ -242,7 +242,7 @@ namespace CyraVan
                             ids.Add(new UUID(entity.Fields["card"].ToString()));
 
                             //запоминаем id карточки и id информации о карточке для дальнейшего формирования гиперссылки
-                            this.map.Add(entity.Fields["card"].ToString(), entity.Id);
+                            this.cardUserInfoIdsByCardId.Add(entity.Fields["card"].ToString(), entity.Id);
                         }
                     }
                     //Обновить все задачи
@@ -284,7 +284,7 @@ namespace CyraVan
                         card.Id = entity.Id;
                         // An empty string marks a missing date. Any other value must be a DateTime
                         // or the cast throws.
-                        if (!"".Equals(entity.Fields["createDateTime"])) card.CreateDate = String.Format(FORMAT_TIME, (DateTime)entity.Fields["createDateTime"]);
+                        if (!"".Equals(entity.Fields["createDateTime"])) card.CreateDate = String.Format(FORMAT_DATE, (DateTime)entity.Fields["createDateTime"]);
                         card.TaskName = entity.Fields["taskName"].ToString();
                         card.State = entity.Fields["locState"].ToString();
                         card.CurrentActor = entity.Fields["currentActors$list"].ToString();
@@ -313,7 +313,7 @@ namespace CyraVan
                     {
                         ImportantCard card = new ImportantCard();
                         card.Id = entity.Id;
-                        if (!"".Equals(entity.Fields["dateTime"])) card.CreateDate = String.Format(FORMAT_TIME, (DateTime)entity.Fields["dateTime"]);
+                        if (!"".Equals(entity.Fields["dateTime"])) card.CreateDate = String.Format(FORMAT_DATE, (DateTime)entity.Fields["dateTime"]);
                         card.TaskName = entity.Fields["description"].ToString();
                         card.State = entity.Fields["locState"].ToString();
                         card.CurrentActor = entity.Fields["currentActors$list"].ToString();
@@ -332,7 +332,7 @@ namespace CyraVan
                     {
                         ImportantCard card = new ImportantCard();
                         card.Id = entity.Id;
-                        if (!"".Equals(entity.Fields["dateTime"])) card.CreateDate = String.Format(FORMAT_TIME, (DateTime)entity.Fields["dateTime"]);
+                        if (!"".Equals(entity.Fields["dateTime"])) card.CreateDate = String.Format(FORMAT_DATE, (DateTime)entity.Fields["dateTime"]);
                         card.TaskName = entity.Fields["description"].ToString();
                         card.State = entity.Fields["locState"].ToString();
                         card.CurrentActor = entity.Fields["currentActors$list"].ToString();
@@ -372,7 +372,7 @@ namespace CyraVan
                                 {
                                     ImportantCard card = new ImportantCard();
                                     card.Id = entity.Id;
-                                    if (!"".Equals(entity.Fields["createTs"])) card.CreateDate = String.Format(FORMAT_TIME, (DateTime)entity.Fields["createTs"]);
+                                    if (!"".Equals(entity.Fields["createTs"])) card.CreateDate = String.Format(FORMAT_DATE, (DateTime)entity.Fields["createTs"]);
                                     card.TaskName = entity.Fields["description"].ToString();
                                     card.State = entity.Fields["locState"].ToString();
                                     card.CurrentActor = entity.Fields["currentActors$list"].ToString();
@@ -440,14 +440,13 @@ namespace CyraVan
                 savedInCoreImportantCards.Remove(card);
 
                 // BeginInvoke runs the removal on each grid's own UI thread.
-                RunRemoveTaskDelegate deleg = new RunRemoveTaskDelegate(RunRemoveTask);
-                SortableSearchableList<DataGridView> grids2 = new SortableSearchableList<DataGridView>();
+                RunRemoveTaskDelegate runRemoveTask = new RunRemoveTaskDelegate(RunRemoveTask);
+                SortableSearchableList<DataGridView> failedGrids = new SortableSearchableList<DataGridView>();
                 foreach (DataGridView grid in ImportantTaskGrids)
                 {
-                    DataGridView cur = grid;
                     try
                     {
-                        cur.BeginInvoke(deleg, card);
+                        grid.BeginInvoke(runRemoveTask, card);
                     }
                     catch (Exception exc)
                     {
@@ -455,14 +454,13 @@ namespace CyraVan
 
                         ReminderCore.CoreIT.WriteLog("STACK TRACE:" + exc.StackTrace);
 
-                        grids2.Add(cur);
+                        failedGrids.Add(grid);
                     }
                 }
 
-                foreach (DataGridView grid in grids2)
+                foreach (DataGridView grid in failedGrids)
                 {
-                    DataGridView cur = grid;
-                    ImportantTaskGrids.Remove(cur);
+                    ImportantTaskGrids.Remove(grid);
                 }
 
 
@@ -578,10 +576,10 @@ namespace CyraVan
 
         private void GetTasks()
         {
-            // The block flag covers only the thread start and is cleared right after. Overlapping
+            // isStartingFetch covers only the thread start and is cleared right after. Overlapping
             // fetches are kept apart by IsLock in GoGetTasks.
-            if (block) return;
-            block = true;
+            if (isStartingFetch) return;
+            isStartingFetch = true;
 
             try
             {
@@ -601,7 +599,7 @@ namespace CyraVan
             }
             finally
             {
-                block = false;
+                isStartingFetch = false;
             }
         }
 
@@ -619,7 +617,7 @@ namespace CyraVan
                 // mainSource.
                 savedInCoreImportantCards = GetImportantTasks();
 
-                updateImpotantCardsPane();
+                updateImportantCardsPane();
             }
             catch (Exception exc)
             {
@@ -636,19 +634,17 @@ namespace CyraVan
         /// <summary>
         /// The same list is posted to every grid. Grids whose BeginInvoke throws are unregistered.
         /// </summary>
-        public void updateImpotantCardsPane()
+        public void updateImportantCardsPane()
         {
 
-            RunGetTasksDelegate deleg = new RunGetTasksDelegate(RunGetTasks);
-            SortableSearchableList<DataGridView> grids2 = new SortableSearchableList<DataGridView>();
+            RunGetTasksDelegate runGetTasks = new RunGetTasksDelegate(RunGetTasks);
+            SortableSearchableList<DataGridView> failedGrids = new SortableSearchableList<DataGridView>();
 
             foreach (DataGridView grid in ImportantTaskGrids)
             {
-                DataGridView cur = grid;
-
                 try
                 {
-                    cur.BeginInvoke(deleg, savedInCoreImportantCards);
+                    grid.BeginInvoke(runGetTasks, savedInCoreImportantCards);
                 }
                 catch (Exception exc)
                 {
@@ -656,14 +652,13 @@ namespace CyraVan
 
                     ReminderCore.CoreIT.WriteLog("STACK TRACE:" + exc.StackTrace);
 
-                    grids2.Add(cur);
+                    failedGrids.Add(grid);
                 }
             }
 
-            foreach (DataGridView grid in grids2)
+            foreach (DataGridView grid in failedGrids)
             {
-                DataGridView cur = grid;
-                ImportantTaskGrids.Remove(cur);
+                ImportantTaskGrids.Remove(grid);
             }
         }
 
@@ -696,14 +691,13 @@ namespace CyraVan
         {
             try
             {
-                List<ImportantCard> list = new List<ImportantCard>();
+                List<ImportantCard> missingCards = new List<ImportantCard>();
 
-                foreach (Object obj in mainSource)
+                foreach (ImportantCard card in mainSource)
                 {
-                    ImportantCard card = (ImportantCard)obj;
-                    if (!newTasks.Contains(card)) list.Add(card);
+                    if (!newTasks.Contains(card)) missingCards.Add(card);
                 }
-                foreach (ImportantCard card in list)
+                foreach (ImportantCard card in missingCards)
                 {
                     mainSource.Remove(card);
                 }

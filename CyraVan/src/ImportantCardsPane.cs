@@ -229,7 +229,7 @@ namespace CyraVan {
         private void ImportantCardsPane_Shown(object sender, EventArgs e)
         {
             
-            core.updateImpotantCardsPane();
+            core.updateImportantCardsPane();
         }
 
         private void ImportantTasksGrid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
