@@ -24,7 +24,7 @@ namespace CyraVan
             this.taskNameItem = new System.Windows.Forms.ToolStripMenuItem();
             this.stateItem = new System.Windows.Forms.ToolStripMenuItem();
             this.currentActorItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.finishDateItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.commentItem = new System.Windows.Forms.ToolStripMenuItem();
             this.splitContainer = new System.Windows.Forms.SplitContainer();
             this.captionLabel = new System.Windows.Forms.Label();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
@@ -130,7 +130,7 @@ namespace CyraVan
             this.columnMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.createDateItem,
             this.taskNameItem,
-            this.finishDateItem,
+            this.commentItem,
             this.stateItem,
             this.currentActorItem});
             this.columnMenu.Name = "columnMenu";
@@ -153,14 +153,14 @@ namespace CyraVan
             this.taskNameItem.Text = Resources.COLUMN_NAME;
             this.taskNameItem.Click += new System.EventHandler(this.taskNameItem_Click);
             // 
-            // finishDateItem
+            // commentItem
             // 
-            this.finishDateItem.Checked = true;
-            this.finishDateItem.CheckOnClick = true;
-            this.finishDateItem.CheckState = System.Windows.Forms.CheckState.Checked;
-            this.finishDateItem.Name = "finishDateItem";
-            this.finishDateItem.Text = "Комментарий";
-            this.finishDateItem.Click += new System.EventHandler(this.finishDateItem_Click);
+            this.commentItem.Checked = true;
+            this.commentItem.CheckOnClick = true;
+            this.commentItem.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.commentItem.Name = "commentItem";
+            this.commentItem.Text = "Комментарий";
+            this.commentItem.Click += new System.EventHandler(this.commentItem_Click);
             // 
             // stateItem
             // 

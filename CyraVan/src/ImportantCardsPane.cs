@@ -29,7 +29,7 @@ namespace CyraVan {
         private ToolStripMenuItem taskNameItem;
         private ToolStripMenuItem stateItem;
         private ToolStripMenuItem currentActorItem;
-        private ToolStripMenuItem finishDateItem;
+        private ToolStripMenuItem commentItem;
         private SplitContainer splitContainer;
         private Label captionLabel;
         private PictureBox pictureBox1;
@@ -43,7 +43,7 @@ namespace CyraVan {
         private System.ComponentModel.IContainer components;
 
         private ImportantCard currentImportantCard = null;
-        private ImportantCard seletedImportantCard = null;
+        private ImportantCard selectedImportantCard = null;
         private Hashtable currentMap = null;
         private ImportantCardCore core;
         private string caption;
@@ -55,7 +55,7 @@ namespace CyraVan {
         private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         public ImportantCardsPane() {            
-            components = (System.ComponentModel.IContainer)null;
+            components = null;
             this.FontHeight = 20;
             this.FormBorderStyle = FormBorderStyle.None;
 
@@ -130,13 +130,13 @@ namespace CyraVan {
                     // The removal runs off the UI thread so a slow server call does not freeze the
                     // pane. IsBackground lets the host close without waiting for a pending
                     // removal.
-                    Thread goRemove = new Thread(new ParameterizedThreadStart(GoRemoveTask));
-                    Hashtable goRemoveObj = new Hashtable();
-                    goRemoveObj.Add("core", core);
-                    goRemoveObj.Add("currentImportantCard", currentImportantCard);
-                    goRemoveObj.Add("currentMap", currentMap);
-                    goRemove.IsBackground = true;
-                    goRemove.Start(goRemoveObj);    
+                    Thread removeThread = new Thread(new ParameterizedThreadStart(GoRemoveTask));
+                    Hashtable removeArgs = new Hashtable();
+                    removeArgs.Add("core", core);
+                    removeArgs.Add("currentImportantCard", currentImportantCard);
+                    removeArgs.Add("currentMap", currentMap);
+                    removeThread.IsBackground = true;
+                    removeThread.Start(removeArgs);    
                 }
             }
             catch (Exception ex)
@@ -153,7 +153,7 @@ namespace CyraVan {
         /// set are two separate steps, so two waiting threads can both pass the loop at the same
         /// moment.
         /// </summary>
-        private void GoRemoveTask(Object map) {
+        private void GoRemoveTask(Object args) {
             while (isImportantCardRemoving==true)
             {
                 Thread.Sleep(1000);
@@ -164,9 +164,10 @@ namespace CyraVan {
                 // The card, core and map come from the Hashtable built on the UI thread, not from
                 // the fields. The UI thread may null or replace those fields (OpenUrl clears them)
                 // while this thread still runs.
-                ImportantCard currentImportantCard = (ImportantCard)((Hashtable)map)["currentImportantCard"];
-                ImportantCardCore core = (ImportantCardCore)((Hashtable)map)["core"];
-                Hashtable currentMap = (Hashtable)((Hashtable)map)["currentMap"];
+                Hashtable removeArgs = (Hashtable)args;
+                ImportantCard currentImportantCard = (ImportantCard)removeArgs["currentImportantCard"];
+                ImportantCardCore core = (ImportantCardCore)removeArgs["core"];
+                Hashtable currentMap = (Hashtable)removeArgs["currentMap"];
                 core.RemoveImportantTask(currentImportantCard, (string)currentMap[currentImportantCard.Id]);
             }
             catch (Exception ex)
@@ -239,9 +240,9 @@ namespace CyraVan {
                 // The row is restored only after a Reset, which rebinds the whole list and drops
                 // the selection. The card is found again by reference. If the refreshed list holds
                 // new objects, Contains fails and nothing is selected.
-                if (seletedImportantCard != null && core.MainSource.Contains(seletedImportantCard) && e.ListChangedType == ListChangedType.Reset)
+                if (selectedImportantCard != null && core.MainSource.Contains(selectedImportantCard) && e.ListChangedType == ListChangedType.Reset)
                 {
-                    int row = core.MainSource.IndexOf(seletedImportantCard);
+                    int row = core.MainSource.IndexOf(selectedImportantCard);
                     // Selection is posted with BeginInvoke because setting CurrentCell inside
                     // DataBindingComplete can run before the grid has finished building its rows.
                     ImportantTasksGrid.BeginInvoke(new MethodInvoker(delegate()
@@ -262,7 +263,7 @@ namespace CyraVan {
             try
             {
                 if (ImportantTasksGrid.SelectedRows.Count > 0)
-                    seletedImportantCard = (ImportantCard)core.MainSource[ImportantTasksGrid.SelectedRows[0].Index];
+                    selectedImportantCard = (ImportantCard)core.MainSource[ImportantTasksGrid.SelectedRows[0].Index];
             }
             catch (Exception ex)
             {
@@ -277,15 +278,12 @@ namespace CyraVan {
         /// </summary>
         private bool IsOneColumn() {
             int visibleColumnCount = 0;
-            bool result = false;
             foreach (DataGridViewColumn item in ImportantTasksGrid.Columns)
             {
                 if(item.Visible)
                     visibleColumnCount++;
             }
-            if (visibleColumnCount == 1)
-                result = true;
-            return result;
+            return visibleColumnCount == 1;
             
         }
         private void createDateItem_Click(object sender, EventArgs e)
@@ -344,18 +342,18 @@ namespace CyraVan {
         }
 
         /// <summary>
-        /// Despite the item's name, this toggles the Comment column.
+        /// Toggles the Comment column.
         /// </summary>
-        private void finishDateItem_Click(object sender, EventArgs e)
+        private void commentItem_Click(object sender, EventArgs e)
         {
-            if (finishDateItem.CheckState == CheckState.Checked)
+            if (commentItem.CheckState == CheckState.Checked)
                 ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_COMMENT].Visible = true;
             else
             {
                 if (!this.IsOneColumn())
                     ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_COMMENT].Visible = false;
                 else
-                    finishDateItem.CheckState = CheckState.Checked;
+                    commentItem.CheckState = CheckState.Checked;
             }
         }
 
@@ -440,7 +438,7 @@ namespace CyraVan {
             taskNameItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_NAME].Visible;
             stateItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_STATE].Visible;
             currentActorItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_CURRENT_ACTOR].Visible;
-            finishDateItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_COMMENT].Visible;
+            commentItem.Checked = ImportantTasksGrid.Columns[ImportantCardsPane.COLUMN_COMMENT].Visible;
 
         }
 
@@ -455,12 +453,11 @@ namespace CyraVan {
                 Byte[] bytes = System.IO.File.ReadAllBytes(sFile);
 
                 // The name is the file name of the path. For example, "C:\docs\a.txt" gives
-                // "a.txt". The dot position xo is computed but not used.
-                int xo = sFile.LastIndexOf('.');
+                // "a.txt".
 
-                String FileName = System.IO.Path.GetFileName(sFile);
+                String fileName = System.IO.Path.GetFileName(sFile);
 
-                core.addFileInDocument(FileName, bytes);
+                core.addFileInDocument(fileName, bytes);
             }
             catch (Exception ex)
             {

@@ -300,7 +300,7 @@ namespace Assistant.Tests
             Assert.False(Part<ContextMenuStrip>(panes[0], "popupMenu").Visible);
             Part<ToolStripMenuItem>(panes[0], "createDateItem").PerformClick();
             Assert.False(grid.Columns["CreateDate"].Visible);
-            Part<ToolStripMenuItem>(panes[0], "finishDateItem").PerformClick();
+            Part<ToolStripMenuItem>(panes[0], "commentItem").PerformClick();
             Part<ToolStripMenuItem>(panes[0], "stateItem").PerformClick();
             Assert.Equal(new[] { "Type", "TaskName", "CurrentActor" }, grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Select(c => c.Name));
             grid.Columns["TaskName"].Width = 150;
@@ -506,7 +506,7 @@ namespace Assistant.Tests
             DataGridView grid = Grid(pane);
             // The type column is not in the menu; a saved layout can have it off.
             grid.Columns["Type"].Visible = false;
-            foreach (string item in new[] { "createDateItem", "taskNameItem", "finishDateItem", "stateItem" })
+            foreach (string item in new[] { "createDateItem", "taskNameItem", "commentItem", "stateItem" })
                 Part<ToolStripMenuItem>(pane, item).PerformClick();
             Assert.Equal(new[] { "CurrentActor" }, grid.Columns.Cast<DataGridViewColumn>().Where(col => col.Visible).Select(col => col.Name));
 
@@ -527,7 +527,7 @@ namespace Assistant.Tests
             DataGridView grid = Grid(pane);
             Assert.False(grid.Columns["CreateDate"].Visible);
             var items = new Dictionary<string, string> { { "createDateItem", "CreateDate" }, { "taskNameItem", "TaskName" },
-                { "finishDateItem", "Comment" }, { "stateItem", "State" }, { "currentActorItem", "CurrentActor" } };
+                { "commentItem", "Comment" }, { "stateItem", "State" }, { "currentActorItem", "CurrentActor" } };
             foreach (var item in items)
                 Assert.True(grid.Columns[item.Value].Visible == Part<ToolStripMenuItem>(pane, item.Key).Checked, item.Key);
         }
