@@ -387,9 +387,7 @@ namespace CyraVan
             // The proxy fields are enabled only while this box is checked; OnStatusChange lets the
             // host mark the page as changed.
             CheckBox checkBox = (CheckBox)sender;
-            bool enabled = false;
-            if (checkBox.Checked)
-                enabled = true;
+            bool enabled = checkBox.Checked;
             hostProxyTextBox.Enabled = enabled;
             portProxyNumericUpDown.Enabled = enabled;
             loginProxyTextBox.Enabled = enabled;
@@ -495,7 +493,7 @@ namespace CyraVan
             this.domainTextBox.Text = this.config.WebServiceConfig.ProxyDomain;
             // Assigning Value outside the control's range of 0 to 120 throws, so a stored period
             // above 120 or below 0 stops the load here.
-            this.periodNumericUpDown.Value = (decimal)this.config.PeriodicitySynch;
+            this.periodNumericUpDown.Value = this.config.PeriodicitySynch;
             this.useProxyCheckBox.Checked = this.config.WebServiceConfig.ProxyEnabled;
             this.hostProxyTextBox.Text = this.config.WebServiceConfig.ProxyHost;
             // The port control accepts 0 to 9999 only; a stored port outside that range throws on
