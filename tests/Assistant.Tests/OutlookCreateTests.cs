@@ -11,7 +11,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// O7-O10: cards created from the selected mail and a file dropped on the pane, with the Outlook add-in driven as
+    /// Cards created from the selected mail and a file dropped on the pane, with the Outlook add-in driven as
     /// the host stand-in drives it (module, application, explorer selection, startup, ribbon clicks, the docked pane),
     /// against the server stand-in on a free loopback port; message boxes are answered by clicking their buttons.
     /// </summary>

@@ -4,7 +4,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// O13: a marked mail opened in Outlook is replaced by a clean unsent copy; in version 9 a single
+    /// A marked mail opened in Outlook is replaced by a clean unsent copy; in version 9 a single
     /// .eml attachment of an unsent mail is read through CDO. Driven as the host stand-in drives the
     /// add-in: the module gets the application, and every opened inspector raises NewInspector.
     /// </summary>

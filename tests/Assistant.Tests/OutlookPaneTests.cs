@@ -11,7 +11,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// The Outlook add-in's important cards pane and Options page (O1-O6, O11, O12) as the host stand-in drives
+    /// The Outlook add-in's important cards pane and Options page as the host stand-in drives
     /// them (module, application, explorers with the pane docked, startup, clicks), against the server stand-in on
     /// a free loopback port; then the rules under them.
     /// </summary>
