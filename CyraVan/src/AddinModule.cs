@@ -57,9 +57,9 @@ namespace CyraVan
         public static void addForm(ADXOlForm form)
         {
             try {
-                form.Shown += addinModule.form_Shown;
-                form.Activated += addinModule.form_Shown;
-                form.Deactivate += addinModule.form_Shown;
+                form.Shown += addinModule.pane_SyncVisibility;
+                form.Activated += addinModule.pane_SyncVisibility;
+                form.Deactivate += addinModule.pane_SyncVisibility;
                 forms.Add(form);
             } catch (Exception e)
             {
@@ -72,7 +72,7 @@ namespace CyraVan
         /// Hooked to Shown, Activated and Deactivate, so that every pane follows the saved
         /// VISIBLE_PANE setting and the icon matches it.
         /// </summary>
-        public void form_Shown(object sender, EventArgs e)
+        public void pane_SyncVisibility(object sender, EventArgs e)
         {
             try {
                 ((ADXOlForm)sender).Visible = Settings.Default.VISIBLE_PANE;
@@ -99,10 +99,9 @@ namespace CyraVan
         {
             try
             {
-                var protocols = typeof(SecurityProtocolType);
-                var underlyingType = Enum.GetUnderlyingType(protocols);
-                var allProtocols = Enum.GetValues(protocols);
-                var sec = SecurityProtocolType.Tls12;
+                var protocolType = typeof(SecurityProtocolType);
+                var allProtocols = Enum.GetValues(protocolType);
+                var enabledProtocols = SecurityProtocolType.Tls12;
                 for (var i = 0; i < allProtocols.Length; i++)
                 {
                     var item = allProtocols.GetValue(i);
@@ -110,10 +109,9 @@ namespace CyraVan
                     {
                         continue;
                     }
-                    var convertedItem = Convert.ChangeType(item, underlyingType);
-                    sec = sec | (SecurityProtocolType)item;
+                    enabledProtocols = enabledProtocols | (SecurityProtocolType)item;
                 }
-                ServicePointManager.SecurityProtocol = sec;
+                ServicePointManager.SecurityProtocol = enabledProtocols;
                 ReminderCore.CoreIT.WriteLog("INFO .Net version:" + Environment.Version.ToString());
                 ReminderCore.CoreIT.WriteLog("INFO Supported SecurityProtocol:" + ServicePointManager.SecurityProtocol);
             }
@@ -182,7 +180,7 @@ namespace CyraVan
         private void adxCommandBarButton5_Click(object sender)
         {
             try {
-                ((ImportantCardCore)core).OpenPrisalio();
+                core.OpenPrisalio();
             } catch (Exception e) {
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
                 ErrorMessegeHelper.showWSErrorMessage(e);
@@ -191,7 +189,7 @@ namespace CyraVan
         private void adxRibbonButton5_OnClick(object sender, IRibbonControl control, bool pressed)
         {
             try {
-                ((ImportantCardCore)core).OpenPrisalio();
+                core.OpenPrisalio();
             } catch (Exception e) {
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
                 ErrorMessegeHelper.showWSErrorMessage(e);
@@ -223,12 +221,12 @@ namespace CyraVan
                         break;
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ReminderCore.CoreIT.WriteLog("ERROR:" + e1.Message);
+                ReminderCore.CoreIT.WriteLog("ERROR:" + ex.Message);
                 enableButtons();
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
-                MessageBox.Show(null, e1.Message,
+                MessageBox.Show(null, ex.Message,
                     resources.GetString("dialogWindowCaption"),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk,
@@ -287,7 +285,7 @@ namespace CyraVan
             adxCommandBarButton4.Enabled = false;
             adxRibbonButton2.Enabled = false;
             adxCommandBarButton1.Enabled = false;
-            ((ImportantCardCore)core).IsLock = true;
+            core.IsLock = true;
         }
         private void enableButtons() {
             adxRibbonButton6.Enabled = true;
@@ -296,7 +294,7 @@ namespace CyraVan
             adxCommandBarButton4.Enabled = true;
             adxRibbonButton2.Enabled = true;
             adxCommandBarButton1.Enabled = true;
-            ((ImportantCardCore)core).IsLock = false;
+            core.IsLock = false;
         }
         private void addFileInDocument() {
             OpenFileDialog openFileDlg = new OpenFileDialog();
@@ -308,12 +306,11 @@ namespace CyraVan
         }
         private void OpenFile(string sFile) {
             
-            byte[] file = File.ReadAllBytes(sFile);
+            byte[] content = File.ReadAllBytes(sFile);
             // The name is the file name of the path.
-            int m = sFile.LastIndexOf('.');
             string name = Path.GetFileName(sFile);
 
-            ((ImportantCardCore)core).addFileInDocument(name, file);
+            core.addFileInDocument(name, content);
 
         }
         /// <summary>
@@ -322,14 +319,14 @@ namespace CyraVan
         /// </summary>
         private Outlook.MailItem getSingleSelectedMail()
         {
-            Outlook.Explorer exp = addinModule.OutlookApp.ActiveExplorer();
-            if (exp != null)
+            Outlook.Explorer explorer = addinModule.OutlookApp.ActiveExplorer();
+            if (explorer != null)
             {
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                 Outlook.Selection selection = null;
                 try
                 {
-                    selection = exp.Selection;
+                    selection = explorer.Selection;
                 }
                 catch (Exception e)
                 {
@@ -346,7 +343,7 @@ namespace CyraVan
                     if (selection.Count == 1)
                     {
                         if (selection.Item(1) is Outlook.MailItem)
-                            return exp.Selection.Item(1) as Outlook.MailItem;
+                            return explorer.Selection.Item(1) as Outlook.MailItem;
                         else
                             MessageBox.Show(null, Resources.error_SelectItem,
                                 resources.GetString("dialogWindowCaption"),
@@ -406,29 +403,29 @@ namespace CyraVan
                 File.Delete(tempfile);
             }
 
-            Hashtable outValue = new Hashtable();
-            outValue.Add("parameters", parameters);
-            outValue.Add("files", files);
-            outValue.Add("cardType", cardType);
-            return outValue;
+            Hashtable cardData = new Hashtable();
+            cardData.Add("parameters", parameters);
+            cardData.Add("files", files);
+            cardData.Add("cardType", cardType);
+            return cardData;
         }
         /// <summary>
         /// Runs on a worker thread under a lock on core, so only one card is created at a time.
         /// Attachments larger than GetMaxFileSize are dropped, and the user chooses whether to go
         /// on without them or to cancel.
         /// </summary>
-        private void CreateCard(object obj)
+        private void CreateCard(object state)
         {
-            Hashtable arg = (Hashtable)obj;
-            Hashtable parameters = (Hashtable)arg["parameters"];
-            Hashtable files = (Hashtable)arg["files"];
+            Hashtable cardData = (Hashtable)state;
+            Hashtable parameters = (Hashtable)cardData["parameters"];
+            Hashtable files = (Hashtable)cardData["files"];
             try
             {
                
 
                 lock (core)
                 {
-                    Boolean flag = true;
+                    Boolean proceed = true;
                     long maxFileSize = core.GetMaxFileSize();
                     List<object> keysForRemove = new List<object>();
                     foreach (DictionaryEntry entry in files)
@@ -442,7 +439,7 @@ namespace CyraVan
                     {
                         files.Remove(key);
                     }
-                    if (keysForRemove.ToArray().Length != 0)
+                    if (keysForRemove.Count != 0)
                     {
                         ComponentResourceManager resources = new ComponentResourceManager(typeof(AddinModule));
                         DialogResult dialogResult = MessageBox.Show(
@@ -452,13 +449,13 @@ namespace CyraVan
                             MessageBoxDefaultButton.Button1);
                         if (dialogResult.Equals(DialogResult.No))
                         {
-                            flag = false;
+                            proceed = false;
                         }
                     }
 
-                    if (flag)
+                    if (proceed)
                     {
-                        switch ((ReminderCore.utils.CoreConstants.CardTypes)arg["cardType"])
+                        switch ((ReminderCore.utils.CoreConstants.CardTypes)cardData["cardType"])
                         {
                             case ReminderCore.utils.CoreConstants.CardTypes.TASK: core.CreateTask(parameters, files); break;
                             case ReminderCore.utils.CoreConstants.CardTypes.CONTRACT: core.CreateContract(parameters, files); break;
@@ -473,15 +470,15 @@ namespace CyraVan
                 ReminderCore.CoreIT.WriteLog("ERROR:" + e.Message);
             // The error text is looked up by card type, for example "error_FailedCreate_TASK", so
             // every CardTypes value needs a matching resource.
-            MessageBox.Show(null, resources.GetString("error_FailedCreate_" + arg["cardType"].ToString()),
+            MessageBox.Show(null, resources.GetString("error_FailedCreate_" + cardData["cardType"].ToString()),
                 resources.GetString("dialogWindowCaption"),
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Asterisk,
                 MessageBoxDefaultButton.Button1);
             }
         }
-        private void createDocument() { createDocument("df$SimpleDoc", ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT); }
-        private void createContract() { createDocument("df$Contract", ReminderCore.utils.CoreConstants.CardTypes.CONTRACT); }
+        private void createDocument() { createDocument(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, ReminderCore.utils.CoreConstants.CardTypes.SIMPLE_DOCUMENT); }
+        private void createContract() { createDocument(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, ReminderCore.utils.CoreConstants.CardTypes.CONTRACT); }
         /// <summary>
         /// disableButtons also sets IsLock, which keeps a second create from starting. The finally
         /// block re-enables the buttons as soon as the worker thread has started, not when it
@@ -489,7 +486,7 @@ namespace CyraVan
         /// </summary>
         private void createDocument(string metaClassName, ReminderCore.utils.CoreConstants.CardTypes cardType)
         {
-            if (!((ImportantCardCore)core).IsLock)
+            if (!core.IsLock)
             {
                 try
                 {
@@ -498,11 +495,11 @@ namespace CyraVan
 
                     if (core.IsPermittedEntityCreate(metaClassName))
                     {
-                        Hashtable outValue = getDataFromCreateCard(cardType);
-                        if (outValue != null)
+                        Hashtable cardData = getDataFromCreateCard(cardType);
+                        if (cardData != null)
                         {
                             Thread thread = new Thread(CreateCard);
-                            thread.Start(outValue);
+                            thread.Start(cardData);
                         }
                     }
                     else
@@ -540,18 +537,18 @@ namespace CyraVan
         }
         private void createTask()
         {
-            if (!((ImportantCardCore)core).IsLock)
+            if (!core.IsLock)
             {
                 try
                 {
                     disableButtons();
-                    if (core.IsPermittedEntityCreate("tm$Task"))
+                    if (core.IsPermittedEntityCreate(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME))
                     {
-                        Hashtable outValue = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
-                        if (outValue != null)
+                        Hashtable cardData = getDataFromCreateCard(ReminderCore.utils.CoreConstants.CardTypes.TASK);
+                        if (cardData != null)
                         {
                             Thread thread = new Thread(CreateCard);
-                            thread.Start(outValue);
+                            thread.Start(cardData);
                         }
                     }
                     else {
@@ -652,7 +649,7 @@ namespace CyraVan
         private System.Windows.Forms.ImageList imageList16;
         private AddinExpress.MSO.ADXRibbonGroup adxRibbonGroup2;
         private AddinExpress.MSO.ADXRibbonButton adxRibbonButton1;
-        private ReminderCore.CoreIT core;
+        private ImportantCardCore core;
         /// <summary>
         /// Required by Designer
         /// </summary>
@@ -978,7 +975,7 @@ namespace CyraVan
         /// </summary>
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
-            ThreadStart InitializeThread = () =>  {
+            ThreadStart initialize = () =>  {
                 ReminderCore.CoreIT.RemoveOldLogFiles();
 
                 // These lists are static and filled on each startup; a second start adds the same
@@ -998,7 +995,7 @@ namespace CyraVan
                     ReminderCore.CoreIT.WriteLog("STACK TRACE:" + ex.StackTrace);
                 }
             };
-            new Thread(InitializeThread).Start();
+            new Thread(initialize).Start();
 
         }
 
@@ -1013,39 +1010,36 @@ namespace CyraVan
         {
             List<ReminderCore.thesis.allowCardType> allowCardTypes = core.AllowCardTypes;
 
-            Dictionary<string, ADXCommandBarButton> buttonCommands = new Dictionary<string, ADXCommandBarButton>();
-            Dictionary<string, ADXRibbonButton> ribbonCommands = new Dictionary<string, ADXRibbonButton>();
+            Dictionary<string, ADXCommandBarButton> barButtonsByType = new Dictionary<string, ADXCommandBarButton>();
+            Dictionary<string, ADXRibbonButton> ribbonButtonsByType = new Dictionary<string, ADXRibbonButton>();
             
-            buttonCommands.Add("tm$Task", adxCommandBarButton4);
-            buttonCommands.Add("df$SimpleDoc", adxCommandBarButton1);
-            buttonCommands.Add("df$Contract", adxCommandBarButton6);
-            ribbonCommands.Add("tm$Task", adxRibbonButton4);
-            ribbonCommands.Add("df$SimpleDoc", adxRibbonButton2);
-            ribbonCommands.Add("df$Contract", adxRibbonButton6);
-            ADXRibbonButton ribbonButton;
-            ADXCommandBarButton button;
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME, adxCommandBarButton4);
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxCommandBarButton1);
+            barButtonsByType.Add(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, adxCommandBarButton6);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.TASK_METACLASS_NAME, adxRibbonButton4);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.SIMPLE_DOC_METACLASS_NAME, adxRibbonButton2);
+            ribbonButtonsByType.Add(ReminderCore.utils.CoreConstants.CONTRACT_METACLASS_NAME, adxRibbonButton6);
 
-            foreach (ADXRibbonButton button1 in ribbonCommands.Values)
+            foreach (ADXRibbonButton ribbonButton in ribbonButtonsByType.Values)
             {
-                ribbonButton = button1;
                 ribbonButton.Visible = false;
             }
-            foreach (ADXCommandBarButton button2 in buttonCommands.Values)
+            foreach (ADXCommandBarButton button in barButtonsByType.Values)
             {
-                button2.Visible = false;
+                button.Visible = false;
             }
 
             foreach (ReminderCore.thesis.allowCardType cardType in allowCardTypes)
             {
                 if (cardType.allowCreate)
                 {
-                    ribbonButton = null;
-                    if (ribbonCommands.TryGetValue(cardType.name, out ribbonButton))
+                    ADXRibbonButton ribbonButton;
+                    if (ribbonButtonsByType.TryGetValue(cardType.name, out ribbonButton))
                     {
                         ribbonButton.Visible = true;
                     }
-                    button = null;
-                    if (buttonCommands.TryGetValue(cardType.name, out button))
+                    ADXCommandBarButton button;
+                    if (barButtonsByType.TryGetValue(cardType.name, out button))
                     {
                         button.Visible = true;
                     }
@@ -1063,14 +1057,14 @@ namespace CyraVan
         {
             try
             {
-                core = ImportantCardCore.GetInstance();
-                ((ImportantCardCore)core).CommandValue = new ButtonsCommand(this);
+                core = (ImportantCardCore)ImportantCardCore.GetInstance();
+                core.CommandValue = new ButtonsCommand(this);
 
-                ReminderCore.CoreConfig _config = core.Config;
+                ReminderCore.CoreConfig config = core.Config;
 
-                string cultureName = string.IsNullOrEmpty(_config.Locale) ? "ru-RU" :
-                    (_config.Locale.Length == 2) ? _config.Locale + "-" + _config.Locale.ToUpper() : _config.Locale;
-                if ("en".Equals(_config.Locale))
+                string cultureName = string.IsNullOrEmpty(config.Locale) ? "ru-RU" :
+                    (config.Locale.Length == 2) ? config.Locale + "-" + config.Locale.ToUpper() : config.Locale;
+                if ("en".Equals(config.Locale))
                     cultureName = "en-US";
 
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(cultureName);
@@ -1141,8 +1135,8 @@ namespace CyraVan
                     // olDiscard, so its window goes away without a save prompt and nothing is
                     // written back to the stored item.
                     newMail = CreateNewMailItem(oldMail);
-                    ((Outlook._Inspector)((Outlook._MailItem)oldMail).GetInspector).WindowState = Outlook.OlWindowState.olMinimized;
-                    ((Outlook._MailItem)newMail).Display(false);
+                    oldMail.GetInspector.WindowState = Outlook.OlWindowState.olMinimized;
+                    newMail.Display(false);
                     ((Outlook._MailItem)oldMail).Close(Outlook.OlInspectorClose.olDiscard);
                     // Cleared so that a later message of any number does not rebuild the same mail
                     // a second time.
@@ -1153,8 +1147,8 @@ namespace CyraVan
                 if ((oldMail != null) && (_newMail != null))
                 {
                     newMail = _newMail;
-                    ((Outlook._Inspector)((Outlook._MailItem)oldMail).GetInspector).WindowState = Outlook.OlWindowState.olMinimized;
-                    ((Outlook._MailItem)newMail).Display(false);
+                    oldMail.GetInspector.WindowState = Outlook.OlWindowState.olMinimized;
+                    newMail.Display(false);
                     ((Outlook._MailItem)oldMail).Close(Outlook.OlInspectorClose.olDiscard);
                     oldMail = null;
                     // Both fields are reset together; leaving _newMail set would make the next
@@ -1162,10 +1156,10 @@ namespace CyraVan
                     _newMail = null;
                     return;
                 }
-            } catch (Exception e1)
+            } catch (Exception ex)
             {
-                ReminderCore.CoreIT.WriteLog("ERROR:" + e1.Message);
-                ReminderCore.CoreIT.WriteLog("STACK TRACE:" + e1.StackTrace);
+                ReminderCore.CoreIT.WriteLog("ERROR:" + ex.Message);
+                ReminderCore.CoreIT.WriteLog("STACK TRACE:" + ex.StackTrace);
             }
         }
 
@@ -1174,29 +1168,29 @@ namespace CyraVan
 		/// attachments. The marker input is stripped from the HTML so that the copy is not
 		/// recognised and replaced again when it is opened.
 		/// </summary>
-		private Outlook.MailItem CreateNewMailItem(Outlook.MailItem oldMail)
+		private Outlook.MailItem CreateNewMailItem(Outlook.MailItem source)
 		{
-			Outlook.MailItem newmail = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
+			Outlook.MailItem copy = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
 			string tempdir;
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)newmail).To = ((Outlook._MailItem)oldMail).To;
-			((Outlook._MailItem)newmail).Subject = ((Outlook._MailItem)oldMail).Subject;
-			((Outlook._MailItem)newmail).Body = ((Outlook._MailItem)oldMail).Body;
-			((Outlook._MailItem)newmail).HTMLBody = ((Outlook._MailItem)oldMail).HTMLBody.Replace(HIDDEN_FIELD, "");
+			copy.To = source.To;
+			copy.Subject = source.Subject;
+			copy.Body = source.Body;
+			copy.HTMLBody = source.HTMLBody.Replace(HIDDEN_FIELD, "");
 
 			// Recipients are copied by address only if assigning To did not already fill them, so
 			// that each recipient appears once.
-			if (((Outlook._MailItem)newmail).Recipients == null || ((Outlook._MailItem)newmail).Recipients.Count == 0)
-				for (i = 1; i <= ((Outlook._MailItem)oldMail).Recipients.Count; i++)
-					((Outlook._MailItem)newmail).Recipients.Add(((Outlook._MailItem)oldMail).Recipients.Item(i).Address);
+			if (copy.Recipients == null || copy.Recipients.Count == 0)
+				for (i = 1; i <= source.Recipients.Count; i++)
+					copy.Recipients.Add(source.Recipients.Item(i).Address);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((Outlook._MailItem)oldMail).Attachments == null ? 0 : ((Outlook._MailItem)oldMail).Attachments.Count); i++)
+			for (i = 1; i <= (source.Attachments == null ? 0 : source.Attachments.Count); i++)
 			{
 				// сохраняем
-				Outlook.Attachment oldAttach = ((Outlook._MailItem)oldMail).Attachments.Item(i);
+				Outlook.Attachment oldAttach = source.Attachments.Item(i);
 				// Each attachment goes through the temp folder under its own file name and is
 				// deleted right after it is added. Two attachments with the same name reuse one
 				// path, one after the other.
@@ -1205,11 +1199,11 @@ namespace CyraVan
 
 				// The original attachment type is kept, so a by-reference or embedded attachment
 				// stays of that kind in the copy.
-				Outlook.Attachment newAttach = ((Outlook._MailItem)newmail).Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
+				copy.Attachments.Add(tempfile, oldAttach.Type, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
-			return newmail;
+			return copy;
 		}
 
 		/// <summary>
@@ -1217,42 +1211,42 @@ namespace CyraVan
 		/// sender becomes the recipient when To gave none, the conversation index is cleared so the
 		/// copy starts its own thread, and the copy is marked unread.
 		/// </summary>
-		private Outlook.MailItem FillEmailFiled(CDO.Message oldMail)
+		private Outlook.MailItem CreateNewMailItemFromEml(CDO.Message source)
 		{
-			Outlook.MailItem newmail = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
+			Outlook.MailItem copy = (Outlook.MailItem)CurrentInstance.OutlookApp.CreateItem(Outlook.OlItemType.olMailItem);
 			string tempdir;
 			string tempfile;
 			int i;
 
-			((Outlook._MailItem)newmail).To = ((IMessage)oldMail).To;
+			copy.To = source.To;
 			// Charsets are set to UTF-8 before TextBody is read into the copy, so that non-Latin
 			// text is decoded correctly.
-			if (((IMessage)oldMail).TextBody != null && ((IMessage)oldMail).TextBody.Length > 0)
+			if (source.TextBody != null && source.TextBody.Length > 0)
 			{
-				((IMessage)oldMail).TextBodyPart.Charset = "UTF-8";
-				((IMessage)oldMail).BodyPart.Charset = "UTF-8";
+				source.TextBodyPart.Charset = "UTF-8";
+				source.BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)newmail).Body = ((IMessage)oldMail).TextBody;
+			copy.Body = source.TextBody;
 
-			if (((IMessage)oldMail).HTMLBody.Length > 0)
+			if (source.HTMLBody.Length > 0)
 			{
-				((IMessage)oldMail).HTMLBodyPart.Charset = "UTF-8";
-				((IMessage)oldMail).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
-				((IMessage)oldMail).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
-				if (((IMessage)oldMail).BodyPart != null)
-					((IMessage)oldMail).BodyPart.Charset = "UTF-8";
+				source.HTMLBodyPart.Charset = "UTF-8";
+				source.HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
+				source.HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
+				if (source.BodyPart != null)
+					source.BodyPart.Charset = "UTF-8";
 			}
-			((Outlook._MailItem)newmail).HTMLBody = ((IMessage)oldMail).HTMLBody.Replace(HIDDEN_FIELD, "");
+			copy.HTMLBody = source.HTMLBody.Replace(HIDDEN_FIELD, "");
 
 
-			if (((Outlook._MailItem)newmail).Recipients == null || ((Outlook._MailItem)newmail).Recipients.Count == 0)
-				((Outlook._MailItem)newmail).Recipients.Add(((IMessage)oldMail).From);
+			if (copy.Recipients == null || copy.Recipients.Count == 0)
+				copy.Recipients.Add(source.From);
 			// теперь копируем виложения
 			tempdir = System.IO.Path.GetTempPath();
-			for (i = 1; i <= (((CDO.IMessage)oldMail).Attachments == null ? 0 : ((CDO.IMessage)oldMail).Attachments.Count); i++)
+			for (i = 1; i <= (source.Attachments == null ? 0 : source.Attachments.Count); i++)
 			{
 				// сохраняем
-				CDO.IBodyPart oldAttach = ((CDO.IMessage)oldMail).Attachments[i];
+				CDO.IBodyPart oldAttach = source.Attachments[i];
 				// Each attachment is forced to base64 octet-stream before it is saved, so
 				// SaveToFile writes the raw bytes rather than a decoded text form.
 				oldAttach.Charset = "UTF-8";
@@ -1261,15 +1255,15 @@ namespace CyraVan
 				tempfile = tempdir + System.IO.Path.GetFileName(oldAttach.FileName);
 				oldAttach.SaveToFile(tempfile);
 
-				Outlook.Attachment newAttach = ((Outlook._MailItem)newmail).Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
+				copy.Attachments.Add(tempfile, Outlook.OlAttachmentType.olByValue, System.Type.Missing, System.Type.Missing);
 
 				System.IO.File.Delete(tempfile);
 			}
-			((Outlook._MailItem)newmail).ClearConversationIndex();
-			((Outlook._MailItem)newmail).Subject = ((IMessage)oldMail).Subject;
-			((Outlook._MailItem)newmail).UnRead = true;
+			copy.ClearConversationIndex();
+			copy.Subject = source.Subject;
+			copy.UnRead = true;
 
-			return newmail;
+			return copy;
 		}
 
 		/// <summary>
@@ -1310,11 +1304,11 @@ namespace CyraVan
 							// Charset and encoding are forced on the HTML part before the marker
 							// is searched for, so that the marker text is read as UTF-8 and
 							// matched.
-							if (((CDO.Message)msg).HTMLBody.Length > 0)
+							if (msg.HTMLBody.Length > 0)
 							{
-								((CDO.Message)msg).HTMLBodyPart.Charset = "UTF-8";
-								((CDO.Message)msg).HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
-								((CDO.Message)msg).HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
+								msg.HTMLBodyPart.Charset = "UTF-8";
+								msg.HTMLBodyPart.ContentMediaType = "text/html; charset=UTF-8";
+								msg.HTMLBodyPart.ContentTransferEncoding = "quoted-printable";
 							}
 
 							if (msg.HTMLBody != null && msg.HTMLBody.Contains(HIDDEN_FIELD))
@@ -1323,7 +1317,7 @@ namespace CyraVan
 								// oldMail is recorded, so it does not end up in anything built
 								// from that mail.
 								mail.Attachments.Remove(1);
-								_newMail = FillEmailFiled(msg);
+								_newMail = CreateNewMailItemFromEml(msg);
 								oldMail = mail;
 							}
 						}
@@ -1359,8 +1353,8 @@ namespace CyraVan
 			CDO.Message msg = new CDO.MessageClass();
 			msg.AutoGenerateTextBody = true;
 			ADODB.Stream stream = new ADODB.StreamClass();
-			if (((CDO.IMessage)msg).BodyPart != null)
-				((CDO.IMessage)msg).BodyPart.Charset = "UTF-8";
+			if (msg.BodyPart != null)
+				msg.BodyPart.Charset = "UTF-8";
 			stream.Open(System.Type.Missing, ADODB.ConnectModeEnum.adModeUnknown, ADODB.StreamOpenOptionsEnum.adOpenStreamUnspecified, "", "");
 			// The charset is set both before and after LoadFromFile, so that later reads of the
 			// stream are in UTF-8 whatever the load left behind.
@@ -1369,11 +1363,11 @@ namespace CyraVan
 			stream.Charset = "UTF-8";
 			stream.Flush();
 
-			((CDO.IMessage)msg).DataSource.OpenObject(stream, "_Stream");
-			((CDO.IMessage)msg).GetStream().Charset = "UTF-8";
-			((CDO.IMessage)msg).DataSource.Save();
-			if (((CDO.IMessage)msg).BodyPart != null)
-				((CDO.IMessage)msg).BodyPart.Charset = "UTF-8";
+			msg.DataSource.OpenObject(stream, "_Stream");
+			msg.GetStream().Charset = "UTF-8";
+			msg.DataSource.Save();
+			if (msg.BodyPart != null)
+				msg.BodyPart.Charset = "UTF-8";
 			// The stream is closed only after Save, because until then the message still reads
 			// from it.
 			stream.Close();
@@ -1389,14 +1383,13 @@ namespace CyraVan
         /// </summary>
         public static void parallelUpdateButtonsVisible()
         {
-            ThreadStart InitializeThread = () =>
+            ThreadStart fetchAllowCardTypes = () =>
             {
                 try
                 {
                     ImportantCardCore core = (ImportantCardCore)ImportantCardCore.GetInstance();
-                    ReminderCore.CoreConfig _config = core.Config;
 
-                    List<ReminderCore.thesis.allowCardType> allowCardTypes = core.GetAllowCardTypeList();
+                    core.GetAllowCardTypeList();
                     CurrentInstance.SendMessage(BUTTONS_VISIBLE_EVENT, IntPtr.Zero, IntPtr.Zero);
 
                 }
@@ -1406,7 +1399,7 @@ namespace CyraVan
                     ReminderCore.CoreIT.WriteLog("STACK TRACE:" + e.StackTrace);
                 }
             };
-            new Thread(InitializeThread).Start();
+            new Thread(fetchAllowCardTypes).Start();
         }
 
         private string GetSMTPAddressViaOutlookObjectModel(Microsoft.Office.Interop.Outlook.AddressEntry entry)
@@ -1455,15 +1448,15 @@ namespace CyraVan
             {
                 try
                 {
-                    IntPtr pEntryId = IntPtr.Zero;
+                    IntPtr pExchangeAddress = IntPtr.Zero;
                     // Builds a one-row address list by hand, in 16-byte blocks. The pointer
                     // arithmetic uses ToInt32, so it only holds for a 32-bit process.
                     IntPtr pxTag = Marshal.AllocHGlobal(16);
                     IntPtr pxTaggedValue = Marshal.AllocHGlobal(16);
                     Marshal.WriteInt32(pxTag, 0x3001001E);
                     Marshal.WriteInt32(new IntPtr(pxTag.ToInt32() + 4), 0);
-                    pEntryId = Marshal.StringToHGlobalAnsi(exchangeAddress);
-                    Marshal.WriteInt64(new IntPtr(pxTag.ToInt32() + 8), pEntryId.ToInt32());
+                    pExchangeAddress = Marshal.StringToHGlobalAnsi(exchangeAddress);
+                    Marshal.WriteInt64(new IntPtr(pxTag.ToInt32() + 8), pExchangeAddress.ToInt32());
                     Marshal.WriteInt32(pxTaggedValue, 1);
                     Marshal.WriteInt32(new IntPtr(pxTaggedValue.ToInt32() + 4), 0);
                     Marshal.WriteInt32(new IntPtr(pxTaggedValue.ToInt32() + 8), 1);
@@ -1475,7 +1468,7 @@ namespace CyraVan
                         if (addrBook.ResolveName(0, 8, null, pxTaggedValue) == 0)
                         {
 
-                            SPropValue spropvalue = new SPropValue();//结果值
+                            SPropValue spropvalue;//结果值
                             int vals = Marshal.ReadInt32(new IntPtr(pxTaggedValue.ToInt32() + 8));
                             IntPtr addr = new IntPtr(Marshal.ReadInt32(new IntPtr(pxTaggedValue.ToInt32() + 12)));
 
@@ -1500,15 +1493,15 @@ namespace CyraVan
                                         {
                                             if (MAPI.HrGetOneProp(pMailUser, 0x800F101E, out pval) == 0)
                                             {
-                                                var pmail = Marshal.PtrToStructure(pval,typeof(SPropValue));
-                                                int valscont = (int)((SPropValue)pmail).Value;
+                                                SPropValue pmail = (SPropValue)Marshal.PtrToStructure(pval,typeof(SPropValue));
+                                                int valscont = (int)pmail.Value;
 
-                                                IntPtr addrs =new IntPtr((int)(((SPropValue)pmail).Value>>32));
-                                                IntPtr addrress=IntPtr.Zero;
+                                                IntPtr addrs =new IntPtr((int)(pmail.Value>>32));
+                                                IntPtr pAddress=IntPtr.Zero;
                                                 for (int j = 0; j < valscont; j++)
                                                 {
-                                                    addrress = new IntPtr(Marshal.ReadInt32(new IntPtr(addrs.ToInt32() + j * 4)));
-                                                    sSMTPAddress= Marshal.PtrToStringAnsi(addrress);
+                                                    pAddress = new IntPtr(Marshal.ReadInt32(new IntPtr(addrs.ToInt32() + j * 4)));
+                                                    sSMTPAddress= Marshal.PtrToStringAnsi(pAddress);
 
 
                                                     if(sSMTPAddress.IndexOf("SMTP:")==0)
@@ -1549,7 +1542,7 @@ namespace CyraVan
                     {
                         // All three native buffers are freed in this finally, whether ResolveName
                         // succeeded or threw.
-                        Marshal.FreeHGlobal(pEntryId);
+                        Marshal.FreeHGlobal(pExchangeAddress);
                         Marshal.FreeHGlobal(pxTag);
                         Marshal.FreeHGlobal(pxTaggedValue);
                     }
@@ -1579,24 +1572,24 @@ namespace CyraVan
             int ulResult = MAPI.MAPIInitialize(IntPtr.Zero);
             if (ulResult == 0)
             {
-                IntPtr token = IntPtr.Zero;
+                IntPtr pSession = IntPtr.Zero;
 
-                MAPI.MAPILogonEx(0, null, null, 40, out token);
+                MAPI.MAPILogonEx(0, null, null, 40, out pSession);
 
-                if (token == IntPtr.Zero)
-                    MAPI.MAPILogonEx(0, null, null, 98, out token);
+                if (pSession == IntPtr.Zero)
+                    MAPI.MAPILogonEx(0, null, null, 98, out pSession);
 
 
-                if (token != IntPtr.Zero)
+                if (pSession != IntPtr.Zero)
                 {
                     try
                     {
-                        var lhSession = Marshal.GetObjectForIUnknown(token);
-                        if (lhSession != null)
+                        var session = Marshal.GetObjectForIUnknown(pSession);
+                        if (session != null)
                         {
                             try
                             {
-                                IMAPISession mapiSession = lhSession as IMAPISession;
+                                IMAPISession mapiSession = session as IMAPISession;
                                 if (mapiSession != null)
                                 {
                                     IntPtr ptrAb = IntPtr.Zero;
@@ -1631,7 +1624,7 @@ namespace CyraVan
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(lhSession);
+                                Marshal.ReleaseComObject(session);
                             }
                         }
                     }
@@ -1642,7 +1635,7 @@ namespace CyraVan
                     }
                     finally
                     {
-                        Marshal.Release(token);
+                        Marshal.Release(pSession);
                     }
                 }
             }

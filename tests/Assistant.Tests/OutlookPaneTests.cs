@@ -11,7 +11,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace Assistant.Tests
 {
     /// <summary>
-    /// The Outlook add-in's important cards pane and Options page (O1-O6, O11, O12) as the host stand-in drives
+    /// The Outlook add-in's important cards pane and Options page as the host stand-in drives
     /// them (module, application, explorers with the pane docked, startup, clicks), against the server stand-in on
     /// a free loopback port; then the rules under them.
     /// </summary>
@@ -300,7 +300,7 @@ namespace Assistant.Tests
             Assert.False(Part<ContextMenuStrip>(panes[0], "popupMenu").Visible);
             Part<ToolStripMenuItem>(panes[0], "createDateItem").PerformClick();
             Assert.False(grid.Columns["CreateDate"].Visible);
-            Part<ToolStripMenuItem>(panes[0], "finishDateItem").PerformClick();
+            Part<ToolStripMenuItem>(panes[0], "commentItem").PerformClick();
             Part<ToolStripMenuItem>(panes[0], "stateItem").PerformClick();
             Assert.Equal(new[] { "Type", "TaskName", "CurrentActor" }, grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Select(c => c.Name));
             grid.Columns["TaskName"].Width = 150;
@@ -506,7 +506,7 @@ namespace Assistant.Tests
             DataGridView grid = Grid(pane);
             // The type column is not in the menu; a saved layout can have it off.
             grid.Columns["Type"].Visible = false;
-            foreach (string item in new[] { "createDateItem", "taskNameItem", "finishDateItem", "stateItem" })
+            foreach (string item in new[] { "createDateItem", "taskNameItem", "commentItem", "stateItem" })
                 Part<ToolStripMenuItem>(pane, item).PerformClick();
             Assert.Equal(new[] { "CurrentActor" }, grid.Columns.Cast<DataGridViewColumn>().Where(col => col.Visible).Select(col => col.Name));
 
@@ -527,7 +527,7 @@ namespace Assistant.Tests
             DataGridView grid = Grid(pane);
             Assert.False(grid.Columns["CreateDate"].Visible);
             var items = new Dictionary<string, string> { { "createDateItem", "CreateDate" }, { "taskNameItem", "TaskName" },
-                { "finishDateItem", "Comment" }, { "stateItem", "State" }, { "currentActorItem", "CurrentActor" } };
+                { "commentItem", "Comment" }, { "stateItem", "State" }, { "currentActorItem", "CurrentActor" } };
             foreach (var item in items)
                 Assert.True(grid.Columns[item.Value].Visible == Part<ToolStripMenuItem>(pane, item.Key).Checked, item.Key);
         }
