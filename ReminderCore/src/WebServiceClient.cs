@@ -814,23 +814,8 @@ namespace ReminderCore
                     {
                         string key = (string)p;
                         Object value = parameters[key];
-                        if (value is Int32)
-                        {
-                            values.Add(key, value.ToString());
-                        }
-                        else if (value is Double)
-                        {
-                            values.Add(key, value.ToString());
-                        }
-                        else if (value is DateTime)
-                        {
-                            values.Add(key, value.ToString());
-                        }
-                        else
-                        {
-                            // Throws on a null value.
-                            values.Add(key, value.ToString());
-                        }
+                        // Every value is sent as its ToString(); a null value throws.
+                        values.Add(key, value.ToString());
                     }
                 }
                 if (files != null)
